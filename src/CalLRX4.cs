@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using AC_MiddleTierPublic;
-using AC_InstrumentPublic;
 
 using CenterSpace.NMath.Core;
 
@@ -11,6 +11,11 @@ namespace Rendalor.Calibration
     /// </summary>
     internal partial class CalLRX4 : BaseCal
     {
+        private Dictionary<MTEnum.CalPort, double> myBandSplit = new Dictionary<MTEnum.CalPort, double>();
+        private Dictionary<MTEnum.CalPort, bool> myShort = new Dictionary<MTEnum.CalPort, bool>();
+        private Dictionary<MTEnum.CalPort, bool> myShort2 = new Dictionary<MTEnum.CalPort, bool>();
+        private Dictionary<MTEnum.CalPort, MTEnum.LRXRefPlaneLocation> myRefPlane = new Dictionary<MTEnum.CalPort, MTEnum.LRXRefPlaneLocation>();
+
         /// <summary>
         /// initCommon 
         /// </summary>

@@ -31,12 +31,12 @@ namespace Rendalor.Calibration
                 setZero(GMap(portNum1, myS4P_out2, MTEnum.SparamSXPEnum.S33));
                 setZero(GMap(portNum1, myS4P_out2, (MTEnum.SparamSXPEnum)EX12));
                 setZero(GMap(portNum1, myS4P_out2, (MTEnum.SparamSXPEnum)ET32));
-                setZero(GMap(portNum1, myS4P_out2, MTEnum.SparamSXPEnum.S43));
+                setZero(GMap(portNum1, myS4P_out2, MTEnum.SparamSXPEnum.S44));
 
                 setZero(GMap(portNum1, myS4P_out1, MTEnum.SparamSXPEnum.S33));
                 setZero(GMap(portNum1, myS4P_out1, (MTEnum.SparamSXPEnum)EX12));
                 setZero(GMap(portNum1, myS4P_out1, (MTEnum.SparamSXPEnum)ET32));
-                setZero(GMap(portNum1, myS4P_out1, MTEnum.SparamSXPEnum.S43));
+                setZero(GMap(portNum1, myS4P_out1, MTEnum.SparamSXPEnum.S44));
 
                 int numPts = myS4P_in1.NumPoints;
 
@@ -88,7 +88,7 @@ namespace Rendalor.Calibration
                     GMap(portNum1, myS4P_out2, MTEnum.SparamSXPEnum.S11)[i] = GMap(portNum1, myS4P_in1, MTEnum.SparamSXPEnum.S33)[i];
                     GMap(portNum1, myS4P_out2, MTEnum.SparamSXPEnum.S12)[i] = GMap(portNum1, myS4P_in1, (MTEnum.SparamSXPEnum)EX12)[i];
                     GMap(portNum1, myS4P_out2, MTEnum.SparamSXPEnum.S21)[i] = GMap(portNum1, myS4P_in1, (MTEnum.SparamSXPEnum)ET32)[i];
-                    GMap(portNum1, myS4P_out2, MTEnum.SparamSXPEnum.S22)[i] = GMap(portNum1, myS4P_in1, MTEnum.SparamSXPEnum.S43)[i];
+                    GMap(portNum1, myS4P_out2, MTEnum.SparamSXPEnum.S22)[i] = GMap(portNum1, myS4P_in1, MTEnum.SparamSXPEnum.S44)[i];
                 }
                 if (channelAccessPoint != null)
                 {
@@ -352,7 +352,7 @@ namespace Rendalor.Calibration
                     }
                     break;
 
-                case MTEnum.SparamSXPEnum.S43:
+                case MTEnum.SparamSXPEnum.S44:
                     if (PortA == (MTEnum.CalPort)ET31)
                     {
                         returnData = (myS4P_out.S44);

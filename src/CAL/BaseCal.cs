@@ -2,17 +2,8 @@ using System;
 using System.Collections.Generic;
 using AC_MiddleTierPublic;
 using AC_MiddleTierPublic.MTEnum;
-using Rendalor.CommunicationAndTesting.Common;
-using Rendalor.CommunicationAndTesting.AnalysisInterfaces;
-using Rendalor.CommunicationAndTesting.Hardware.N5227a_FE;
-using Rendalor.CommunicationAndTesting.Hardware.MS4640_FE;
-using Rendalor.CommunicationAndTesting.Common.Trace;
-using Rendalor.CommunicationAndTesting.CAL;
 using Rendalor.Calibration;
-using Rendalor.CommunicationAndTesting.Synthetics;
-using Rendalor.CommunicationAndTesting.PulseProfile;
 using CenterSpace.NMath.Core;
-using Rendalor.CAL.Interfaces.DataTypes;
 namespace Rendalor.Calibration
 {
     /// <summary>

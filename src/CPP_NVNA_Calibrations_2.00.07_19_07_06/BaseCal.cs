@@ -1,10 +1,8 @@
 namespace Rendalor.Calibration
 {
     using AC_MiddleTierPublic;
-    using AC_MiddleTierPublic.CalibrationStatusInformation;
     using AC_MiddleTierPublic.MTEnum;
     using AC_MiddleTierPublic.PostProcessing;
-    using CenterSpace.NMath.Analysis;
     using CenterSpace.NMath.Core;
     using System.Collections.Generic;
     public partial class BaseCal

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using CenterSpace.NMath.Core;
 using AC_MiddleTierPublic;
-using AC_MiddleTierPublic.DataTypes;
 using System.Xml.Serialization;
 
 namespace Rendalor.Calibration

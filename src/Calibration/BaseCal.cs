@@ -4,7 +4,6 @@ using AC_MiddleTierPublic;
 
 namespace Rendalor.Calibration
 {
-    [Serializable()]
     public partial class BaseCal
     {
     protected void setPairAssignments(int trace, MTEnum.MixedModePortPairEnum mm1, MTEnum.MixedModePortPairEnum mm2) {

@@ -52,8 +52,8 @@ namespace Rendalor.Calibration
 			DoubleComplex TempNum1, TempNum2, TempNum3, TempNum4, TempNum5, Transmission;
             DoubleComplexVector Fary1 = (DoubleComplexVector)new FloatComplexVector(NPoints);
 
-			bDoLMx = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMx);
-			bDoLMy = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMy);
+			bDoLMx = notDoneTerms.Contains(enumLMx);
+			bDoLMy = notDoneTerms.Contains(enumLMy);
 
             DoubleComplex dcZ3hold;
             // Determine the L-Term reflects based on the L-Transmits
@@ -273,7 +273,7 @@ namespace Rendalor.Calibration
 
 
 			// phase 2 of 3 - characterize the LMx
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMx);
+			isPort = notDoneTerms.Contains(enumLMx);
 			if (isPort)
 			{
 			
@@ -291,7 +291,7 @@ namespace Rendalor.Calibration
 					OCX[EPxL][i] = new FloatComplex(dcNum2[i].Real, dcNum2[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMx);
+				notDoneTerms.Remove(enumLMx);
 			}
 
 
@@ -300,7 +300,7 @@ namespace Rendalor.Calibration
 
 
 			// phase 2 of 3 - characterize the LMy
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMy);
+			isPort = notDoneTerms.Contains(enumLMy);
 			if (isPort)
 			{
 
@@ -318,7 +318,7 @@ namespace Rendalor.Calibration
 					OCX[EPyL][i] = new FloatComplex(dcNum2[i].Real, dcNum2[i].Imag);
 				}
 
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMy);
+				notDoneTerms.Remove(enumLMy);
 			}
 
 
@@ -335,7 +335,7 @@ namespace Rendalor.Calibration
 			dcFirstG = dcRyxAxBx * (DoubleComplexVector)OCX[ETxx];
 			dcLm = dcNum1 / (dcNum2 * dcDenom + dcFirstG);
 
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumyx);
+			isPort = notDoneTerms.Contains(enumyx);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -343,8 +343,8 @@ namespace Rendalor.Calibration
 					OCX[ETyx][i] = new FloatComplex(dcLm[i].Real, dcLm[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumyx);
-				doneTerms.Add(MTEnum.ErrorTerms.enumyx);
+				notDoneTerms.Remove(enumyx);
+				doneTerms.Add(enumyx);
 			}
 
 			dcNum1 = -S12c * (DoubleComplexVector)sData[Txy] * (DoubleComplexVector)OCX[ETyy];
@@ -353,7 +353,7 @@ namespace Rendalor.Calibration
 			dcFirstG = dcRyxAxBx * (DoubleComplexVector)OCX[ETyy];
 			dcLm = dcNum1 / (dcNum2 * dcDenom + dcFirstG);
 
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumxy);
+			isPort = notDoneTerms.Contains(enumxy);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -361,8 +361,8 @@ namespace Rendalor.Calibration
 					OCX[ETxy][i] = new FloatComplex(dcLm[i].Real, dcLm[i].Imag);
 				}
 				
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumxy);
-				doneTerms.Add(MTEnum.ErrorTerms.enumxy);
+				notDoneTerms.Remove(enumxy);
+				doneTerms.Add(enumxy);
 			}
 		}
 
@@ -404,7 +404,7 @@ namespace Rendalor.Calibration
             dcHolder = dcGammaL_Twice * dcDenom;
 
 			// Phase 2b of 3: Determine the X-port Load Match
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMx);
+			isPort = notDoneTerms.Contains(enumLMx);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -412,7 +412,7 @@ namespace Rendalor.Calibration
 					OCX[EPxL][i] = new FloatComplex(dcHolder[i].Real, dcHolder[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMx);
+				notDoneTerms.Remove(enumLMx);
 			}
 
 			// Phase 2b of 3: Determine the Y-port Load Match
@@ -422,7 +422,7 @@ namespace Rendalor.Calibration
 
             dcHolder = dcGammaL_Twice * dcDenom;
 
-            isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMy);
+            isPort = notDoneTerms.Contains(enumLMy);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -430,14 +430,14 @@ namespace Rendalor.Calibration
 					OCX[EPyL][i] = new FloatComplex(dcHolder[i].Real, dcHolder[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMy);
+				notDoneTerms.Remove(enumLMy);
 			}
 
 			// Finish Half-Port calculations, and determine the Transmission Y-Port
 			dcDenom = (DoubleComplexVector)(OCX[EPxS] * OCX[EPyL]);
 			dcHolder = dcGammaL * (DoubleComplexVector)sData[Tyx] * ((DoubleComplex)1.0 - dcDenom*dcGammaL_Neg);
 
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumyx);
+			isPort = notDoneTerms.Contains(enumyx);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -445,15 +445,15 @@ namespace Rendalor.Calibration
 					OCX[ETyx][i] = new FloatComplex(dcHolder[i].Real, dcHolder[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumyx);
-				doneTerms.Add(MTEnum.ErrorTerms.enumyx);
+				notDoneTerms.Remove(enumyx);
+				doneTerms.Add(enumyx);
 			}
 
 			// Finish Half-Port calculations, and determine the Transmission X-Port
 			dcDenom = (DoubleComplexVector)(OCX[EPxL] * OCX[EPyS]);
 			dcHolder = dcGammaL * (DoubleComplexVector)sData[Txy] * ((DoubleComplex)1.0 - dcDenom * dcGammaL_Neg);
 
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumxy);
+			isPort = notDoneTerms.Contains(enumxy);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -461,8 +461,8 @@ namespace Rendalor.Calibration
 					OCX[ETxy][i] = new FloatComplex(dcHolder[i].Real, dcHolder[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumxy);
-				doneTerms.Add(MTEnum.ErrorTerms.enumxy);
+				notDoneTerms.Remove(enumxy);
+				doneTerms.Add(enumxy);
 			}
 		}
 
@@ -492,7 +492,7 @@ namespace Rendalor.Calibration
 			Temp2 = Temp1 * (S22y * (DoubleComplexVector)OCX[EPyS] - (DoubleComplex)1) + S22y * (DoubleComplexVector)OCX[ETyy];
 			EL = Temp1 * (S22 * (DoubleComplexVector)OCX[EPyS] - S22x) + S22 * (DoubleComplexVector)OCX[ETyy];
 			Result = Temp2 / EL;
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMx);
+			isPort = notDoneTerms.Contains(enumLMx);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -500,27 +500,27 @@ namespace Rendalor.Calibration
 					OCX[EPxL][i] = new FloatComplex(Result[i].Real, Result[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMx);
+				notDoneTerms.Remove(enumLMx);
 			}
 
 			Temp2 = -S21y * (DoubleComplexVector)sData[Txy] * (DoubleComplexVector)OCX[ETyy];
 			Result = Temp2 / EL;
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumxy);
+			isPort = notDoneTerms.Contains(enumxy);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
 				{
 					OCX[ETxy][i] = new FloatComplex(Result[i].Real, Result[i].Imag);
 				}
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumxy);
-				doneTerms.Add(MTEnum.ErrorTerms.enumxy);
+				notDoneTerms.Remove(enumxy);
+				doneTerms.Add(enumxy);
 			}
 
 			Temp1 = (DoubleComplexVector)(sData[Txx] - OCX[EDx]);
 			Temp2 = Temp1 * (S22x * (DoubleComplexVector)OCX[EPxS] - (DoubleComplex)1) + S22x * (DoubleComplexVector)OCX[ETxx];
 			EL = Temp1 * (S22 * (DoubleComplexVector)OCX[EPxS] - S22y) + S22 * (DoubleComplexVector)OCX[ETxx];
 			Result = Temp2 / EL;
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMy);
+			isPort = notDoneTerms.Contains(enumLMy);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -528,13 +528,13 @@ namespace Rendalor.Calibration
 					OCX[EPyL][i] = new FloatComplex(Result[i].Real, Result[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMy);
+				notDoneTerms.Remove(enumLMy);
 			}
 
 			Temp2 = -S21x * (DoubleComplexVector)sData[Tyx] * (DoubleComplexVector)OCX[ETxx];
 			Result = Temp2 / EL;
 
-			isPort = notDoneTerms.Contains(MTEnum.ErrorTerms.enumyx);
+			isPort = notDoneTerms.Contains(enumyx);
 			if (isPort)
 			{
 				for (var i = 0; i < NPoints; i++)
@@ -542,8 +542,8 @@ namespace Rendalor.Calibration
 					OCX[ETyx][i] = new FloatComplex(Result[i].Real, Result[i].Imag);
 				}
 			
-				notDoneTerms.Remove(MTEnum.ErrorTerms.enumyx);
-				doneTerms.Add(MTEnum.ErrorTerms.enumyx);
+				notDoneTerms.Remove(enumyx);
+				doneTerms.Add(enumyx);
 			}
 		}
 

@@ -1,7 +1,5 @@
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 using CenterSpace.NMath.Core;
-using Rendalor.Middletier.MT_Logging;
-using Rendalor.Calibration.xr2;
 using AC_MiddleTierPublic;
 
 namespace Rendalor.Calibration

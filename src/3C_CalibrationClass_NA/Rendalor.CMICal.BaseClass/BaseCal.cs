@@ -1,17 +1,11 @@
 using System.Collections.Generic;
-using Rendalor.Utility;
 using AC_MiddleTierPublic;
-using MTCalAcc = AC_MiddleTierPublic.MTConstants.CalAccessories;
 using CalPort = AC_MiddleTierPublic.MTEnum.CalPort;
 using CalMeasurementType = AC_MiddleTierPublic.MTEnum.CalMeasurementType;
 using MTCalMethod = AC_MiddleTierPublic.MTEnum.CalMethod;
 using MTCalType = AC_MiddleTierPublic.MTEnum.CalType;
-using AC_MiddleTierAPI;
-using AC_MiddleTierEnum;
 using System.Xml.Serialization;
-using AC_LOG_Enum;
 
-using Rendalor.CMICal.NAnalyzerCalibrations.NMathDependentClasses;
 
 namespace Rendalor.Calibration
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Rendalor.AC;
 using CenterSpace.NMath.Core;
 
 namespace Rendalor.Calibration

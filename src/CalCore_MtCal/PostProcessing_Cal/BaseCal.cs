@@ -1,7 +1,6 @@
 using System.IO;
 using System.Collections.Generic;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Analysis;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 using ELEMENT = AC_MiddleTierPublic.MTEnum;
 namespace Rendalor.Calibration

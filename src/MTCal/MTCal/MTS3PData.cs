@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using CenterSpace.NMath.Core;
-using Rendalor.Middletier.MT_Logging;
 using AC_MiddleTierPublic;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 

@@ -4,8 +4,6 @@ using System.IO;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 using AC_MiddleTierPublic;
 using CenterSpace.NMath.Core;
-using Rendalor.Middletier.MT_Logging;
-using Rendalor.Calibration.xr2;
 
 namespace Rendalor.Calibration
 {
@@ -162,19 +160,19 @@ namespace Rendalor.Calibration
                 sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S14[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.Write(formfloat(tempval.Imag));
+                sw.WriteLine(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S21[i]);
                 sw.Write(formfloat(tempval.Real));
                 sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S22[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.WriteLine(formfloat(tempval.Imag));
+                sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S23[i]);
                 sw.Write(formfloat(tempval.Real));
                 sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S24[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.Write(formfloat(tempval.Imag));
+                sw.WriteLine(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S31[i]);
                 sw.Write(formfloat(tempval.Real));
                 sw.Write(formfloat(tempval.Imag));
@@ -186,7 +184,7 @@ namespace Rendalor.Calibration
                 sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S34[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.Write(formfloat(tempval.Imag));
+                sw.WriteLine(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S41[i]);
                 sw.Write(formfloat(tempval.Real));
                 sw.Write(formfloat(tempval.Imag));
@@ -198,7 +196,7 @@ namespace Rendalor.Calibration
                 sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S44[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.Write(formfloat(tempval.Imag));
+                sw.WriteLine(formfloat(tempval.Imag));
             }
         }
         private string ReadLine(StreamReader reader)

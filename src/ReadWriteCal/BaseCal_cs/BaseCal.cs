@@ -6,9 +6,7 @@ namespace Rendalor.Calibration
 
     using AC_MiddleTierPublic;
     using AC_MiddleTierPublic.MTEnum;
-    using AC_MiddleTierPublic.PostProcessing.MeasurementModels;
     using AC_MiddleTierPublic.PostProcessing.Calibration;
-    using AC_MiddleTierPublic.PostProcessing.Embedding;
 
     public partial class BaseCal
     {

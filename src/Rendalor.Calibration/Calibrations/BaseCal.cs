@@ -1,8 +1,5 @@
 using System;
 using CenterSpace.NMath.Core;
-using NationalInstruments.VNA.Meas;
-using NationalInstruments.VNA.Cal.Rendalor.Standards;
-using NationalInstruments.VNA; 
 
 namespace Rendalor.Calibration
 {

@@ -1,7 +1,6 @@
 using System;
 using CenterSpace.NMath.Core;
 
-using FrequencyConvertInterface;
 
 namespace Rendalor.Calibration
 {

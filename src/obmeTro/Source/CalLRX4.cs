@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Rendalor.AC_MiddleTier.Public;
-using Rendalor.AC_MiddleTier;
 
 using CenterSpace.NMath.Core;
 
@@ -73,7 +71,7 @@ namespace Rendalor.Calibration
         {
             if (ChannelAccessPoint != null)
             {
-                myCalTypes = (Dictionary<Rendalor.AC_MiddleTier.Public.MTEnum.CalPort, Rendalor.AC_MiddleTier.Public.MTEnum.CalType>)this.ChannelAccessPoint.TrCalibrator.CalLists;
+                myCalTypes = this.ChannelAccessPoint.TrCalibrator.CalLists;
             }
 
             calMethod = MTEnum.CalMethod.ALRM;            
@@ -119,7 +117,7 @@ namespace Rendalor.Calibration
         {
             if (ChannelAccessPoint != null)
             {
-                myCalTypes = (Dictionary<Rendalor.AC_MiddleTier.Public.MTEnum.CalPort, Rendalor.AC_MiddleTier.Public.MTEnum.CalType>)this.ChannelAccessPoint.TrCalibrator.CalLists;
+                myCalTypes = this.ChannelAccessPoint.TrCalibrator.CalLists;
             }
             int a = 0;
             AdjustFreqNow();

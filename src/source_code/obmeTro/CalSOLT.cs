@@ -605,7 +605,7 @@ namespace Rendalor.Calibration
             DoubleComplexVector secondcomp = new DoubleComplexVector(NPoints);
             DoubleComplexVector result = new DoubleComplexVector(NPoints);
 
-            imagcomp = this.TwoPidC * this.ThruLength * this.FreqAdj;
+            imagcomp = TwoPidC * this.ThruLength * this.FreqAdj;
 
             DoubleComplexVector DVector = new DoubleComplexVector(ZVector, imagcomp);
 
@@ -668,7 +668,7 @@ namespace Rendalor.Calibration
             DoubleVector imagcomp = new DoubleVector(NPoints);
             DoubleComplexVector secondcomp = new DoubleComplexVector(NPoints);
 
-            imagcomp = this.TwoPidC * this.ThruLength * this.FreqAdj;
+            imagcomp = TwoPidC * this.ThruLength * this.FreqAdj;
 
             DoubleComplexVector DVector = new DoubleComplexVector(ZVector, imagcomp);
 
@@ -728,7 +728,7 @@ namespace Rendalor.Calibration
             DoubleComplexVector result = new DoubleComplexVector(NPoints);
             DoubleVector imagcomp = new DoubleVector(NPoints);
 
-            imagcomp = this.TwoPidC * this.ThruLength * this.FreqAdj;
+            imagcomp = TwoPidC * this.ThruLength * this.FreqAdj;
 
             DoubleComplexVector DVector = new DoubleComplexVector(ZVector, imagcomp);
             DVector = NMathFunctions.Exp(DVector);
@@ -935,7 +935,7 @@ namespace Rendalor.Calibration
             DoubleComplexVector result = new DoubleComplexVector(NPoints);
             DoubleVector imagcomp = new DoubleVector(NPoints);
 
-            imagcomp = this.TwoPidC * this.ThruLength * this.FreqAdj;
+            imagcomp = TwoPidC * this.ThruLength * this.FreqAdj;
 
             DoubleComplexVector DVector = new DoubleComplexVector(ZVector, imagcomp);
             DVector = NMathFunctions.Exp(DVector);

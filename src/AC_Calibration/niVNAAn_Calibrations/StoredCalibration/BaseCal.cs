@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Matrix;
 using AC_MiddleTierPublic;
-using AC_MiddleTierPublic.CalDatastore;
 using AC_MiddleTierPublic.MTEnum;
-using AC_MiddleTierPublic.MTObjects;
-using AC_MiddleTierPublic.MTIConstant;
-using AC_MiddleTierPublic.MTInterface;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 
 namespace Rendalor.Calibration

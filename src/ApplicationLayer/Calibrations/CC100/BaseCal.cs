@@ -1,16 +1,8 @@
 using System;
 using System.Collections.Generic;
 using AC_MiddleTierPublic;
-using AC_DataPublic;
-using VSACalibrations;
 using Rendalor.Calibration;
-using Rendalor.Calibration.CC100;
-using AC_Logging;
-using System.Runtime.Remoting.Contexts;
-using AC_MiddleTierPublic.UserCalSetup;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
-using Rendalor.PhysIf.Internal.VNAu;
-using Rendalor.CalTables.CalBankCal;
 
 namespace Rendalor.Calibration
 {

@@ -145,7 +145,7 @@ namespace Rendalor.Calibration
           doubleMatrix[index3, 0] = list[index2];
           ++index3;
         }
-        this.unwrap_dj(doubleVector1, out doubleVector2, Math.PI);
+        unwrap_dj(doubleVector1, out doubleVector2, Math.PI);
         double x = new DoubleLeastSquares(doubleMatrix, doubleVector2, true).X[1];
         this.RpDiel1 = 1.0;
         return -x * 299792458.0 / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI);
@@ -277,7 +277,7 @@ namespace Rendalor.Calibration
           doubleMatrix[index3, 0] = list[index2];
           ++index3;
         }
-        this.unwrap_dj(doubleVector1, out doubleVector2, Math.PI);
+        unwrap_dj(doubleVector1, out doubleVector2, Math.PI);
         this.writeRotation("auto", this.ppData, this.channelAccessPoint.FrequencyList, num1);
         double x = new DoubleLeastSquares(doubleMatrix, doubleVector2, true).X[1];
         if (lineType == LineType.MicroStrip50 || lineType == LineType.WG)

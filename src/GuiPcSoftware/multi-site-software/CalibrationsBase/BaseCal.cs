@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using AC_MiddleTierPublic;
 using AC_MiddleTierPublic.MTEnum;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Matrix;
-using CenterSpace.NMath.Analysis;
 
 namespace Rendalor.Calibration
 {

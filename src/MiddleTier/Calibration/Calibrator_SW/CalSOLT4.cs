@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using MTEnum = AC_MiddleTierPublic.MTEnum;
 using CenterSpace.NMath.Core;
 using AC_MiddleTierPublic;
 

@@ -1,14 +1,8 @@
-using Rendalor;
 using Rendalor.Calibration;
-using Rendalor.ANCommonClasses;
 
-using AnCommon;
 using AC_MiddleTierPublic;
-using STCError;
 
-using CenterSpace.NMath.Matrix;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Analysis;
 
 namespace Rendalor.Calibration
 {

@@ -1,5 +1,4 @@
 using CenterSpace.NMath.Core;
-using FrontEndInterface;
 using AC_MiddleTierPublic;
 
 namespace Rendalor.Calibration

@@ -1,8 +1,4 @@
-using AC_MiddleDataPublic;
 using AC_MiddleTierPublic;
-using AC_MiddleTierSweep;
-using AC_MiddleTierbase;
-using AC_MiddleTierbase.Sweep;
 using CenterSpace.NMath.Core;
 using System;
 using System.Collections.Generic;
@@ -496,7 +492,7 @@ namespace Rendalor.Calibration
                 Tyx = Ryx;
                 Tyy = Ryy;
                 bool complex = GetCalStandardModelComplexThru(strPort);
-                CalMethod calMethod = myCalMethods[key];
+                MTEnum.CalMethod calMethod = myCalMethods[key];
                 if (complex == true)
                 {
                     doComplexModelThru(notDoneTerms, doneTerms);
@@ -513,22 +509,22 @@ namespace Rendalor.Calibration
                 DoubleComplexVector outt = new DoubleComplexVector(NPoints);
                 thru_T_Term = tempNot1[i];
                 init_Quad_T1(thru_T_Term);
-                if (tempDone1.Contains(get_T_Term(BaseCal.ETxc)) && tempDone1.Contains(get_T_Term(BaseCal.ETcy)))
+                if (tempDone1.Contains(get_T_Term(ETxc)) && tempDone1.Contains(get_T_Term(ETcy)))
                 {
-                    outt = (DoubleComplexVector)(OCX[BaseCal.ETxc] * OCX[BaseCal.ETcy] / OCX[BaseCal.ETcc]);
+                    outt = (DoubleComplexVector)(OCX[ETxc] * OCX[ETcy] / OCX[ETcc]);
                     for (int j = 0; j < NPoints; j++)
-                        OCX[BaseCal.ETxy][j] = new FloatComplex(outt[j].Real, outt[j].Imag);
+                        OCX[ETxy][j] = new FloatComplex(outt[j].Real, outt[j].Imag);
                     notDoneTerms.Remove(thru_T_Term);
                     doneTerms.Add(thru_T_Term);
                 }
                 else
                 {
                     init_Quad_T2(thru_T_Term);
-                    if (tempDone1.Contains(get_T_Term(BaseCal.ETxc)) && tempDone1.Contains(get_T_Term(BaseCal.ETcy)))
+                    if (tempDone1.Contains(get_T_Term(ETxc)) && tempDone1.Contains(get_T_Term(ETcy)))
                     {
-                        outt = (DoubleComplexVector)(OCX[BaseCal.ETxc] * OCX[BaseCal.ETcy] / OCX[BaseCal.ETcc]);
+                        outt = (DoubleComplexVector)(OCX[ETxc] * OCX[ETcy] / OCX[ETcc]);
                         for (int j = 0; j < NPoints; j++)
-                            OCX[BaseCal.ETxy][j] = new FloatComplex(outt[j].Real, outt[j].Imag);
+                            OCX[ETxy][j] = new FloatComplex(outt[j].Real, outt[j].Imag);
                         notDoneTerms.Remove(thru_T_Term);
                         doneTerms.Add(thru_T_Term);
                     }
@@ -540,22 +536,22 @@ namespace Rendalor.Calibration
                 DoubleComplexVector outt = new DoubleComplexVector(NPoints);
                 thru_T_Term = tempNot1[i];
                 init_Quad_T1(thru_T_Term);
-                if (doneTerms.Contains(get_T_Term(BaseCal.ETxc)) && doneTerms.Contains(get_T_Term(BaseCal.ETcy)))
+                if (doneTerms.Contains(get_T_Term(ETxc)) && doneTerms.Contains(get_T_Term(ETcy)))
                 {
-                    outt = (DoubleComplexVector)(OCX[BaseCal.ETxc] * OCX[BaseCal.ETcy] / OCX[BaseCal.ETcc]);
+                    outt = (DoubleComplexVector)(OCX[ETxc] * OCX[ETcy] / OCX[ETcc]);
                     for (int j = 0; j < NPoints; j++)
-                        OCX[BaseCal.ETxy][j] = new FloatComplex(outt[j].Real, outt[j].Imag);
+                        OCX[ETxy][j] = new FloatComplex(outt[j].Real, outt[j].Imag);
                     notDoneTerms.Remove(thru_T_Term);
                     doneTerms.Add(thru_T_Term);
                 }
                 else
                 {
                     init_Quad_T2(thru_T_Term);
-                    if (doneTerms.Contains(get_T_Term(BaseCal.ETxc)) && doneTerms.Contains(get_T_Term(BaseCal.ETcy)))
+                    if (doneTerms.Contains(get_T_Term(ETxc)) && doneTerms.Contains(get_T_Term(ETcy)))
                     {
-                        outt = (DoubleComplexVector)(OCX[BaseCal.ETxc] * OCX[BaseCal.ETcy] / OCX[BaseCal.ETcc]);
+                        outt = (DoubleComplexVector)(OCX[ETxc] * OCX[ETcy] / OCX[ETcc]);
                         for (int j = 0; j < NPoints; j++)
-                            OCX[BaseCal.ETxy][j] = new FloatComplex(outt[j].Real, outt[j].Imag);
+                            OCX[ETxy][j] = new FloatComplex(outt[j].Real, outt[j].Imag);
                         notDoneTerms.Remove(thru_T_Term);
                         doneTerms.Add(thru_T_Term);
                     }

@@ -1,6 +1,5 @@
 using System;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Analysis;
 
 using AC_MiddleTierPublic;
 using CalType = AC_MiddleTierPublic.MTEnum.CalType;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Analysis;
 using AC_MiddleTierPublic;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 

@@ -2,7 +2,6 @@ using System;
 using CenterSpace.NMath.Core;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 using AC_MiddleTierPublic;
-using CenterSpace.NMath.Analysis;
 
 
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using CenterSpace.NMath.Core;
 using AC_MiddleTierPublic;
 using AC_MiddleTierPublic.MTEnum;
-using AC_MiddleTierPrivate;
 
 namespace Rendalor.Calibration
 {

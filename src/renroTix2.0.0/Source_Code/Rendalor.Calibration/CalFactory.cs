@@ -33,7 +33,7 @@ namespace Rendalor.Calibration
         }
 
         #region CreateCal
-        private BaseCal createCal(CalMethod myCalMethod, RENROTIXModel renroTixModel)
+        private BaseCal createCal(CalMethod myCalMethod, NIVNAModel renroTixModel)
         {
             BaseCal retVal;
 
@@ -93,7 +93,7 @@ namespace Rendalor.Calibration
 
         }
 
-        private BaseCal createCal(CalMethod myCalMethod, CalType myCalType, RENROTIXModel renroTixModel)
+        private BaseCal createCal(CalMethod myCalMethod, CalType myCalType, NIVNAModel renroTixModel)
         {
             BaseCal retVal;
 
@@ -255,7 +255,7 @@ namespace Rendalor.Calibration
 
         // if you decide to ignore the cal type when you call the recall cal you get the END result based on the calibration ordered rather than the cal
         // in the disk.
-        public BaseCal orderCal(CalMethod myCalMethod, RENROTIXModel renroTixModel)
+        public BaseCal orderCal(CalMethod myCalMethod, NIVNAModel renroTixModel)
         {
 
             BaseCal retVal = this.createCal(myCalMethod, renroTixModel);
@@ -264,7 +264,7 @@ namespace Rendalor.Calibration
         }
 
         // order based on my cal method
-        public BaseCal orderCal(CalMethod myCalMethod, CalType myCalType, RENROTIXModel renroTixModel)
+        public BaseCal orderCal(CalMethod myCalMethod, CalType myCalType, NIVNAModel renroTixModel)
         {
 
             BaseCal retVal = this.createCal(myCalMethod, myCalType, renroTixModel);
@@ -273,7 +273,7 @@ namespace Rendalor.Calibration
         }
 
         // create a default SOLT cal
-        public BaseCal orderCal(RENROTIXModel renroTixModel)
+        public BaseCal orderCal(NIVNAModel renroTixModel)
         {
             CalMethod m = CalMethod.SOLT1;
 
@@ -283,7 +283,7 @@ namespace Rendalor.Calibration
         }
 
 
-        public BaseCal orderCal(CalType myCalType, RENROTIXModel renroTixModel)
+        public BaseCal orderCal(CalType myCalType, NIVNAModel renroTixModel)
         {
             CalMethod m = CalMethod.SOLT1;
 
@@ -298,7 +298,7 @@ namespace Rendalor.Calibration
         #region recallCals
 
         // wanted for middle tier -> recall the cal in the ATN_Parameters not the one based on the model value.
-        public BaseCal RecallCal(RENROTIXModel renroTixModel)
+        public BaseCal RecallCal(NIVNAModel renroTixModel)
         {
             BaseCal retVal;
             retVal = new CalSOLT(renroTixModel);
@@ -331,7 +331,7 @@ namespace Rendalor.Calibration
 
         // accepting the calType to figure out correct cal
         // the other recallCal function it will simply get the model's cal.
-        public BaseCal RecallCal(CalType myCalType, RENROTIXModel renroTixModel)
+        public BaseCal RecallCal(CalType myCalType, NIVNAModel renroTixModel)
         {
             BaseCal retVal;
             int nError = 2; // start with 2
@@ -477,7 +477,7 @@ namespace Rendalor.Calibration
 
           }
 
-        public BaseCal RecallFactoryCal(RENROTIXModel renroTixModel)
+        public BaseCal RecallFactoryCal(NIVNAModel renroTixModel)
         {
             BaseCal retVal;
             retVal = new CalSOLT(renroTixModel);
@@ -558,6 +558,7 @@ namespace Rendalor.Calibration
             switch (myCalStandard)
             {
                 case CalStandard.Load:
+                case CalStandard.Load_Fixed:
                     retVal = new LoadModel(nPoints);
                     return retVal;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Analysis;
-using CenterSpace.NMath.Matrix;
 using AC_MiddleTierPublic;
 
 namespace Rendalor.Calibration

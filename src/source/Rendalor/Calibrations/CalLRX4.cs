@@ -47,8 +47,8 @@ namespace Rendalor.Calibration
             DoubleComplex detMLpm1;
             DoubleComplexVector MLn = new FloatComplexVector(NPoints); // temp for Transmission phase correction
 
-            localMatchXdone = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMx);
-            localMatchYdone = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMy);
+            localMatchXdone = notDoneTerms.Contains(enumLMx);
+            localMatchYdone = notDoneTerms.Contains(enumLMy);
 
             DoubleComplex tempPz;
 
@@ -322,7 +322,7 @@ namespace Rendalor.Calibration
             DoubleComplexVector S21L = new DoubleComplexVector(NPoints);
             DoubleComplexVector S12L = new DoubleComplexVector(NPoints);
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMx);
+            localRun = notDoneTerms.Contains(enumLMx);
 
             if (localRun)
             {
@@ -340,10 +340,10 @@ namespace Rendalor.Calibration
                     OCX[EPxL][i] = new FloatComplex(OY1L[i].Real, OY1L[i].Imag);
                 }
 
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMx);
+                notDoneTerms.Remove(enumLMx);
             }
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMy);
+            localRun = notDoneTerms.Contains(enumLMy);
 
             if (localRun)
             {
@@ -361,7 +361,7 @@ namespace Rendalor.Calibration
                     OCX[EPyL][i] = new FloatComplex(OX1L[i].Real, OX1L[i].Imag);
                 }
 
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMy);
+                notDoneTerms.Remove(enumLMy);
             }
 
             delS = S11C * S22C - S12C * S21C;
@@ -372,7 +372,7 @@ namespace Rendalor.Calibration
             S12L = delS * (DoubleComplexVector)(OCX[ETxx]);
             QX1L = (temp2) / (temp1 * (QY1L) + S12L);
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumyx);
+            localRun = notDoneTerms.Contains(enumyx);
 
             if (localRun)
             {
@@ -381,8 +381,8 @@ namespace Rendalor.Calibration
                     // Indirectly set the values for ETyx
                     OCX[ETyx][i] = new FloatComplex(QX1L[i].Real, QX1L[i].Imag);
                 }
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumyx);
-                doneTerms.Add(MTEnum.ErrorTerms.enumyx);
+                notDoneTerms.Remove(enumyx);
+                doneTerms.Add(enumyx);
             }
 
             temp2 = -S12C * (DoubleComplexVector)sData[Txy] * (DoubleComplexVector)OCX[ETyy];
@@ -391,7 +391,7 @@ namespace Rendalor.Calibration
             S21L = delS * (DoubleComplexVector)(OCX[ETyy]);
             QX1L = (temp2) / (temp1 * (QY1L) + S21L);
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumxy);
+            localRun = notDoneTerms.Contains(enumxy);
 
             if (localRun)
             {
@@ -400,8 +400,8 @@ namespace Rendalor.Calibration
                     // Indirectly set the values for ETxy
                     OCX[ETxy][i] = new FloatComplex(QX1L[i].Real, QX1L[i].Imag);
                 }
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumxy);
-                doneTerms.Add(MTEnum.ErrorTerms.enumxy);
+                notDoneTerms.Remove(enumxy);
+                doneTerms.Add(enumxy);
             }
 
 
@@ -440,7 +440,7 @@ namespace Rendalor.Calibration
 
             psxL = ej1_delg12_2P1_2 * psyL;
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMx);
+            localRun = notDoneTerms.Contains(enumLMx);
 
             if (localRun)
             {
@@ -451,7 +451,7 @@ namespace Rendalor.Calibration
                 }
 
                 // Clear this done so we can do XY.
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMx);
+                notDoneTerms.Remove(enumLMx);
             }
 
             S21Sy = (DoubleComplexVector)(sData[Txx] - OCX[EDx]);
@@ -459,7 +459,7 @@ namespace Rendalor.Calibration
 
             psxL = ej1_delg12_2P1_2 * psyL;
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMy);
+            localRun = notDoneTerms.Contains(enumLMy);
 
             if (localRun)
             {
@@ -470,14 +470,14 @@ namespace Rendalor.Calibration
                 }
 
                 // Clear this done so we can do YX.
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMy);
+                notDoneTerms.Remove(enumLMy);
             }
 
             S21Sy = (DoubleComplexVector)(OCX[EPxS] * OCX[EPyL]);
             psyL = ej1_delg12_P1_2 * (DoubleComplexVector)sData[Tyx];
             psxL = psyL * ((DoubleComplex)1.0 - (S21Sy * ej1_delg12_N2P1_2));
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumyx);
+            localRun = notDoneTerms.Contains(enumyx);
 
             if (localRun)
             {
@@ -488,10 +488,10 @@ namespace Rendalor.Calibration
                 }
 
                 // Clear this done so we can do XY.
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumyx);
+                notDoneTerms.Remove(enumyx);
 
                 // Mark YX so we can check validity of other errors based off this
-                doneTerms.Add(MTEnum.ErrorTerms.enumyx);
+                doneTerms.Add(enumyx);
             }
 
 
@@ -499,7 +499,7 @@ namespace Rendalor.Calibration
             psyL = ej1_delg12_P1_2 * (DoubleComplexVector)sData[Txy];
             psxL = psyL * ((DoubleComplex)1.0 - (S21Sy * ej1_delg12_N2P1_2));
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumxy);
+            localRun = notDoneTerms.Contains(enumxy);
 
             if (localRun)
             {
@@ -510,10 +510,10 @@ namespace Rendalor.Calibration
                 }
 
                 // Clear this done.
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumxy);
+                notDoneTerms.Remove(enumxy);
 
                 // Mark XY so we can check validity of other errors based off this
-                doneTerms.Add(MTEnum.ErrorTerms.enumxy);
+                doneTerms.Add(enumxy);
             }
 
         }
@@ -545,7 +545,7 @@ namespace Rendalor.Calibration
 
             temp8 = temp6 / temp7;
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMx);
+            localRun = notDoneTerms.Contains(enumLMx);
 
             if (localRun)
             {
@@ -556,13 +556,13 @@ namespace Rendalor.Calibration
                 }
 
                 // Clear this done so we can do XY.
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMx);
+                notDoneTerms.Remove(enumLMx);
             }
 
             temp6 = -temp3 * (DoubleComplexVector)sData[Txy] * ((DoubleComplexVector)OCX[ETyy]);
             temp8 = temp6 / temp7;
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumxy);
+            localRun = notDoneTerms.Contains(enumxy);
 
             if (localRun)
             {
@@ -573,10 +573,10 @@ namespace Rendalor.Calibration
                 }
 
                 // Clear this done.
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumxy);
+                notDoneTerms.Remove(enumxy);
 
                 // Mark XY so we can check validity of other errors based off this
-                doneTerms.Add(MTEnum.ErrorTerms.enumxy);
+                doneTerms.Add(enumxy);
             }
 
 
@@ -588,7 +588,7 @@ namespace Rendalor.Calibration
 
             temp8 = temp6 / temp7;
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumLMy);
+            localRun = notDoneTerms.Contains(enumLMy);
 
             if (localRun)
             {
@@ -599,13 +599,13 @@ namespace Rendalor.Calibration
                 }
 
                 // Clear this done so we can do YX.
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumLMy);
+                notDoneTerms.Remove(enumLMy);
             }
 
             temp6 = -temp2 * (DoubleComplexVector)sData[Tyx] * ((DoubleComplexVector)OCX[ETxx]);
             temp8 = temp6 / temp7;
 
-            localRun = notDoneTerms.Contains(MTEnum.ErrorTerms.enumyx);
+            localRun = notDoneTerms.Contains(enumyx);
 
             if (localRun)
             {
@@ -616,10 +616,10 @@ namespace Rendalor.Calibration
                 }
 
                 // Clear this done so we can do YX.
-                notDoneTerms.Remove(MTEnum.ErrorTerms.enumyx);
+                notDoneTerms.Remove(enumyx);
 
                 // Mark YX so we can check validity of other errors based off this
-                doneTerms.Add(MTEnum.ErrorTerms.enumyx);
+                doneTerms.Add(enumyx);
             }
 
         }

@@ -1,9 +1,7 @@
 using System;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Matrix;
 using AC_MiddleTierPublic;
 using AC_MiddleTierPublic.MTEnum;
-using AC_Calc;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 
 namespace Rendalor.Calibration

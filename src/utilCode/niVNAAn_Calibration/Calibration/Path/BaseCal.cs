@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using CenterSpace.NMath.Analysis;
 using CenterSpace.NMath.Core;
 using AC_MiddleTierPublic;
-using CenterSpace.NMath.Matrix;
 
 namespace Rendalor.Calibration   {
     public partial class BaseCal {

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using CenterSpace.NMath.Core;
-using CenterSpace.NMath.Matrix;
-using AC_MiddleTierPublic.CalTools;
 using AC_MiddleTierPublic.MTEnum;
 using AC_MiddleTierPublic;
-using AC_MiddleTierPublic.Trace;
 
 namespace Rendalor.Calibration {
 	[Serializable]
@@ -1525,7 +1522,7 @@ namespace Rendalor.Calibration {
 			get { return m_errorModel; }
 			set {
 				m_errorModel = value;
-                if (value != AC_MiddleTierPublic.MTEnum.CalType._12T) {
+                if (value != AC_MiddleTierPublic.MTEnum.CalType._12T && value != AC_MiddleTierPublic.MTEnum.CalType.NONE) {
 					throw new CalException("LRX does not support this Calibration Model");
 				}
 			}

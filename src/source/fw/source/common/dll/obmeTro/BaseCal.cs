@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using AC_MiddleTierPublic;
-using AC_OSCommunicationPublic;
 using CenterSpace.NMath.Core;
 
 namespace Rendalor.Calibration

@@ -1,0 +1,172 @@
+using System.Collections.Generic;
+using System.IO;
+using AC_MiddleTierPublic.MTEnum;
+using AC_MiddleTierPublic.PostProcessing.Calibration;
+using CenterSpace.NMath.Core;
+using Rendalor.Calibration;
+using Xunit;
+
+public class TouchstoneTimeDomainTests
+{
+    static string TempFile(string name) => Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + name);
+
+    static void AssertClose(FloatComplex expected, FloatComplex actual)
+    {
+        Assert.True(System.Math.Abs(expected.Real - actual.Real) < 1e-5 && System.Math.Abs(expected.Imag - actual.Imag) < 1e-5,
+            $"expected {expected.Real},{expected.Imag} got {actual.Real},{actual.Imag}");
+    }
+
+    [Fact]
+    public void S2PAndS4PSurviveWriteAndReadInEveryFormat()
+    {
+        string s2p = TempFile(".s2p");
+        File.WriteAllLines(s2p, new[]
+        {
+            "! two points",
+            "# MHZ S RI R 50",
+            "100 0.1 0.2 0.3 -0.4 0.5 0.6 -0.7 0.05",
+            "200 -0.1 0.25 0.35 0.4 -0.5 0.6 0.7 -0.05",
+        });
+        var two = new MTS2PData(s2p);
+        Assert.Equal(new List<double> { 100e6, 200e6 }, two.FreqList);
+        AssertClose(new FloatComplex(0.3f, -0.4f), two.S21[0]);
+        AssertClose(new FloatComplex(0.5f, 0.6f), two.S12[0]);
+
+        string s4p = TempFile(".s4p");
+        var lines = new List<string> { "# GHZ S RI R 50" };
+        for (int f = 1; f <= 2; f++)
+            for (int row = 0; row < 4; row++)
+            {
+                string line = row == 0 ? f.ToString() : "";
+                for (int col = 0; col < 4; col++) line += $" {0.01 * (row * 4 + col + f)} {-0.02 * (col + 1)}";
+                lines.Add(line);
+            }
+        File.WriteAllLines(s4p, lines);
+        var four = new MTS4PData(s4p);
+        Assert.Equal(2, four.NumPoints);
+        AssertClose(new FloatComplex(0.01f * (2 * 4 + 3 + 1), -0.08f), four.S34[0]);
+
+        foreach (ConvMode mode in new[] { ConvMode.LogMagPhase, ConvMode.MagPhase, ConvMode.RealImag })
+        {
+            string out2 = TempFile(".s2p"), out4 = TempFile(".s4p");
+            two.writes2pfile((int)mode, out2);
+            four.writesFile((int)mode, out4);
+            var two2 = new MTS2PData(out2);
+            var four2 = new MTS4PData(out4);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal(two.FreqList[i], two2.FreqList[i], 3);
+                AssertClose(two.S11[i], two2.S11[i]);
+                AssertClose(two.S12[i], two2.S12[i]);
+                AssertClose(two.S21[i], two2.S21[i]);
+                AssertClose(two.S22[i], two2.S22[i]);
+                Assert.Equal(four.FreqList[i], four2.FreqList[i], 3);
+                foreach (var p in four.SparamData.Keys)
+                    AssertClose(four.SparamData[p][i], four2.SparamData[p][i]);
+            }
+        }
+    }
+
+    [Theory]
+    [InlineData("# HZ S DB R 50", "1000000 -6.0206 90 0 0 0 0 0 0", 1e6, 0.0, 0.5)]
+    [InlineData("# KHZ S MA R 50", "1000 0.5 180 0 0 0 0 0 0", 1e6, -0.5, 0.0)]
+    public void TouchstoneHeaderSetsUnitAndFormatAndCommentsAreSkipped(string header, string data, double freq, double re, double im)
+    {
+        string file = TempFile(".s2p");
+        File.WriteAllLines(file, new[] { "! comment 1 2 3", "", header, "! another", data });
+        var s = new MTS2PData(file);
+        Assert.Equal(1, s.NumPoints);
+        Assert.Equal(freq, s.FreqList[0], 6);
+        AssertClose(new FloatComplex((float)re, (float)im), s.S11[0]);
+    }
+
+    [Fact]
+    public void CorruptTouchstoneLineIsReported()
+    {
+        string file = TempFile(".s2p");
+        File.WriteAllLines(file, new[] { "# GHZ S RI R 50", "1 0.1 0.2 0.3" });
+        var ex = Assert.ThrowsAny<System.Exception>(() => new MTS2PData(file));
+        Assert.Contains("corrupted", ex.Message);
+    }
+
+    // a reflection of 0.5 delayed by tau on a harmonic grid f = k*df
+    static DoubleComplexVector Reflection(double[] freq, params (double amp, double tau)[] echoes)
+    {
+        var v = new DoubleComplexVector(freq.Length);
+        for (int k = 0; k < freq.Length; k++)
+            foreach (var e in echoes)
+                v[k] += new DoubleComplex(e.amp * System.Math.Cos(-2 * System.Math.PI * freq[k] * e.tau), e.amp * System.Math.Sin(-2 * System.Math.PI * freq[k] * e.tau));
+        return v;
+    }
+
+    static double[] Grid(int n, double df)
+    {
+        var f = new double[n];
+        for (int k = 0; k < n; k++) f[k] = (k + 1) * df;
+        return f;
+    }
+
+    [Fact]
+    public void LowPassTransformPeaksAtTheReflectionDelay()
+    {
+        double[] freq = Grid(200, 50e6);
+        double tau = 2e-9, start = 0, stop = 4e-9;
+        var td = new timeDomain();
+        td.calcLowPassWindow(freq.Length, TDWindowShapeEnum.RECTANGULAR, out int n, out DoubleVector window);
+        td.calcLowPass(freq.Length, TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, ref freq, Reflection(freq, (0.5, tau)),
+            start, stop, ref window, TDDCTerm.ZERO_DC_TERM, TDExtrapolationMethodType.FULL_EXTRAPOLATE, out int tdPoints, out DoubleComplexVector tdAR);
+        int peak = 0;
+        for (int i = 0; i < tdPoints; i++)
+            if (tdAR[i].Real > tdAR[peak].Real) peak = i;
+        double dt = (stop - start) / (2 * freq.Length);
+        Assert.Equal(tau, start + peak * dt, 11);
+    }
+
+    [Fact]
+    public void LowPassGateAroundTheFirstReflectionRemovesTheSecond()
+    {
+        double[] freq = Grid(200, 50e6);
+        var data = Reflection(freq, (0.5, 2e-9), (0.3, 6e-9));
+        var td = new timeDomain();
+        td.calcLowPassFGTWindow(freq.Length, TDWindowShapeEnum.RECTANGULAR, out int n, out DoubleVector window);
+        td.calcLPFGT_Gate(freq.Length, freq, 1e-9, 3e-9, false, TDGateShapeEnum.NORMAL, out double[] gate);
+        td.calcLowPassFGT_Fast_Pre(freq.Length, TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, freq, 0, 10e-9, 1e-9, 3e-9, false,
+            window, gate, TDDCTerm.ZERO_DC_TERM, out int tdPoints, out DoubleComplexVector calData);
+        td.calcLowPassFGT_Fast(freq.Length, TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, ref freq, data, 0, 10e-9, 1e-9, 3e-9, false,
+            ref window, ref gate, TDDCTerm.ZERO_DC_TERM, calData, out tdPoints, out DoubleComplexVector gated);
+        var first = Reflection(freq, (0.5, 2e-9));
+        for (int k = 60; k < 140; k++)
+            Assert.True(NMathFunctions.Abs(gated[k] - first[k]) < 0.05, $"point {k}: {NMathFunctions.Abs(gated[k] - first[k])}");
+    }
+
+    [Theory]
+    [InlineData(TDWindowShapeEnum.RECTANGULAR)]
+    [InlineData(TDWindowShapeEnum.NORMAL)]
+    [InlineData(TDWindowShapeEnum.LOW_SIDELOBE)]
+    [InlineData(TDWindowShapeEnum.MIN_SIDELOBE)]
+    public void WindowShapesAreNormalisedSymmetricAndTaperedUnlessRectangular(TDWindowShapeEnum shape)
+    {
+        DoubleVector w = new timeDomain().calcNormalizedWindow(101, shape);
+        Assert.Equal(1.0, NMathFunctions.Sum(w), 9);
+        Assert.Equal(w[10], w[90], 12);
+        if (shape == TDWindowShapeEnum.RECTANGULAR)
+            Assert.Equal(w[0], w[50], 12);
+        else
+            Assert.True(w[0] < 0.5 * w[50]);
+    }
+
+    [Fact]
+    public void AveragerKeepsTheRunningMeanAndRestartsAtCountZero()
+    {
+        var avg = new Averager();
+        var a = new DoubleComplexVector(2);
+        var b = new DoubleComplexVector(2);
+        a[0] = new DoubleComplex(1, 0); a[1] = new DoubleComplex(0, 3);
+        b[0] = new DoubleComplex(3, 0); b[1] = new DoubleComplex(0, 1);
+        avg.avg(a, 0);
+        DoubleComplexVector mean = avg.avg(b, 1);
+        Assert.Equal(2.0, mean[0].Real, 12);
+        Assert.Equal(2.0, mean[1].Imag, 12);
+        Assert.Equal(3.0, avg.avg(b, 0)[0].Real, 12);
+    }
+}
