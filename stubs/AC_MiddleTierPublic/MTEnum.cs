@@ -107,7 +107,6 @@ namespace AC_MiddleTierPublic.MTEnum
         LRL,
         ALRM,
         SOLR,
-        Method_TopShelf,
         SOLT_Sliding,
         CQ_1PortWithSliding,
         CQ_2P2PWithSliding,
@@ -123,11 +122,9 @@ namespace AC_MiddleTierPublic.MTEnum
         LRM1Verify,
         TopShelf,
         SOLR1,
-        ALG_ABSTAT_STD,
         ALG_ABSTAT_RTREM,
         ALG_ABSTAT_ONLY,
         ALG_REFLR_TSTD,
-        ALG_REFLR_TSTD_CW_SOLR,
         AddLoadPlusLoad,
         AddLoadPlusOpen,
         AddShortAddOpenAvgThru,
@@ -148,11 +145,15 @@ namespace AC_MiddleTierPublic.MTEnum
         SOLT_P1_THRU_P1,
         SOLT_P2_THRU_P1,
         TSOLT,
-        Topshelf,
         TrueThru,
         UserUpload,
         nullcal_C,
-        nullcal_LL
+        nullcal_LL,
+        // methods set by CalFactory and CalDataIn (addPortMethod), read under the algorithm names by CalSOLT, CalTopShelf and CalDataIn
+        ALG_REFLR_TSTD_CW_SOLR = AddShortAddOpenAvgThru,
+        ALG_ABSTAT_STD = TrueThru,
+        Method_TopShelf = TopShelf,
+        Topshelf = TopShelf
     }
 
     public enum CalNum
@@ -1475,8 +1476,8 @@ namespace AC_MiddleTierPublic.MTEnum
 
     public enum TDSparamType
     {
-        S11,
         S21,
+        S11,
         TDS_S21 = S21,
         Transmission = S21,
         Reflection = S11,

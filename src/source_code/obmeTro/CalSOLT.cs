@@ -123,6 +123,7 @@ namespace Rendalor.Calibration
             ASSUR12 = 15;
             ASSUR21 = 16;
             ASSUR22 = 17;
+            TLLL11 = ASSUR11; TLLL12 = ASSUR12; TLLL21 = ASSUR21; TLLL22 = ASSUR22;   // the assurance device's measurement
 
             this.setupData();
 
