@@ -139,25 +139,10 @@ namespace Rendalor.Calibration
         protected abstract void initCommon(int npts);
         protected abstract void initCommon2(int npts);
 
-        /// <summary>
-        /// Initialise from a frequency list and a block of standards data (column major, nPts rows per standard);
-        /// columns past the standards hold the raw S-parameters.
-        /// </summary>
+        // the standards-block form of init is only written for the calibration methods that take it
         public virtual void init(double[] inFreq, int nPts, double refImp, double tLength, FloatComplexVector allData)
         {
-            init(nPts);
-            m_Freq = new List<double>(inFreq);
-            setupData_2();
-
-            int nStd = Math.Min(NStandards * nPts, allData.Length);
-            for (int i = 0; i < nStd; i++)
-                m_AllData[i] = allData[i];
-            int nRaw = Math.Min(m_RawS.Length, allData.Length - nStd);
-            for (int i = 0; i < nRaw; i++)
-                m_RawS[i] = allData[nStd + i];
-
-            m_ThruLength = tLength;
-            RefImpedance = refImp;
+            throw new CalException("BaseCal.init: standards data block not supported by this calibration method");
         }
 
         protected void initPairAssignments()
@@ -207,70 +192,15 @@ namespace Rendalor.Calibration
             return MTEnum.ACOrient.InValid;
         }
 
-        /// <summary>
-        /// 1-port open/short/load cal on "port" (1..4): solves M = ED + ET*G/(1 - ES*G) for the three standards.
-        /// </summary>
+        // 1-port cals are written by the calibration methods that measure the 1-port standards
         protected virtual void Perform1PCal(int port)
         {
-            int[] ed = { ED1, ED2, ED3, ED4 };
-            int[] es = { EP1S, EP2S, EP3S, EP4S };
-            int[] et = { ET11, ET22, ET33, ET44 };
-            string p = port.ToString();
-            FloatComplexVector mO = (FloatComplexVector)m_HashTable["O" + p];
-            FloatComplexVector mS = (FloatComplexVector)m_HashTable["S" + p];
-            FloatComplexVector mL = (FloatComplexVector)m_HashTable["L" + p];
-            FloatComplexVector gO = GetCalStandardModel("O" + p);
-            FloatComplexVector gS = GetCalStandardModel("S" + p);
-            FloatComplexVector gL = GetCalStandardModel("L" + p);
-            FloatComplexVector ED = OCX[ed[port - 1]];
-            FloatComplexVector ES = OCX[es[port - 1]];
-            FloatComplexVector ET = OCX[et[port - 1]];
-            FloatComplex one = new FloatComplex(1f, 0f);
-
-            for (int j = 0; j < NPoints; j++)
-            {
-                // rows [1, G*M, G] . [ED, ES, ET - ED*ES] = M
-                FloatComplex a1 = gO[j] * mO[j], b1 = gS[j] * mS[j], c1 = gL[j] * mL[j];
-                FloatComplex det = det3(one, a1, gO[j], one, b1, gS[j], one, c1, gL[j]);
-                if (NMathFunctions.Abs(det) > float.Epsilon)
-                {
-                    ED[j] = det3(mO[j], a1, gO[j], mS[j], b1, gS[j], mL[j], c1, gL[j]) / det;
-                    ES[j] = det3(one, mO[j], gO[j], one, mS[j], gS[j], one, mL[j], gL[j]) / det;
-                    ET[j] = det3(one, a1, mO[j], one, b1, mS[j], one, c1, mL[j]) / det + ED[j] * ES[j];
-                }
-                else
-                {
-                    ED[j] = new FloatComplex(0f, 0f);
-                    ES[j] = new FloatComplex(0f, 0f);
-                    ET[j] = one;
-                }
-            }
+            throw new CalException("BaseCal.Perform1PCal: not supported by this calibration method");
         }
 
-        private static FloatComplex det3(FloatComplex a, FloatComplex b, FloatComplex c, FloatComplex d, FloatComplex e, FloatComplex f,
-            FloatComplex g, FloatComplex h, FloatComplex i)
-        {
-            return a * (e * i - f * h) - b * (d * i - f * g) + c * (d * h - e * g);
-        }
-
-        /// <summary>
-        /// 1-port response cal on "port": reflection tracking from the short (or open, whichever reflects more).
-        /// </summary>
         protected virtual void Perform1PResponseCal(int port)
         {
-            int[] ed = { ED1, ED2, ED3, ED4 };
-            int[] et = { ET11, ET22, ET33, ET44 };
-            string p = port.ToString();
-            FloatComplexVector O = (FloatComplexVector)m_HashTable["O" + p];
-            FloatComplexVector S = (FloatComplexVector)m_HashTable["S" + p];
-            FloatComplexVector ER = OCX[ed[port - 1]];
-            FloatComplexVector RP = OCX[et[port - 1]];
-            bool useShort = NMathFunctions.Sum(NMathFunctions.Abs(S)) > NMathFunctions.Sum(NMathFunctions.Abs(O));
-            FloatComplexVector gamma = GetCalStandardModel((useShort ? "S" : "O") + p);
-            FloatComplexVector meas = useShort ? S : O;
-
-            for (int j = 0; j < NPoints; j++)
-                RP[j] = (meas[j] - ER[j]) / gamma[j];
+            throw new CalException("BaseCal.Perform1PResponseCal: not supported by this calibration method");
         }
 
         #endregion

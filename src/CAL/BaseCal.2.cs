@@ -380,9 +380,39 @@ namespace Rendalor.Calibration
             set { m_acCounter = value; }
         }
 
-        public void setupRFFactoryCorrection(List<double> fc_freq, List<FloatComplex> fc_et11, List<FloatComplex> fc_et12, List<FloatComplex> fc_et21, List<FloatComplex> fc_et22, List<FloatComplex> fc_ed1, List<FloatComplex> fc_ed2) { }
+        public void setupRFFactoryCorrection(List<double> fc_freq, List<FloatComplex> fc_et11, List<FloatComplex> fc_et12, List<FloatComplex> fc_et21, List<FloatComplex> fc_et22, List<FloatComplex> fc_ed1, List<FloatComplex> fc_ed2)
+        {
+            factoryTermIn(fc_freq, fc_et11, ET11);
+            factoryTermIn(fc_freq, fc_et12, ET12);
+            factoryTermIn(fc_freq, fc_et21, ET21);
+            factoryTermIn(fc_freq, fc_et22, ET22);
+            factoryTermIn(fc_freq, fc_ed1, ED1);
+            factoryTermIn(fc_freq, fc_ed2, ED2);
+        }
 
-        public void setupRFFactoryCorrection(List<double> fc_freq, List<FloatComplex> fc_et11, List<FloatComplex> fc_et12, List<FloatComplex> fc_et21, List<FloatComplex> fc_et22, List<FloatComplex> fc_ed1, List<FloatComplex> fc_ed2, List<FloatComplex> fc_ep1s, List<FloatComplex> fc_ep2s) { }
+        public void setupRFFactoryCorrection(List<double> fc_freq, List<FloatComplex> fc_et11, List<FloatComplex> fc_et12, List<FloatComplex> fc_et21, List<FloatComplex> fc_et22, List<FloatComplex> fc_ed1, List<FloatComplex> fc_ed2, List<FloatComplex> fc_ep1s, List<FloatComplex> fc_ep2s)
+        {
+            setupRFFactoryCorrection(fc_freq, fc_et11, fc_et12, fc_et21, fc_et22, fc_ed1, fc_ed2);
+            factoryTermIn(fc_freq, fc_ep1s, EP1S);
+            factoryTermIn(fc_freq, fc_ep2s, EP2S);
+        }
+
+        // a factory term onto this cal's frequencies: natural cubic splines of its real and imaginary parts
+        private void factoryTermIn(List<double> fc_freq, List<FloatComplex> fc_term, int term)
+        {
+            DoubleVector f = new DoubleVector(fc_freq.ToArray());
+            DoubleVector re = new DoubleVector(fc_term.Count);
+            DoubleVector im = new DoubleVector(fc_term.Count);
+            for (int i = 0; i < fc_term.Count; i++)
+            {
+                re[i] = fc_term[i].Real;
+                im[i] = fc_term[i].Imag;
+            }
+            NaturalCubicSpline reSpline = new NaturalCubicSpline(f, re);
+            NaturalCubicSpline imSpline = new NaturalCubicSpline(f, im);
+            for (int i = 0; i < NPoints; i++)
+                OCX[term][i] = new FloatComplex(reSpline.Evaluate(m_Freq[i]), imSpline.Evaluate(m_Freq[i]));
+        }
 
 		protected void AdjustFreqNow()
 		{

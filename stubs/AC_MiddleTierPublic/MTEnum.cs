@@ -553,17 +553,18 @@ namespace AC_MiddleTierPublic.MTEnum
         DELTAGCR,
         TLINE,
         NULLMODEL,
-        CAP_RESISTOR,
-        CAP_INDUCTOR,
-        RES_CAPACITOR,
-        RES_INDUCTOR,
-        INDUCTOR_CAPACITOR,
-        INDUCTOR_RESISTOR,
-        TWO_CAP_SERIES_PARALLEL,
-        TWO_CAP_PARALLEL_SERIES,
-        TWO_IND_SERIES_PARALLEL,
-        TWO_IND_PARALLEL_SERIES,
-        TWO_CAP_SERIES_PARALLEL_4,
+        // the ten lumped circuits: CalCircuitFactory orders RLC_Model by these names, RLC_Model computes by the ten above, in the same order
+        CAP_RESISTOR = SHORT,
+        CAP_INDUCTOR = OPEN,
+        RES_CAPACITOR = SERIESRC,
+        RES_INDUCTOR = PARALLELRC,
+        INDUCTOR_CAPACITOR = SERIESRL,
+        INDUCTOR_RESISTOR = PARALLELRL,
+        TWO_CAP_SERIES_PARALLEL = SERIESLC,
+        TWO_CAP_PARALLEL_SERIES = DELTAGAC,
+        TWO_IND_SERIES_PARALLEL = DELTAGRL,
+        TWO_IND_PARALLEL_SERIES = DELTAGCR,
+        TWO_CAP_SERIES_PARALLEL_4 = NULLMODEL + 1,
         TWO_CAP_PARALLEL_SERIES_4,
         TWO_IND_SERIES_PARALLEL_4,
         TLINE_4,
@@ -584,14 +585,15 @@ namespace AC_MiddleTierPublic.MTEnum
         ESDc = 2
     }
 
+    // PerformEmbedDeembed stores DEEMBED/EMBED per port pair; the correction and the two-fixture overload read them by the other names
     public enum EmbedType
     {
         DEEMBED,
         EMBED,
-        EmbeddingA,
-        Deembed,
-        Embed,
-        eDeEmbed
+        EmbeddingA = EMBED,
+        Deembed = DEEMBED,
+        Embed = EMBED,
+        eDeEmbed = DEEMBED
     }
 
     // values are the OCX indices of BaseCal (ED1 = 0 ... EX43 = 39); other names alias the term they stand for

@@ -285,6 +285,15 @@ namespace Rendalor.Calibration{
                     case AC_MiddleTierPublic.MTEnum.CalType.LRXQUAD_2port:
                     case AC_MiddleTierPublic.MTEnum.CalType.LRXxover:
                     case AC_MiddleTierPublic.MTEnum.CalType.LRXQUAD:
+                    case AC_MiddleTierPublic.MTEnum.CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM:
+                    case AC_MiddleTierPublic.MTEnum.CalType.FULL_2_PORT_1_RECEIVER_EIGHT_TERM:
+                    case AC_MiddleTierPublic.MTEnum.CalType.FULL_2_PORT_2_RECEIVER_TWELVE_TERM:
+                    case AC_MiddleTierPublic.MTEnum.CalType.LRX3PCal:
+                    case AC_MiddleTierPublic.MTEnum.CalType.LRX4PCal:
+                    case AC_MiddleTierPublic.MTEnum.CalType.RefPlaneTweak:
+                    case AC_MiddleTierPublic.MTEnum.CalType.SingleRX:
+                    case AC_MiddleTierPublic.MTEnum.CalType.LRRM:
+                    case AC_MiddleTierPublic.MTEnum.CalType.ENHANCHEDRESPONSE:
                         break;
                     default:
                         throw (new CalException("LRX does not support this Calibration Model"));

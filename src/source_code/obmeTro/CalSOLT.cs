@@ -2398,13 +2398,13 @@ namespace Rendalor.Calibration
                 dlC[ii] = two * three / (DoubleComplex)OCX[ERR][ii];
                 one = ulC[ii] - c11[ii] * ulAB[ii];
                 two = dlC[ii] - c22[ii] * ulAB[ii];
-                three = dlAB[ii] * (temp3[ii] + c11[ii] * (DoubleComplex)OCX[ELR][ii]);
+                three = dlAB[ii] * (temp3[ii] - c11[ii] * (DoubleComplex)OCX[ELR][ii]);
                 term = one / three;
                 OCX[ELF][ii] = new FloatComplex(term.Real, term.Imag);
-                four = dlAB[ii] * (temp3[ii] + c22[ii] * (DoubleComplex)OCX[ELF][ii]);
+                four = dlAB[ii] * (temp3[ii] - c22[ii] * (DoubleComplex)OCX[ELF][ii]);
                 term = two / four;
                 OCX[ELR][ii] = new FloatComplex(term.Real, term.Imag);
-                three = dlAB[ii] * (temp3[ii] + c11[ii] * (DoubleComplex)OCX[ELR][ii]);
+                three = dlAB[ii] * (temp3[ii] - c11[ii] * (DoubleComplex)OCX[ELR][ii]);
                 term = one / three;
                 OCX[ELF][ii] = new FloatComplex(term.Real, term.Imag);
             }
@@ -2435,13 +2435,13 @@ namespace Rendalor.Calibration
                     dlAB[ii] = (DoubleComplex)(sData[T21][ii] * sData[T12][ii] / (OCX[ETR][ii] * OCX[ETF][ii]));
                     one = ulC[ii] - c11[ii] * ulAB[ii];
                     two = dlC[ii] - c22[ii] * ulAB[ii];
-                    three = dlAB[ii] * (temp3[ii] + c11[ii] * (DoubleComplex)OCX[ELR][ii]);
+                    three = dlAB[ii] * (temp3[ii] - c11[ii] * (DoubleComplex)OCX[ELR][ii]);
                     term = one / three;
                     OCX[ELF][ii] = new FloatComplex(term.Real, term.Imag);
-                    four = dlAB[ii] * (temp3[ii] + c22[ii] * (DoubleComplex)OCX[ELF][ii]);
+                    four = dlAB[ii] * (temp3[ii] - c22[ii] * (DoubleComplex)OCX[ELF][ii]);
                     term = two / four;
                     OCX[ELR][ii] = new FloatComplex(term.Real, term.Imag);
-                    three = dlAB[ii] * (temp3[ii] + c11[ii] * (DoubleComplex)OCX[ELR][ii]);
+                    three = dlAB[ii] * (temp3[ii] - c11[ii] * (DoubleComplex)OCX[ELR][ii]);
                     term = one / three;
                     OCX[ELF][ii] = new FloatComplex(term.Real, term.Imag);
 

@@ -57,6 +57,7 @@ namespace Rendalor.Calibration
                         case MTEnum.CalMethod.SOLT:
                         case MTEnum.CalMethod.TSOLT:
                         case MTEnum.CalMethod.UserUpload:
+                        case MTEnum.CalMethod.TrueThru:
                             doSOLTThru(termsNotDone, termsDone, thisPort);
                             break;
 
@@ -357,6 +358,7 @@ namespace Rendalor.Calibration
                     case MTEnum.CalMethod.SOLT:
                     case MTEnum.CalMethod.TSOLT:
                     case MTEnum.CalMethod.UserUpload:
+                    case MTEnum.CalMethod.TrueThru:
                         doSOLTThru(termsNotDone, termsDone, thisPort);
                         break;
 

@@ -1,0 +1,202 @@
+using System.Collections.Generic;
+using System.Linq;
+using AC_MiddleTierPublic;
+using AC_MiddleTierPublic.MTEnum;
+using CenterSpace.NMath.Core;
+using Rendalor.Calibration;
+using Xunit;
+using C = System.Numerics.Complex;
+
+namespace Rendalor.Calibration.Tests
+{
+    public class LrxAssuranceRecallTests
+    {
+        const int N = 5;
+        static readonly double[] Freqs = { 1e9, 3e9, 5e9, 7e9, 9e9 };
+
+        // a synthetic two-port error box per frequency: port-1 (e00, e11, e10e01), port-2 (e33, e22, e23e32); reciprocal boxes
+        static C Ed1(int i) => new C(0.05 + 0.01 * i, -0.02);
+        static C Es1(int i) => new C(0.10, 0.03 * i);
+        static C Er1(int i) => C.FromPolarCoordinates(0.90 - 0.01 * i, -0.3 * i);
+        static C Ed2(int i) => new C(-0.04, 0.02 + 0.01 * i);
+        static C Es2(int i) => new C(0.07 - 0.01 * i, -0.05);
+        static C Er2(int i) => C.FromPolarCoordinates(0.85, -0.25 * i);
+
+        // terms in OCX order: ED1, EP1S, ET11, ET21, EP2L, EX21, ED2, EP2S, ET22, ET12, EP1L, EX12
+        static C[] Terms(int i)
+        {
+            C t = C.Sqrt(Er1(i)) * C.Sqrt(Er2(i));
+            return new[] { Ed1(i), Es1(i), Er1(i), t, Es2(i), C.Zero, Ed2(i), Es2(i), Er2(i), t, Es1(i), C.Zero };
+        }
+
+        // raw S-parameters [S11, S12, S21, S22] of a device seen through the box
+        static C[] Raw(int i, C s11, C s12, C s21, C s22)
+        {
+            C[] e = Terms(i);
+            C d = s11 * s22 - s12 * s21;
+            C df = 1 - e[1] * s11 - e[4] * s22 + e[1] * e[4] * d;
+            C dr = 1 - e[7] * s22 - e[10] * s11 + e[7] * e[10] * d;
+            return new[] { e[0] + e[2] * (s11 - e[4] * d) / df, e[9] * s12 / dr, e[3] * s21 / df, e[6] + e[8] * (s22 - e[10] * d) / dr };
+        }
+
+        static InMemoryChannel Channel()
+        {
+            var ch = new InMemoryChannel();
+            ch.FrequencyList = Freqs.ToList();
+            ch.FrequencyIndexes = Enumerable.Range(0, N).ToList();
+            ch.PostProcessingParam.ApplicationNumPoints = N;
+            ch.PostProcessingParam.TotalNumPoints = N;
+            ch.PostProcessingParam.StopIndex = N;
+            ch.RFCalCoefficientsTable.FrequencyList = Freqs.ToList();
+            ch.FactoryRFCalCoefficientsTable.FrequencyList = Freqs.ToList();
+            return ch;
+        }
+
+        // the host puts a raw measurement of a device into the channel's buffers
+        static void Measure(InMemoryChannel ch, C s11, C s12, C s21, C s22)
+        {
+            for (int i = 0; i < N; i++)
+            {
+                C[] r = Raw(i, s11, s12, s21, s22);
+                ch.SparamData[SparamTableEnum.S11].DataBuffer[i] = F(r[0]);
+                ch.SparamData[SparamTableEnum.S12].DataBuffer[i] = F(r[1]);
+                ch.SparamData[SparamTableEnum.S21].DataBuffer[i] = F(r[2]);
+                ch.SparamData[SparamTableEnum.S22].DataBuffer[i] = F(r[3]);
+            }
+        }
+
+        static FloatComplex F(C c) => new FloatComplex(c.Real, c.Imaginary);
+
+        static void Close(C expected, FloatComplex actual, double tol = 1e-3)
+        {
+            Assert.True(C.Abs(expected - new C(actual.Real, actual.Imag)) < tol, $"expected {expected}, got ({actual.Real}, {actual.Imag})");
+        }
+
+        [Fact]
+        public void LrmCalibrationRecoversTheErrorBox()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.LRM1, CalType._12T, default(NIVNAModel));
+            cal.addPortMethod(CalPort.AC_LSB_LCD, CalMethod.LRM);
+
+            Measure(ch, C.Zero, C.Zero, C.Zero, C.Zero);
+            cal.CalDataIn(CalMeasurementType.Load, CalPort.Port1);
+            cal.CalDataIn(CalMeasurementType.Load, CalPort.Port2);
+            Measure(ch, -1, C.Zero, C.Zero, -1);
+            cal.CalDataIn(CalMeasurementType.Short, CalPort.Port1);
+            cal.CalDataIn(CalMeasurementType.Short, CalPort.Port2);
+            Measure(ch, C.Zero, 1, 1, C.Zero);
+            cal.CalDataIn(CalMeasurementType.THRU1, CalPort.ET12);
+            cal.PerformCal();
+
+            for (int i = 0; i < N; i++)
+            {
+                C[] e = Terms(i);
+                for (int t = 0; t < 12; t++)
+                    Close(e[t], ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[i]);
+            }
+
+            AssertCorrects(cal, ch);
+        }
+
+        // the host's stored calibration: the box's twelve terms in the channel's coefficient table
+        static void StoreBox(InMemoryChannel ch)
+        {
+            for (int i = 0; i < N; i++)
+            {
+                C[] e = Terms(i);
+                for (int t = 0; t < 12; t++)
+                    ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[i] = F(e[t]);
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]   // RecallCal(model): the channel's cal type decides
+        [InlineData(true)]    // RecallCal(type, model): a two-port type
+        public void RecalledCalibrationCarriesTheStoredTermsAndCorrects(bool withType)
+        {
+            InMemoryChannel ch = Channel();
+            StoreBox(ch);
+            ch.TrCalibrator.CalType = CalType.NORMAL_12T;
+            CalFactory factory = new CalFactory(ch);
+            BaseCal cal = withType ? factory.RecallCal(CalType.NORMAL_12T, default(NIVNAModel)) : factory.RecallCal(default(NIVNAModel));
+
+            for (int i = 0; i < N; i++)
+            {
+                C[] e = Terms(i);
+                for (int t = 0; t < 12; t++)
+                    Close(e[t], cal.DataOut("OC" + (t + 1))[i]);
+            }
+            AssertCorrects(cal, ch);
+        }
+
+        [Theory]
+        [InlineData(1.0, CalStatus.PASS)]   // the assurance device is the one its model describes
+        [InlineData(0.3, CalStatus.FAIL)]   // a device with far less transmission than its model
+        public void AssuranceStandardPassesOnlyWhenItsMeasurementAgreesWithItsModel(double s21Scale, CalStatus expected)
+        {
+            InMemoryChannel ch = Channel();
+            StoreBox(ch);
+            ch.TrCalibrator.CalType = CalType.NORMAL_12T;
+            BaseCal cal = new CalFactory(ch).RecallCal(default(NIVNAModel));
+
+            Measure(ch, Dut[0], Dut[1], s21Scale * Dut[2], Dut[3]);
+            cal.CalDataIn(CalMeasurementType.ASSURREFLECT, CalPort.ET12);
+            string[] names = { "ASSUR11", "ASSUR12", "ASSUR21", "ASSUR22" };
+            for (int k = 0; k < 4; k++)
+            {
+                DoubleComplexVector model = new DoubleComplexVector(N);
+                for (int i = 0; i < N; i++)
+                    model[i] = new DoubleComplex(Dut[k].Real, Dut[k].Imaginary);
+                cal.SetCalStandardModelData(names[k], model);
+            }
+
+            Assert.Equal(expected, cal.PerformAssurance());
+        }
+
+        [Fact]
+        public void RecalledFactoryCalibrationCarriesTheStoredFactoryTerms()
+        {
+            InMemoryChannel ch = Channel();
+            for (int i = 0; i < N; i++)
+            {
+                C[] e = Terms(i);
+                for (int t = 0; t < 12; t++)
+                    ch.FactoryRFCalCoefficientsTable[(ErrorTerms)t].DataValue[i] = F(e[t]);
+            }
+            BaseCal cal = new CalFactory(ch).RecallFactoryCal(default(NIVNAModel));
+
+            // directivity, source match and reflection tracking of both ports and both transmission trackings
+            int[] factoryTerms = { 0, 1, 2, 3, 6, 7, 8, 9 };
+            for (int i = 0; i < N; i++)
+                foreach (int t in factoryTerms)
+                    Close(Terms(i)[t], cal.DataOut("OC" + (t + 1))[i]);
+        }
+
+        [Theory]
+        [InlineData(CalMethod.LRX1)]
+        [InlineData(CalMethod.LRM1)]
+        public void LrxOrderedWithoutATypeAcceptsOnlyTheTwelveTermModel(CalMethod method)
+        {
+            BaseCal cal = new CalFactory(Channel()).orderCal(method, default(NIVNAModel));
+
+            Assert.Equal(CalType.NONE, cal.ErrorModel);
+            Assert.Throws<CalException>(() => cal.ErrorModel = CalType.ONE_PORT);
+            cal.ErrorModel = CalType._12T;
+            Assert.Equal(CalType._12T, cal.ErrorModel);
+        }
+
+        // a mismatched, lossy, non-reciprocal device measured through the box comes back as itself
+        static readonly C[] Dut = { new C(0.2, -0.1), new C(0.05, 0.02), new C(0.6, -0.4), new C(-0.15, 0.25) };
+
+        static void AssertCorrects(BaseCal cal, InMemoryChannel ch)
+        {
+            Measure(ch, Dut[0], Dut[1], Dut[2], Dut[3]);
+            cal.PerformCorrection();
+            SparamTableEnum[] outs = { SparamTableEnum.P1A1_ED1X, SparamTableEnum.X12_ED1X, SparamTableEnum.X21_ED2X, SparamTableEnum.P2A2_ED2X };
+            for (int i = 0; i < N; i++)
+                for (int k = 0; k < 4; k++)
+                    Close(Dut[k], ch.SparamData[outs[k]].DataBuffer[i]);
+        }
+    }
+}

@@ -1,0 +1,306 @@
+using System.Collections.Generic;
+using AC_MiddleTierPublic;
+using AC_MiddleTierPublic.MTEnum;
+using AC_MiddleTierPublic.PostProcessing;
+using CenterSpace.NMath.Core;
+using Rendalor.Calibration;
+using Xunit;
+
+public class PostProcessingTests
+{
+    const double C0 = 299792458.0;
+
+    // a channel of n points f0, f0+df, ... as the host fills it
+    static InMemoryChannel Channel(int n, double f0 = 1e9, double df = 1e8)
+    {
+        var ch = new InMemoryChannel();
+        for (int i = 0; i < n; i++)
+        {
+            ch.FrequencyList.Add(f0 + i * df);
+            ch.FrequencyIndexes.Add(i);
+        }
+        ch.ActiveSweepType = SweepTypeEnum.LinearFrequency;
+        ch.PostProcessingParam = new PostProcessingParamSettings { ApplicationNumPoints = n, TotalNumPoints = n, StartIndex = 0, StopIndex = n - 1 };
+        ch.FrequencySweep.NumPoints = n;
+        ch.LinearFrequencySweep.Frequency.FreqListDisplay = new List<double>(ch.FrequencyList);
+        return ch;
+    }
+
+    static BaseCal Cal(InMemoryChannel ch, int ports) =>
+        new CalFactory(ch).orderCal(CalMethod.SOLT1, ports == 4 ? CalType.FULL_2_PORT_2_RECEIVER_TWELVE_TERM : CalType.SOLT_2P, default(NIVNAModel));
+
+    static TraceSettings Trace(InMemoryChannel ch, int n, int number = 0)
+    {
+        var t = new TraceSettings { InOutData = new List<FloatComplex>(new FloatComplex[n]) };
+        ch.TraceCollection[number] = t;
+        return t;
+    }
+
+    static SparamTableEnum S(int r, int c) => (SparamTableEnum)System.Enum.Parse(typeof(SparamTableEnum), $"S{r}{c}");
+
+    static FloatComplex C(double re, double im) => new FloatComplex((float)re, (float)im);
+
+    static FloatComplex Polar(double mag, double phase) => C(mag * System.Math.Cos(phase), mag * System.Math.Sin(phase));
+
+    static void Close(FloatComplex e, FloatComplex a, double tol = 1e-4) =>
+        Assert.True(System.Math.Abs(e.Real - a.Real) < tol && System.Math.Abs(e.Imag - a.Imag) < tol, $"expected {e.Real},{e.Imag} got {a.Real},{a.Imag}");
+
+    // job 13: Sdd11 = (S11 - S13 - S31 + S33)/2 for pairs 1-3 / 2-4, and the other pair setups
+    [Theory]
+    [InlineData(MixedModeType.MMMTE_4_PORT_NON_REDUCED, MixedModePortPairEnum.AC, MixedModeEnum.ET34, 1, 3, -1, true)]
+    [InlineData(MixedModeType.TwoDifferential, MixedModePortPairEnum.AC, MixedModeEnum.EP4S, 1, 3, 1, false)]
+    [InlineData(MixedModeType.MMMTE_4_PORT_NON_REDUCED, MixedModePortPairEnum.BD, MixedModeEnum.ET34, 2, 4, -1, true)]
+    public void MixedModeOfAKnownFourPortGivesDifferentialAndCommonMode(MixedModeType type, MixedModePortPairEnum pair1, MixedModeEnum response, int p, int q, int sign, bool calibrated)
+    {
+        const int n = 5;
+        var ch = Channel(n);
+        for (int r = 1; r <= 4; r++)
+            for (int c = 1; c <= 4; c++)
+                for (int i = 0; i < n; i++)
+                    ch.SparamData[S(r, c)].DataBuffer[i] = C(System.Math.Sin(r * 7 + c * c + i), System.Math.Cos(r * r * c + 0.3 * i));
+        var trace = Trace(ch, n);
+        trace.MixedMode.Type = type;
+        trace.MixedMode.Pair1 = pair1;
+        trace.MixedMode.Pair2 = pair1 == MixedModePortPairEnum.AC ? MixedModePortPairEnum.BD : MixedModePortPairEnum.AC;
+        trace.MixedModePortSettings.TwoDifferentialSetup.ResponseType = response;
+        ch.TrCalibrator.CalStatus = calibrated;
+
+        BaseCal cal = Cal(ch, 4);
+        if (!calibrated)
+            cal.RotatationSet(ch.ReferencePlane = RefPlane(0, 0, 0, 0));
+        cal.PerformMixedModeInit(0);
+        cal.PerformMixedModeTransform(0);
+
+        var d = ch.SparamData;
+        var s = C(sign, 0);
+        for (int i = 0; i < n; i++)
+        {
+            var expected = (d[S(p, p)].DataBuffer[i] + s * d[S(p, q)].DataBuffer[i] + s * d[S(q, p)].DataBuffer[i] + d[S(q, q)].DataBuffer[i]) * C(0.5, 0);
+            Close(expected, trace.InOutData[i]);
+        }
+    }
+
+    static ReferencePlaneSettings RefPlane(params double[] distances)
+    {
+        var rp = new ReferencePlaneSettings { DielectricVal = 1.0 };
+        for (int k = 0; k < distances.Length; k++)
+            rp.ReferencePortCollection[(PortNumberEnum)k] = new ReferencePortSettings { Distance = distances[k] };
+        return rp;
+    }
+
+    // job 14: a thru between 25 and 100 ohm ports; (4-port) a 100 ohm load in 100 ohm is matched, a 50 ohm load in 25 ohm gives (50-25)/(50+25)
+    [Theory]
+    [InlineData(2)]
+    [InlineData(4)]
+    public void ArbitraryImpedanceRenormalisesLoadAndThru(int ports)
+    {
+        const int n = 3;
+        var ch = Channel(n);
+        for (int i = 0; i < n; i++)
+        {
+            ch.SparamData[S(1, 2)].DataBuffer[i] = C(1, 0);             // ideal thru 1-2 in 50 ohm
+            ch.SparamData[S(2, 1)].DataBuffer[i] = C(1, 0);
+            ch.SparamData[S(3, 3)].DataBuffer[i] = C(1.0 / 3.0, 0);     // 100 ohm load on port 3; port 4 holds a 50 ohm load
+        }
+        BaseCal cal = Cal(ch, ports);
+        cal.ArbitraryImpedancePortSetting(PortNumberEnum.ReferencePortP1, 25, 0);
+        cal.ArbitraryImpedancePortSetting(PortNumberEnum.ReferencePortP2, 100, 0);
+        cal.ArbitraryImpedancePortSetting(PortNumberEnum.ReferencePortP3, 100, 0);
+        cal.ArbitraryImpedancePortSetting(PortNumberEnum.ReferencePortP4, 25, 0);
+        cal.ArbitraryImpedanceTransform();
+
+        for (int i = 0; i < n; i++)
+        {
+            Close(C((100.0 - 25) / (100 + 25), 0), ch.SparamData[S(1, 1)].DataBuffer[i]);
+            Close(C((25.0 - 100) / (100 + 25), 0), ch.SparamData[S(2, 2)].DataBuffer[i]);
+            Close(C(2 * System.Math.Sqrt(25.0 * 100) / 125, 0), ch.SparamData[S(2, 1)].DataBuffer[i]);
+            if (ports == 4)
+            {
+                Close(C(0, 0), ch.SparamData[S(3, 3)].DataBuffer[i]);
+                Close(C((50.0 - 25) / (50 + 25), 0), ch.SparamData[S(4, 4)].DataBuffer[i]);
+            }
+        }
+    }
+
+    // job 14: a sweep with more application points than the calibration has is refused
+    [Fact]
+    public void ArbitraryImpedanceRefusesMorePointsThanTheCalibration()
+    {
+        var ch = Channel(3);
+        BaseCal cal = Cal(ch, 2);
+        ch.PostProcessingParam.ApplicationNumPoints = 4;
+        Assert.Throws<CalException>(() => cal.ArbitraryImpedanceTransform());
+    }
+
+    // job 14: a reference plane moved by d rotates a reflection by 2*beta*d and a transmission by beta*(d1+d2)
+    [Theory]
+    [InlineData(ResponseEnum.ReflecPort1, 0.03, 0.0, 2 * 0.03)]
+    [InlineData(ResponseEnum.ReflecPort2, 0.03, 0.05, 2 * 0.05)]
+    [InlineData(ResponseEnum.TransmissionGain, 0.03, 0.05, 0.08)]
+    public void RotationOfAKnownLengthGivesTheKnownPhase(ResponseEnum response, double d1, double d2, double pathLength)
+    {
+        const int n = 4;
+        var ch = Channel(n);
+        ch.ReferencePlane = RefPlane(d1, d2);
+        var trace = Trace(ch, n);
+        trace.TraceResponseName = response;
+        for (int i = 0; i < n; i++)
+            trace.InOutData[i] = C(0.5, 0);
+
+        BaseCal cal = Cal(ch, 2);
+        cal.RotatationSet(ch.ReferencePlane);
+        cal.RotationTransform(0);
+
+        for (int i = 0; i < n; i++)
+            Close(Polar(0.5, 2 * System.Math.PI * ch.FrequencyList[i] * pathLength / C0), trace.InOutData[i]);
+    }
+
+    // job 15: low-pass impulse of a reflection delayed by tau peaks at tau; the gate keeps the first echo and drops the second
+    [Theory]
+    [InlineData(TDGateFunctionEnum.TDG_BANDPASS, 0.0)]
+    [InlineData(TDGateFunctionEnum.TDG_NOTCH, 0.3)]
+    public void TimeDomainThroughTheCalibrationFindsAndGatesEchoes(TDGateFunctionEnum gateFunction, double secondEcho)
+    {
+        const int n = 101;
+        double df = 50e6, tau1 = 2e-9, tau2 = 6e-9; // round trips; a reflection is shown at its one-way time
+        var ch = Channel(n, df, df);
+        var trace = Trace(ch, n);
+        trace.TraceResponseName = ResponseEnum.S11;
+        for (int i = 0; i < n; i++)
+        {
+            double w = 2 * System.Math.PI * ch.FrequencyList[i];
+            trace.InOutData[i] = Polar(0.5, -w * tau1) + Polar(0.3, -w * tau2);
+        }
+        var td = new TimeDomainSettings { DomainType = TDModeEnum.Lowpass };
+        td.RangeSetup.Start = 0;
+        td.RangeSetup.Stop = 4e-9;
+        td.RangeSetup.Shape = TDWindowShapeEnum.RECTANGULAR;
+        td.RangeSetup.Response = TDResponseEnum.TDR_IMPULSE;
+        td.RangeSetup.DCTerm = TDDCTerm.ZERO_DC_TERM;
+        td.GateSetup.Start = 0.5e-9;
+        td.GateSetup.Stop = 1.5e-9;
+        td.GateSetup.Shape = TDGateShapeEnum.RECT;
+        td.GateSetup.Function = gateFunction;
+
+        BaseCal cal = Cal(ch, 2);
+        cal.CreateTdInit(td, TDTripDefinitionEnum.TWO_PORT, 0);
+        cal.CreateTdGate(td, TDTripDefinitionEnum.TWO_PORT, 0);
+        cal.PerformTd(td, TDTripDefinitionEnum.TWO_PORT, 0);
+
+        double dt = 4e-9 / (n - 1);
+        int i1 = (int)System.Math.Round(tau1 / 2 / dt), i2 = (int)System.Math.Round(tau2 / 2 / dt);
+        double peak = 0;
+        for (int i = 0; i < n; i++)
+            peak = System.Math.Max(peak, trace.InOutData[i].Real);
+        Assert.Equal(trace.InOutData[i1].Real, peak, 6);
+        Assert.Equal(secondEcho / 0.5, trace.InOutData[i2].Real / trace.InOutData[i1].Real, 2);
+    }
+
+    // job 16: the group delay of a pure delay is that delay
+    [Fact]
+    public void GroupDelayOfAPureDelayIsThatDelay()
+    {
+        const int n = 21;
+        double tau = 2.5e-9;
+        var ch = Channel(n);
+        var trace = Trace(ch, n);
+        trace.GroupDelay.GroupDelayPoints = 5;
+        for (int i = 0; i < n; i++)
+            trace.InOutData[i] = Polar(0.8, -2 * System.Math.PI * ch.FrequencyList[i] * tau);
+
+        BaseCal cal = Cal(ch, 2);
+        int displayStart = 0, displayStop = 0;
+        cal.PerformGroupDelay(0, ref displayStart, ref displayStop, 0, n - 1);
+
+        Assert.Equal(0, displayStart);
+        Assert.Equal(n - 1, displayStop);
+        for (int i = 0; i < n; i++)
+            Assert.Equal(tau * 1e9, trace.InOutData[i].Real * 1e9, 4);
+    }
+
+    // job 16: smoothing keeps a linear phase and shrinks alternating magnitude noise
+    [Fact]
+    public void SmoothingKeepsTheTrendAndShrinksTheNoise()
+    {
+        const int n = 31;
+        double noise = 0.05;
+        var ch = Channel(n);
+        var trace = Trace(ch, n);
+        trace.Smoothing.SmoothingPoints = 5;
+        for (int i = 0; i < n; i++)
+            trace.InOutData[i] = Polar(1 + (i % 2 == 0 ? noise : -noise), -0.2 * i);
+
+        BaseCal cal = Cal(ch, 2);
+        int displayStart = 0, displayStop = 0;
+        cal.PerformSmoothing(0, ref displayStart, ref displayStop, 0, n - 1);
+
+        for (int i = 2; i < n - 3; i++)   // the window's edge points are mirrored, not tested here
+        {
+            FloatComplex rel = trace.InOutData[i] / Polar(1, -0.2 * i);
+            Assert.True(System.Math.Abs(NMathFunctions.Abs(rel) - 1) < noise / 2, $"point {i}: {NMathFunctions.Abs(rel)}");
+            Assert.Equal(0, System.Math.Atan2(rel.Imag, rel.Real), 4);
+        }
+    }
+    // job 18: three unknown 2-ports measured in pairs (s12 = A*B, s13 = A*C, s23 = B*C): NxN solves each one's transmission
+    [Theory]
+    [InlineData(AppDevice.APP_DEV_S, 0)]
+    [InlineData(AppDevice.APP_DEV_THRU, 1)]
+    [InlineData(AppDevice.APP_DEV_L, 2)]
+    public void NxNSolvesEachDeviceFromThreePairMeasurements(AppDevice device, int which)
+    {
+        const int n = 11;
+        double[] mag = { 0.9, 0.8, 0.7 }, length = { 0.05, 0.12, 0.2 };
+        var freq = new double[n];
+        for (int k = 0; k < n; k++)
+            freq[k] = 1e9 + k * 1e8;
+        FloatComplex T(int dev, int k) => Polar(mag[dev], -2 * System.Math.PI * freq[k] * length[dev] / C0);
+        MTS2PData Pair(int a, int b)
+        {
+            var s2p = new MTS2PData(freq);
+            for (int k = 0; k < n; k++)
+                s2p.S21[k] = s2p.S12[k] = T(a, k) * T(b, k);
+            return s2p;
+        }
+
+        RFApplication app = new RFApplicationFactory().orderApplication(AppType.NXN, n);
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_12B, Pair(0, 1));
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_13B, Pair(0, 2));
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_23B, Pair(1, 2));
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_LENGTH, device, length[which]);
+        var result = new MTS2PData(freq);
+        app.SetParameter(ApplicationParam.APP_PARAM_GET_S2P, device, result);
+        app.DoIt();
+
+        for (int k = 0; k < n; k++)
+        {
+            Close(T(which, k), result.S21[k]);
+            Close(T(which, k), result.S12[k]);
+            Close(C(0, 0), result.S11[k]);
+        }
+    }
+
+    // job 19: error terms of a calibration interpolated to a new frequency list follow the smooth terms
+    [Fact]
+    public void InterpolatedCalibrationTermsFollowTheSmoothTerms()
+    {
+        FloatComplex Term(int t, double f) => Polar(0.1 + 0.05 * t + 0.02 * f / 1e9, -0.4 * (t + 1) * f / 1e9);
+        ErrorTerms[] terms = { ErrorTerms.EDF1, ErrorTerms.ESF1, ErrorTerms.ERF1, ErrorTerms.EDR2, ErrorTerms.ESR2, ErrorTerms.ERR2 };
+        var original = new RFCalCoefficientCollection();
+        for (int k = 0; k < 41; k++)
+            original.FrequencyList.Add(1e9 + k * 5e7);
+        var interpolated = new RFCalCoefficientCollection();
+        for (int k = 0; k < 25; k++)
+            interpolated.FrequencyList.Add(1.03e9 + k * 7.7e7);
+        for (int t = 0; t < terms.Length; t++)
+            foreach (double f in original.FrequencyList)
+                original[terms[t]].DataValue[original.FrequencyList.IndexOf(f)] = Term(t, f);
+
+        var ch = Channel(3);
+        BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.SOLT_2P, default(NIVNAModel));
+        cal.PerformInterpCal(original, interpolated);
+
+        for (int t = 0; t < terms.Length; t++)
+            for (int k = 0; k < interpolated.NumPoints; k++)
+                Close(Term(t, interpolated.FrequencyList[k]), interpolated[terms[t]].DataValue[k], 1e-3);
+    }
+}
