@@ -1161,19 +1161,19 @@ namespace Rendalor.Calibration
             FloatVector U = new FloatVector(8);
             U[0] = argW[0]; U[1] = argW[1]; U[2] = argW[2]; U[3] = argW[3]; U[4] = argW[4]; U[5] = argW[5]; U[6] = argW[6]; U[7] = argW[7];
 
-            Sa = sData[L1]; Sb = sData[O1]; Sc = sData[CalSOLT4.S1]; Sd = sData[LL1]; Se = sData[LLL1]; S1 = sData[TLxx]; S2 = sData[TLLxx]; S3 = sData[TLLLxx];
+            Sa = sData[L1]; Sb = sData[O1]; Sc = sData[this.S1]; Sd = sData[LL1]; Se = sData[LLL1]; S1 = sData[TLxx]; S2 = sData[TLLxx]; S3 = sData[TLLLxx];
             Sco = OCX[0]; Sro = OCX[1]; Stu = OCX[2];
 
             if (port == 2)
             {
-                Sa = sData[L2]; Sb = sData[O2]; Sc = sData[CalSOLT4.S2]; Sd = sData[LL2]; Se = sData[LLL2];
+                Sa = sData[L2]; Sb = sData[O2]; Sc = sData[this.S2]; Sd = sData[LL2]; Se = sData[LLL2];
                 if (thisPort == CalPort.Port_12) { S1 = sData[TLyy]; S2 = sData[TLLyy]; S3 = sData[TLLLyy]; myPortJ = "y"; }
                 Sco = OCX[6]; Sro = OCX[7]; Stu = OCX[8];
             }
 
             else if (port == 3)
             {
-                Sa = sData[L3]; Sb = sData[O3]; Sc = sData[CalSOLT4.S3]; Sd = sData[LL3]; Se = sData[LLL3];
+                Sa = sData[L3]; Sb = sData[O3]; Sc = sData[this.S3]; Sd = sData[LL3]; Se = sData[LLL3];
                 myPortJ = "y";
                 if (thisPort != CalPort.Port_34) { S1 = sData[TLyy]; S2 = sData[TLLyy]; S3 = sData[TLLLyy]; }
                 else { myPortJ = "x"; }
@@ -1283,19 +1283,19 @@ namespace Rendalor.Calibration
             FloatVector U = new FloatVector(8);
             U[0] = Weights[0]; U[1] = Weights[1]; U[2] = Weights[2]; U[3] = Weights[3]; U[4] = Weights[4]; U[5] = Weights[5]; U[6] = Weights[6]; U[7] = Weights[7];
 
-            Sa = sData[L1]; Sb = sData[O1]; Sc = sData[CalSOLT4.S1]; Sd = sData[LL1]; Se = sData[LLL1]; S1 = sData[TLxx]; S2 = sData[TLLxx]; S3 = sData[TLLLxx];
+            Sa = sData[L1]; Sb = sData[O1]; Sc = sData[this.S1]; Sd = sData[LL1]; Se = sData[LLL1]; S1 = sData[TLxx]; S2 = sData[TLLxx]; S3 = sData[TLLLxx];
             Sco = OCX[0]; Sro = OCX[1]; Stu = OCX[2];
 
             if (port == 2)
             {
-                Sa = sData[L2]; Sb = sData[O2]; Sc = sData[CalSOLT4.S2]; Sd = sData[LL2]; Se = sData[LLL2];
+                Sa = sData[L2]; Sb = sData[O2]; Sc = sData[this.S2]; Sd = sData[LL2]; Se = sData[LLL2];
                 if (thisPort == CalPort.Port_12) { myPortJ = "y"; S1 = sData[TLyy]; S2 = sData[TLLyy]; S3 = sData[TLLLyy]; }
                 Sco = OCX[6]; Sro = OCX[7]; Stu = OCX[8];
             }
 
             else if (port == 3)
             {
-                Sa = sData[L3]; Sb = sData[O3]; Sc = sData[CalSOLT4.S3]; Sd = sData[LL3]; Se = sData[LLL3];
+                Sa = sData[L3]; Sb = sData[O3]; Sc = sData[this.S3]; Sd = sData[LL3]; Se = sData[LLL3];
                 myPortJ = "y";
                 if (thisPort != CalPort.Port_34) { S1 = sData[TLyy]; S2 = sData[TLLyy]; S3 = sData[TLLLyy]; }
                 else { myPortJ = "x"; }

@@ -12,15 +12,15 @@ namespace Rendalor.Calibration
     {
         private Exception exx;
 
-        protected static int SS1;
-        protected static int SS2;
-        protected static int SS3;
-        protected static int SS4;
+        protected int SS1;
+        protected int SS2;
+        protected int SS3;
+        protected int SS4;
 
-        protected static int SSS1;
-        protected static int SSS2;
-        protected static int SSS3;
-        protected static int SSS4;
+        protected int SSS1;
+        protected int SSS2;
+        protected int SSS3;
+        protected int SSS4;
 
         /// <summary>
         /// constructor - all valid data fields are instantiated here

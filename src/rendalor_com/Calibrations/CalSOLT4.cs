@@ -15,118 +15,118 @@ namespace Rendalor.Calibration
 
         #region definitions
         #region 4 port calibration standards
-        protected static int L1;       //standard index for matched load- port 1
-        protected static int L2;       //standard index for matched load- port 2
-        protected static int L3;       //standard index for matched load- port 3
-        protected static int L4;       //standard index for matched load- port 4
-        protected static int O1;       //standard index for full 1 port- port 1
-        protected static int O2;       //standard index for full 1 port- port 2
-        protected static int O3;       //standard index for full 1 port- port 3
-        protected static int O4;       //standard index for full 1 port- port 4
-        protected static int S1;       //standard index for full 1 port- port 1
-        protected static int S2;       //standard index for full 1 port- port 2
-        protected static int S3;       //standard index for full 1 port- port 3
-        protected static int S4;       //standard index for full 1 port- port 4
-        protected static int T11;      //standard index for thru- port 1 to 1
-        protected static int T12;      //standard index for thru- port 1 to 2
-        protected static int T21;      //standard index for thru- port 2 to 1
-        protected static int T22;      //standard index for thru- port 2 to 2
-        protected static int T1311;    //standard index for thru- port 1 to 1
-        protected static int T13;      //standard index for thru- port 1 to 3
-        protected static int T31;      //standard index for thru- port 3 to 1
-        protected static int T1333;    //standard index for thru- port 3 to 3
-        protected static int T1411;    //standard index for thru- port 1 to 1
-        protected static int T14;      //standard index for thru- port 1 to 4
-        protected static int T41;      //standard index for thru- port 4 to 1
-        protected static int T1444;    //standard index for thru- port 4 to 4
-        protected static int T2322;    //standard index for thru- port 2 to 2
-        protected static int T23;      //standard index for thru- port 2 to 3
-        protected static int T32;      //standard index for thru- port 3 to 2
-        protected static int T2333;    //standard index for thru- port 3 to 3
-        protected static int T2422;    //standard index for thru- port 2 to 2
-        protected static int T24;      //standard index for thru- port 2 to 4
-        protected static int T42;      //standard index for thru- port 4 to 2
-        protected static int T2444;    //standard index for thru- port 4 to 4
-        protected static int T3433;    //standard index for thru- port 3 to 3
-        protected static int T34;      //standard index for thru- port 3 to 4
-        protected static int T43;      //standard index for thru- port 4 to 3
-        protected static int T3444;    //standard index for thru- port 4 to 4
-        protected static int X21;       //standard index for crosstalk Measurement Int=0- port 2 to 1
-        protected static int X12;       //standard index for crosstalk Measurement Int=0- port 1 to 2
-        protected static int X31;       //standard index for crosstalk Measurement Int=0- port 3 to 1
-        protected static int X13;       //standard index for crosstalk Measurement Int=0- port 1 to 3
-        protected static int X41;       //standard index for crosstalk Measurement Int=0- port 4 to 1
-        protected static int X14;       //standard index for crosstalk Measurement Int=0- port 1 to 4
-        protected static int X32;       //standard index for crosstalk Measurement Int=0- port 3 to 2
-        protected static int X23;       //standard index for crosstalk Measurement Int=0- port 2 to 3
-        protected static int X42;       //standard index for crosstalk Measurement Int=0- port 4 to 2
-        protected static int X24;       //standard index for crosstalk Measurement Int=0- port 2 to 4
-        protected static int X43;       //standard index for crosstalk Measurement Int=0- port 4 to 3
-        protected static int X34;       //standard index for crosstalk Measurement Int=0- port 3 to 4
-        protected static int LL1;
-        protected static int LL2;
-        protected static int LL3;
-        protected static int LL4;
-        protected static int LLL1;
-        protected static int LLL2;
-        protected static int LLL3;
-        protected static int LLL4;
-        protected static int T13A1B1;   //standard index for crosstalk Measurement Int=1- port 1 to 1
-        protected static int T24A2B2;   //standard index for crosstalk Measurement Int=1- port 2 to 2
-        protected static int T13A3B3;   //standard index for crosstalk Measurement Int=1- port 3 to 3
-        protected static int T24A4B4;   //standard index for crosstalk Measurement Int=1- port 4 to 4
-        protected static int T14A1B1;   //standard index for crosstalk Measurement Int=1- port 1 to 1
-        protected static int T23A2B2;   //standard index for crosstalk Measurement Int=1- port 2 to 2
-        protected static int T23A3B3;   //standard index for crosstalk Measurement Int=1- port 3 to 3
-        protected static int T14A4B4;   //standard index for crosstalk Measurement Int=1- port 4 to 4
-        protected static int ASSUR11;   //standard index for ASSUR pair 1 to 1
-        protected static int ASSUR12;   //standard index for ASSUR pair 1 to 2
-        protected static int ASSUR21;   //standard index for ASSUR pair 2 to 1
-        protected static int ASSUR22;   //standard index for ASSUR pair 2 to 2
-        protected static int ASSURxx;
-        protected static int ASSURxy;
-        protected static int ASSURyx;
-        protected static int ASSURyy;
-        protected static int R1311;    //standard index for full 1 port- port 1 used only for reflection cal
-        protected static int R13;      //standard index for full 1 port- port 1 used only for reflection cal
-        protected static int R31;      //standard index for full 1 port- port 3 used only for reflection cal
-        protected static int R1333;    //standard index for full 1 port- port 3 used only for reflection cal
-        protected static int R1411;    //standard index for full 1 port- port 1 used only for reflection cal
-        protected static int R14;      //standard index for full 1 port- port 1 used only for reflection cal
-        protected static int R41;      //standard index for full 1 port- port 4 used only for reflection cal
-        protected static int R1444;    //standard index for full 1 port- port 4 used only for reflection cal
-        protected static int R2322;    //standard index for full 1 port- port 2 used only for reflection cal
-        protected static int R23;      //standard index for full 1 port- port 2 used only for reflection cal
-        protected static int R32;      //standard index for full 1 port- port 3 used only for reflection cal
-        protected static int R2333;    //standard index for full 1 port- port 3 used only for reflection cal
-        protected static int R2422;    //standard index for full 1 port- port 2 used only for reflection cal
-        protected static int R24;      //standard index for full 1 port- port 2 used only for reflection cal
-        protected static int R42;      //standard index for full 1 port- port 4 used only for reflection cal
-        protected static int R2444;    //standard index for full 1 port- port 4 used only for reflection cal
-        protected static int TLxx;       //TL formulas - for network with two coaxial apertures
-        protected static int TLxy;
-        protected static int TLyx;
-        protected static int TLyy;
-        protected static int TL11;       //TL formulas - for network with two waveguide apertures
-        protected static int TL12;
-        protected static int TL21;
-        protected static int TL22;
-        protected static int TLLxx;      //TLL formulas - for network with two coaxial apertures
-        protected static int TLLxy;
-        protected static int TLLyx;
-        protected static int TLLyy;
-        protected static int TLL11;      //TLL formulas - for network with two waveguide apertures
-        protected static int TLL12;
-        protected static int TLL21;
-        protected static int TLL22;
-        protected static int TLLLxx;      //TLLL formulas - for network with two coaxial apertures
-        protected static int TLLLxy;
-        protected static int TLLLyx;
-        protected static int TLLLyy;
-        protected static int TLLL11;      //TLLL formulas - for network with two waveguide apertures
-        protected static int TLLL12;
-        protected static int TLLL21;
-        protected static int TLLL22;
+        protected int L1;       //standard index for matched load- port 1
+        protected int L2;       //standard index for matched load- port 2
+        protected int L3;       //standard index for matched load- port 3
+        protected int L4;       //standard index for matched load- port 4
+        protected int O1;       //standard index for full 1 port- port 1
+        protected int O2;       //standard index for full 1 port- port 2
+        protected int O3;       //standard index for full 1 port- port 3
+        protected int O4;       //standard index for full 1 port- port 4
+        protected int S1;       //standard index for full 1 port- port 1
+        protected int S2;       //standard index for full 1 port- port 2
+        protected int S3;       //standard index for full 1 port- port 3
+        protected int S4;       //standard index for full 1 port- port 4
+        protected int T11;      //standard index for thru- port 1 to 1
+        protected int T12;      //standard index for thru- port 1 to 2
+        protected int T21;      //standard index for thru- port 2 to 1
+        protected int T22;      //standard index for thru- port 2 to 2
+        protected int T1311;    //standard index for thru- port 1 to 1
+        protected int T13;      //standard index for thru- port 1 to 3
+        protected int T31;      //standard index for thru- port 3 to 1
+        protected int T1333;    //standard index for thru- port 3 to 3
+        protected int T1411;    //standard index for thru- port 1 to 1
+        protected int T14;      //standard index for thru- port 1 to 4
+        protected int T41;      //standard index for thru- port 4 to 1
+        protected int T1444;    //standard index for thru- port 4 to 4
+        protected int T2322;    //standard index for thru- port 2 to 2
+        protected int T23;      //standard index for thru- port 2 to 3
+        protected int T32;      //standard index for thru- port 3 to 2
+        protected int T2333;    //standard index for thru- port 3 to 3
+        protected int T2422;    //standard index for thru- port 2 to 2
+        protected int T24;      //standard index for thru- port 2 to 4
+        protected int T42;      //standard index for thru- port 4 to 2
+        protected int T2444;    //standard index for thru- port 4 to 4
+        protected int T3433;    //standard index for thru- port 3 to 3
+        protected int T34;      //standard index for thru- port 3 to 4
+        protected int T43;      //standard index for thru- port 4 to 3
+        protected int T3444;    //standard index for thru- port 4 to 4
+        protected int X21;       //standard index for crosstalk Measurement Int=0- port 2 to 1
+        protected int X12;       //standard index for crosstalk Measurement Int=0- port 1 to 2
+        protected int X31;       //standard index for crosstalk Measurement Int=0- port 3 to 1
+        protected int X13;       //standard index for crosstalk Measurement Int=0- port 1 to 3
+        protected int X41;       //standard index for crosstalk Measurement Int=0- port 4 to 1
+        protected int X14;       //standard index for crosstalk Measurement Int=0- port 1 to 4
+        protected int X32;       //standard index for crosstalk Measurement Int=0- port 3 to 2
+        protected int X23;       //standard index for crosstalk Measurement Int=0- port 2 to 3
+        protected int X42;       //standard index for crosstalk Measurement Int=0- port 4 to 2
+        protected int X24;       //standard index for crosstalk Measurement Int=0- port 2 to 4
+        protected int X43;       //standard index for crosstalk Measurement Int=0- port 4 to 3
+        protected int X34;       //standard index for crosstalk Measurement Int=0- port 3 to 4
+        protected int LL1;
+        protected int LL2;
+        protected int LL3;
+        protected int LL4;
+        protected int LLL1;
+        protected int LLL2;
+        protected int LLL3;
+        protected int LLL4;
+        protected int T13A1B1;   //standard index for crosstalk Measurement Int=1- port 1 to 1
+        protected int T24A2B2;   //standard index for crosstalk Measurement Int=1- port 2 to 2
+        protected int T13A3B3;   //standard index for crosstalk Measurement Int=1- port 3 to 3
+        protected int T24A4B4;   //standard index for crosstalk Measurement Int=1- port 4 to 4
+        protected int T14A1B1;   //standard index for crosstalk Measurement Int=1- port 1 to 1
+        protected int T23A2B2;   //standard index for crosstalk Measurement Int=1- port 2 to 2
+        protected int T23A3B3;   //standard index for crosstalk Measurement Int=1- port 3 to 3
+        protected int T14A4B4;   //standard index for crosstalk Measurement Int=1- port 4 to 4
+        protected int ASSUR11;   //standard index for ASSUR pair 1 to 1
+        protected int ASSUR12;   //standard index for ASSUR pair 1 to 2
+        protected int ASSUR21;   //standard index for ASSUR pair 2 to 1
+        protected int ASSUR22;   //standard index for ASSUR pair 2 to 2
+        protected int ASSURxx;
+        protected int ASSURxy;
+        protected int ASSURyx;
+        protected int ASSURyy;
+        protected int R1311;    //standard index for full 1 port- port 1 used only for reflection cal
+        protected int R13;      //standard index for full 1 port- port 1 used only for reflection cal
+        protected int R31;      //standard index for full 1 port- port 3 used only for reflection cal
+        protected int R1333;    //standard index for full 1 port- port 3 used only for reflection cal
+        protected int R1411;    //standard index for full 1 port- port 1 used only for reflection cal
+        protected int R14;      //standard index for full 1 port- port 1 used only for reflection cal
+        protected int R41;      //standard index for full 1 port- port 4 used only for reflection cal
+        protected int R1444;    //standard index for full 1 port- port 4 used only for reflection cal
+        protected int R2322;    //standard index for full 1 port- port 2 used only for reflection cal
+        protected int R23;      //standard index for full 1 port- port 2 used only for reflection cal
+        protected int R32;      //standard index for full 1 port- port 3 used only for reflection cal
+        protected int R2333;    //standard index for full 1 port- port 3 used only for reflection cal
+        protected int R2422;    //standard index for full 1 port- port 2 used only for reflection cal
+        protected int R24;      //standard index for full 1 port- port 2 used only for reflection cal
+        protected int R42;      //standard index for full 1 port- port 4 used only for reflection cal
+        protected int R2444;    //standard index for full 1 port- port 4 used only for reflection cal
+        protected int TLxx;       //TL formulas - for network with two coaxial apertures
+        protected int TLxy;
+        protected int TLyx;
+        protected int TLyy;
+        protected int TL11;       //TL formulas - for network with two waveguide apertures
+        protected int TL12;
+        protected int TL21;
+        protected int TL22;
+        protected int TLLxx;      //TLL formulas - for network with two coaxial apertures
+        protected int TLLxy;
+        protected int TLLyx;
+        protected int TLLyy;
+        protected int TLL11;      //TLL formulas - for network with two waveguide apertures
+        protected int TLL12;
+        protected int TLL21;
+        protected int TLL22;
+        protected int TLLLxx;      //TLLL formulas - for network with two coaxial apertures
+        protected int TLLLxy;
+        protected int TLLLyx;
+        protected int TLLLyy;
+        protected int TLLL11;      //TLLL formulas - for network with two waveguide apertures
+        protected int TLLL12;
+        protected int TLLL21;
+        protected int TLLL22;
         #endregion 4 port
         #endregion
 

@@ -1,0 +1,267 @@
+using System.Collections.Generic;
+using System.Linq;
+using AC_MiddleTierPublic;
+using AC_MiddleTierPublic.MTEnum;
+using CenterSpace.NMath.Core;
+using MathNet.Numerics.LinearAlgebra;
+using Xunit;
+using C = System.Numerics.Complex;
+
+namespace Rendalor.Calibration.Tests
+{
+    public class FourPortCalTests
+    {
+        const int N = 3;
+        static readonly double[] Freqs = { 1e9, 4e9, 7e9 };
+
+        // OCX indices of the 4-port terms (BaseCal's constants): directivity, source match, load match per port; tracking [receiver, source]
+        static readonly int[] ED = { 0, 6, 12, 24 }, ES = { 1, 7, 19, 33 }, EL = { 10, 4, 18, 32 };
+        static readonly int[,] ET = { { 2, 9, 15, 25 }, { 3, 8, 16, 27 }, { 13, 14, 17, 29 }, { 26, 28, 30, 31 } };
+
+        // synthetic error box at point i: tracking ET[k,j] = receive(k) * source(j), so ET11 .. ET44 are the reflection trackings
+        static C Ed(int p, int i) => new C(0.02 * (p + 1), -0.01 * i);
+        static C Es(int p, int i) => new C(0.05 + 0.01 * i, 0.02 * p);
+        static C El(int p, int i) => new C(-0.03 * p, 0.04 + 0.01 * i);
+        static C Tr(int p, int i) => C.FromPolarCoordinates(0.9 - 0.05 * p, -0.4 * i - 0.1 * p);
+        static C Ts(int p, int i) => C.FromPolarCoordinates(1.0 - 0.03 * p, 0.2 * p - 0.3 * i);
+
+        // lrm: an 8-term box (load match = source match, no switch terms), the model LRM/LRX solves
+        static C[] Terms(int i, bool lrm = false)
+        {
+            var e = new C[40];
+            for (int p = 0; p < 4; p++)
+            {
+                e[ED[p]] = Ed(p, i); e[ES[p]] = Es(p, i); e[EL[p]] = lrm ? Es(p, i) : El(p, i);
+                for (int j = 0; j < 4; j++)
+                    e[ET[p, j]] = Tr(p, i) * Ts(j, i);
+            }
+            return e;
+        }
+
+        // raw 4x4 S-parameters of device s seen through the box: with port j driving, the others end in their load match
+        static C[,] Raw(int i, C[,] s, bool lrm)
+        {
+            C[] e = Terms(i, lrm);
+            var S = Matrix<C>.Build.DenseOfArray(s);
+            var raw = new C[4, 4];
+            for (int j = 0; j < 4; j++)
+            {
+                var g = Matrix<C>.Build.DenseDiagonal(4, 4, k => k == j ? e[ES[k]] : e[EL[k]]);
+                var x = (Matrix<C>.Build.DenseIdentity(4) - S * g).Solve(S.Column(j));
+                for (int k = 0; k < 4; k++)
+                    raw[k, j] = k == j ? e[ED[j]] + e[ET[j, j]] * x[k] : e[ET[k, j]] * x[k];
+            }
+            return raw;
+        }
+
+        static readonly SparamTableEnum[,] RawTable =
+        {
+            { SparamTableEnum.S11, SparamTableEnum.S12, SparamTableEnum.S13, SparamTableEnum.S14 },
+            { SparamTableEnum.S21, SparamTableEnum.S22, SparamTableEnum.S23, SparamTableEnum.S24 },
+            { SparamTableEnum.S31, SparamTableEnum.S32, SparamTableEnum.S33, SparamTableEnum.S34 },
+            { SparamTableEnum.S41, SparamTableEnum.S42, SparamTableEnum.S43, SparamTableEnum.S44 },
+        };
+
+        // where PerformCorrection leaves the corrected S-parameters
+        static readonly SparamTableEnum[,] CorrectedTable =
+        {
+            { SparamTableEnum.P1A1_ED1X, SparamTableEnum.X12_ED1X, SparamTableEnum.P1R3_ED4X, SparamTableEnum.X14_ED4X },
+            { SparamTableEnum.X21_ED2X, SparamTableEnum.P2A2_ED2X, SparamTableEnum.P3R2_ED4X, SparamTableEnum.X24_EX12 },
+            { SparamTableEnum.P3R1_ED4X, SparamTableEnum.X32_ED4X, SparamTableEnum.P3A3_ED4X, SparamTableEnum.X34_EX12 },
+            { SparamTableEnum.X41_EX43, SparamTableEnum.X42_EX43, SparamTableEnum.X43_EX43, SparamTableEnum.P4A2_EX43 },
+        };
+
+        static InMemoryChannel Channel()
+        {
+            var ch = new InMemoryChannel();
+            ch.FrequencyList = Freqs.ToList();
+            ch.FrequencyIndexes = Enumerable.Range(0, N).ToList();
+            ch.PostProcessingParam.ApplicationNumPoints = N;
+            ch.PostProcessingParam.TotalNumPoints = N;
+            ch.PostProcessingParam.StopIndex = N;
+            ch.RFCalCoefficientsTable.FrequencyList = Freqs.ToList();
+            return ch;
+        }
+
+        static void Measure(InMemoryChannel ch, System.Func<int, C[,]> s, bool lrm = false)
+        {
+            for (int i = 0; i < N; i++)
+            {
+                C[,] r = Raw(i, s(i), lrm);
+                for (int k = 0; k < 4; k++)
+                    for (int j = 0; j < 4; j++)
+                        ch.SparamData[RawTable[k, j]].DataBuffer[i] = new FloatComplex((float)r[k, j].Real, (float)r[k, j].Imaginary);
+            }
+        }
+
+        static C[,] Reflect(System.Func<int, C> g) => new C[,] { { g(0), 0, 0, 0 }, { 0, g(1), 0, 0 }, { 0, 0, g(2), 0 }, { 0, 0, 0, g(3) } };
+
+        static C[,] Thru(int a, int b)
+        {
+            var s = new C[4, 4];
+            s[a, b] = 1;
+            s[b, a] = 1;
+            return s;
+        }
+
+        static readonly CalPort[] Pairs = { CalPort.Port12, CalPort.Port13, CalPort.Port14, CalPort.Port23, CalPort.Port24, CalPort.Port34 };
+        static readonly int[][] PairPorts = { new[] { 0, 1 }, new[] { 0, 2 }, new[] { 0, 3 }, new[] { 1, 2 }, new[] { 1, 3 }, new[] { 2, 3 } };
+
+        // a reflect standard on all four ports at once; its value from the cal's own model of it ("S", "SS", ...), or given
+        static void Reflect(BaseCal cal, InMemoryChannel ch, CalMeasurementType type, string model, C ideal, bool lrm = false)
+        {
+            FloatComplexVector[] m = Enumerable.Range(1, 4).Select(p => model == null ? null : cal.GetCalStandardModel(model + p)).ToArray();
+            Measure(ch, i => Reflect(p => m[p] == null ? ideal : new C(m[p][i].Real, m[p][i].Imag)), lrm);
+            for (int p = 0; p < 4; p++)
+                cal.CalDataIn(type, (CalPort)p);
+        }
+
+        // a flush thru on each of the given port pairs; the host marks each pair's transmission measurement complete
+        static void Thrus(BaseCal cal, InMemoryChannel ch, IEnumerable<int> thrus, CalMeasurementType type = CalMeasurementType.ThruTrue, bool lrm = false)
+        {
+            foreach (int t in thrus)
+            {
+                Measure(ch, i => Thru(PairPorts[t][0], PairPorts[t][1]), lrm);
+                // the thru's second copy, in the recip-ortho buffers (xx, xy, yx, yy); no switch terms (Forward, Reverse stay zero)
+                int x = PairPorts[t][0], y = PairPorts[t][1];
+                ch.RecipOrthoData[RecipOrthoTableEnum.Fwds21].DataBuffer = new List<FloatComplex>(ch.SparamData[RawTable[x, x]].DataBuffer);
+                ch.RecipOrthoData[RecipOrthoTableEnum.Refl23].DataBuffer = new List<FloatComplex>(ch.SparamData[RawTable[x, y]].DataBuffer);
+                ch.RecipOrthoData[RecipOrthoTableEnum.Fwds32].DataBuffer = new List<FloatComplex>(ch.SparamData[RawTable[y, x]].DataBuffer);
+                ch.RecipOrthoData[RecipOrthoTableEnum.Fwds33].DataBuffer = new List<FloatComplex>(ch.SparamData[RawTable[y, y]].DataBuffer);
+                cal.CalDataIn(type, Pairs[t]);
+                ch.TrCalibrator.CompletedTransmissions.Add(Pairs[t]);
+            }
+        }
+
+        // SOLT: load, short and open on every port
+        static void SoltStandards(BaseCal cal, InMemoryChannel ch)
+        {
+            Reflect(cal, ch, CalMeasurementType.Load, null, C.Zero);
+            Reflect(cal, ch, CalMeasurementType.Short, null, -C.One);
+            Reflect(cal, ch, CalMeasurementType.Open, null, C.One);
+        }
+
+        static void Close(C expected, FloatComplex actual, string what, double tol = 2e-3)
+        {
+            Assert.True(C.Abs(expected - new C(actual.Real, actual.Imag)) < tol, $"{what}: expected {expected}, got ({actual.Real}, {actual.Imag})");
+        }
+
+        static void AssertTerms(InMemoryChannel ch, bool lrm = false)
+        {
+            for (int i = 0; i < N; i++)
+            {
+                C[] e = Terms(i, lrm);
+                for (int t = 0; t < 40; t++)
+                    Close(e[t], ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[i], $"term {t} at point {i}");
+            }
+        }
+
+        // a mismatched, lossy, non-reciprocal 4-port
+        static readonly C[,] Dut =
+        {
+            { new C(0.2, -0.1), new C(0.05, 0.02), new C(0.3, 0.1), new C(-0.02, 0.04) },
+            { new C(0.6, -0.4), new C(-0.15, 0.25), new C(0.01, -0.03), new C(0.2, 0.2) },
+            { new C(0.1, 0.3), new C(-0.04, 0.01), new C(0.12, 0.05), new C(0.45, -0.1) },
+            { new C(0.03, 0.0), new C(0.25, -0.15), new C(0.5, 0.3), new C(-0.3, -0.05) },
+        };
+
+        [Fact]
+        public void Solt4CalibratesAndCorrectsAFourPort()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            Assert.IsType<CalSOLT4>(cal);
+            cal.ErrorModel = CalType.FullTwoPort;
+
+            SoltStandards(cal, ch);
+            Thrus(cal, ch, Enumerable.Range(0, 6));
+            cal.PerformCal();
+            AssertTerms(ch);
+
+            cal.ErrorModel = CalType.E12TL_FULL;
+            Measure(ch, i => Dut);
+            cal.PerformCorrection();
+            for (int i = 0; i < N; i++)
+                for (int k = 0; k < 4; k++)
+                    for (int j = 0; j < 4; j++)
+                        Close(Dut[k, j], ch.SparamData[CorrectedTable[k, j]].DataBuffer[i], $"S{k + 1}{j + 1} at point {i}");
+        }
+
+        // fewer thrus than pairs: the unmeasured trackings come from ET_xy = ET_xc * ET_cy / ET_cc, in one pass (star) or two (chain)
+        [Theory]
+        [InlineData(new[] { 0, 1, 2 })]
+        [InlineData(new[] { 0, 3, 5 })]
+        public void Solt4DerivesTheUnmeasuredPairs(int[] thrus)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            cal.ErrorModel = CalType.FullTwoPort;
+            SoltStandards(cal, ch);
+            Thrus(cal, ch, thrus);
+            cal.PerformCal();
+            AssertTerms(ch);
+        }
+
+        [Fact]
+        public void Sslt4CalibratesWithTwoShorts()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SSLT1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            Assert.IsType<CalSSLT4>(cal);
+            cal.ErrorModel = CalType.FullTwoPort;
+            for (int p = 0; p < 4; p++)
+                cal.CalKitDataIn(StdType.Short2, StdParam.Delay, (CalPort)p, 0.01 * (p + 1));
+            Reflect(cal, ch, CalMeasurementType.Load, null, C.Zero);
+            Reflect(cal, ch, CalMeasurementType.Short, "S", 0);
+            Reflect(cal, ch, CalMeasurementType.SlidingShort, "SS", 0);
+            Thrus(cal, ch, Enumerable.Range(0, 6));
+            cal.PerformCal();
+            AssertTerms(ch);
+        }
+
+        // TopShelf: a least-squares fit over load, open, short and two more loads
+        [Fact]
+        public void TopShelf4CalibratesByLeastSquares()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.TopShelf, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            Assert.IsType<CalTopShelf4>(cal);
+            cal.ErrorModel = CalType.FullTwoPort;
+            foreach (CalPort pair in Pairs)
+                cal.CalKitDataIn(StdType.ThruRecip, StdParam.Delay, pair, 0.0);   // the kit's flush thrus
+            SoltStandards(cal, ch);
+            for (int p = 1; p <= 4; p++)
+            {
+                // the two extra loads are characterized mismatched loads
+                cal.SetCalStandardModelData("LL" + p, new DoubleComplexVector(new DoubleVector(N, 0.3), new DoubleVector(N, 0.2)));
+                cal.SetCalStandardModelData("LLL" + p, new DoubleComplexVector(new DoubleVector(N, -0.2), new DoubleVector(N, 0.1 * p)));
+            }
+            Reflect(cal, ch, CalMeasurementType.Matched, "LL", 0);
+            Reflect(cal, ch, CalMeasurementType.Matched2, "LLL", 0);
+            Thrus(cal, ch, Enumerable.Range(0, 6));
+            cal.PerformCal();
+            AssertTerms(ch);
+        }
+
+        // LRX4: an LRM on each of the two port pairs the host names (1-4 and 2-3), the rest from one connecting thru (1-3)
+        [Fact]
+        public void Lrx4CalibratesFromTwoLrmPairs()
+        {
+            InMemoryChannel ch = Channel();
+            ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalA] = new CalSubSet { PortSelection = CalPort.Port14 };
+            ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalB] = new CalSubSet { PortSelection = CalPort.Port23 };
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.LRM1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            Assert.IsType<CalLRX4>(cal);
+            cal.ErrorModel = CalType.LRX4PCal;
+            foreach (CalPort pair in new[] { CalPort.Port14, CalPort.Port23, CalPort.Port13 })
+                cal.addPortMethod(pair, CalMethod.Normal_LRM);
+            Reflect(cal, ch, CalMeasurementType.Load, null, C.Zero, true);
+            Reflect(cal, ch, CalMeasurementType.Short, null, -C.One, true);
+            Thrus(cal, ch, new[] { 2, 3 }, CalMeasurementType.THRU1, true);
+            Thrus(cal, ch, new[] { 1 }, CalMeasurementType.TRUETHRU, true);
+            cal.PerformCal();
+            AssertTerms(ch, true);
+            Assert.Throws<CalException>(() => cal.ErrorModel = CalType.SOLT);   // a model LRX does not solve is refused
+        }
+    }
+}
