@@ -187,6 +187,32 @@ namespace Rendalor.Calibration.Tests
                         Close(Dut[k, j], ch.SparamData[CorrectedTable[k, j]].DataBuffer[i], $"S{k + 1}{j + 1} at point {i}");
         }
 
+        // the 24-term (three-port) correction of the ports the host names: a 3-port on ports 1, 2, 4 (port 3 not connected)
+        [Fact]
+        public void Solt4CorrectsAThreePortWithTheTwentyFourTerms()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            cal.ErrorModel = CalType.FullTwoPort;
+            SoltStandards(cal, ch);
+            Thrus(cal, ch, Enumerable.Range(0, 6));
+            cal.PerformCal();
+
+            int[] ports = { 0, 1, 3 };
+            var dut3 = new C[4, 4];
+            foreach (int k in ports)
+                foreach (int j in ports)
+                    dut3[k, j] = Dut[k, j];
+            cal.ErrorModel = CalType.TRL;
+            ch.TrCalibrator.ExistingCal.PortSelection = CalPort.TRL_P124;
+            Measure(ch, i => dut3);
+            cal.PerformCorrection();
+            for (int i = 0; i < N; i++)
+                foreach (int k in ports)
+                    foreach (int j in ports)
+                        Close(Dut[k, j], ch.SparamData[CorrectedTable[k, j]].DataBuffer[i], $"S{k + 1}{j + 1} at point {i}");
+        }
+
         // fewer thrus than pairs: the unmeasured trackings come from ET_xy = ET_xc * ET_cy / ET_cc, in one pass (star) or two (chain)
         [Theory]
         [InlineData(new[] { 0, 1, 2 })]

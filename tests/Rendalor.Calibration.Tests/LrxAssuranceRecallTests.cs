@@ -130,6 +130,58 @@ namespace Rendalor.Calibration.Tests
             AssertCorrects(cal, ch);
         }
 
+        // two stored calibrations merged into a third: A up to the split frequency, B above it; with no split (0), the union of both lists, A kept where both have a point
+        [Theory]
+        [InlineData(6e9, new[] { 1e9, 3e9, 5e9, 8e9 })]
+        [InlineData(0.0, new[] { 1e9, 2e9, 3e9, 5e9, 7e9, 8e9, 9e9 })]
+        public void MergeCalTakesEachPointFromItsCalibration(double split, double[] merged)
+        {
+            InMemoryChannel ch = Channel();
+            StoreBox(ch);
+            ch.TrCalibrator.CalType = CalType.NORMAL_12T;
+            BaseCal cal = new CalFactory(ch).RecallCal(default(NIVNAModel));
+            var b = new RFCalCoefficientCollection { FrequencyList = new List<double> { 2e9, 5e9, 8e9 } };
+            for (int i = 0; i < 3; i++)
+                for (int t = 0; t < 12; t++)
+                    b[(ErrorTerms)t].DataValue[i] = F(-Terms(i)[t]);   // B's own terms: the box negated
+            var c = new RFCalCoefficientCollection();
+            if (split == 0)
+                cal.MergeCal(ch.RFCalCoefficientsTable, b, c);
+            else
+                cal.MergeCal(ch.RFCalCoefficientsTable, b, c, split);
+
+            Assert.Equal(merged, c.FrequencyList);
+            for (int k = 0; k < merged.Length; k++)
+            {
+                int ia = System.Array.IndexOf(Freqs, merged[k]);
+                C[] e = ia >= 0 ? Terms(ia) : Terms(b.FrequencyList.IndexOf(merged[k])).Select(x => -x).ToArray();
+                for (int t = 0; t < 12; t++)
+                    Close(e[t], c[(ErrorTerms)t].DataValue[k]);
+            }
+        }
+
+        // a recalled cal whose thru terms are stale (the cables moved): a new flush thru updates them (PerformHybridCal)
+        [Fact]
+        public void HybridCalUpdatesTheThruTermsOfARecalledCal()
+        {
+            InMemoryChannel ch = Channel();
+            StoreBox(ch);
+            foreach (int t in new[] { 3, 4, 9, 10 })
+                for (int i = 0; i < N; i++)
+                    ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[i] = F(0.5 * Terms(i)[t]);
+            ch.TrCalibrator.CalType = CalType.NORMAL_12T;
+            BaseCal cal = new CalFactory(ch).RecallCal(CalType.NORMAL_12T, default(NIVNAModel));
+
+            Measure(ch, C.Zero, 1, 1, C.Zero);
+            cal.CalDataIn(CalMeasurementType.ASSURTHRU, CalPort.ET12);
+            cal.PerformHybridCal();
+
+            for (int i = 0; i < N; i++)
+                for (int t = 0; t < 12; t++)
+                    Close(Terms(i)[t], ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[i]);
+            AssertCorrects(cal, ch);
+        }
+
         [Theory]
         [InlineData(1.0, CalStatus.PASS)]   // the assurance device is the one its model describes
         [InlineData(0.3, CalStatus.FAIL)]   // a device with far less transmission than its model

@@ -297,6 +297,42 @@ namespace Rendalor.Calibration.Tests
             e[d] = ed; e[s] = es; e[r] = er;
         }
 
+        // adapter removal: cal A with the adapter on port 2, cal B with it on port 1 (side a[0] toward port 1 in both); the result is the
+        // bare ports' calibration, its transmission terms through the adapter's S-parameters; adaptorPort names the adapter's port in the first cal
+        [Theory]
+        [InlineData(AdaptorPortSelEnum.Port2, 50e-12)]
+        [InlineData(AdaptorPortSelEnum.Port1, 0.0)]   // no length given: estimated from the adapter's phase slope
+        public void AdapterRemovalGivesTheBarePortsCalibration(AdaptorPortSelEnum adaptorPort, double length)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = OrderSolt(ch);
+            var onPort2 = new RFCalCoefficientCollection { FrequencyList = Freqs.ToList() };
+            var onPort1 = new RFCalCoefficientCollection { FrequencyList = Freqs.ToList() };
+            for (int i = 0; i < N; i++)
+            {
+                C[] a = Adapter(i, 50e-12, new C(0.05, 0.02), new C(-0.03, 0.04)), e2 = Box(i), e1 = Box(i);
+                C k2 = a[1] / (1 - e2[7] * a[3]), k1 = a[1] / (1 - e1[1] * a[0]);
+                Through(e2, 6, 7, 8, Flip(a)); e2[4] = e2[7]; e2[3] *= k2; e2[9] *= k2;
+                Through(e1, 0, 1, 2, a); e1[10] = e1[1]; e1[3] *= k1; e1[9] *= k1;
+                for (int t = 0; t < 12; t++)
+                {
+                    onPort2[(ErrorTerms)t].DataValue[i] = F(e2[t]);
+                    onPort1[(ErrorTerms)t].DataValue[i] = F(e1[t]);
+                }
+            }
+            var result = new RFCalCoefficientCollection { FrequencyList = Freqs.ToList() };
+            if (adaptorPort == AdaptorPortSelEnum.Port2)
+                cal.AdapterRemoval_AC(onPort2, onPort1, result, length, adaptorPort);
+            else
+                cal.AdapterRemoval_AC(onPort1, onPort2, result, length, adaptorPort);
+            for (int i = 0; i < N; i++)
+                for (int t = 0; t < 12; t++)
+                {
+                    Close(Box(i)[t], result[(ErrorTerms)t].DataValue[i], 1e-4, $"term {t}");
+                    Close(Box(i)[t], ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[i], 1e-4, $"channel term {t}");
+                }
+        }
+
         [Fact]
         public void TwoCalibrationsDifferingByAdaptersGiveTheAdapters()
         {

@@ -181,6 +181,28 @@ namespace Rendalor.Calibration.Tests
             }
         }
 
+        // flex correction of one direction only (enhanced response): exact for a device matched and isolated the other way
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FlexCorrection_OneDirection_GivesTheDeviceBack(bool forward)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = SoltCal(ch);
+            C[] dut = forward ? new[] { Dut[0], C.Zero, Dut[2], C.Zero } : new[] { C.Zero, Dut[1], C.Zero, Dut[3] };
+            for (int k = 0; k < 4; k++)
+                for (int i = 0; i < N; i++)
+                    ch.SparamData[RawT[k]].DataBuffer[i] = F(Raw(Box(i), dut)[k]);
+            cal.PerformFlexCorrection(new Dictionary<ResponseEnum, bool>
+            {
+                [ResponseEnum.One_Port_S11] = forward, [ResponseEnum.Trans_Freq_Response_1_2] = forward,
+                [ResponseEnum.Trans_Freq_Response_2_1] = !forward, [ResponseEnum.One_Port_S22] = !forward
+            });
+            foreach (int k in forward ? new[] { 0, 2 } : new[] { 1, 3 })
+                for (int i = 0; i < N; i++)
+                    Near(ch.SparamData[CorrT[k]].DataBuffer[i], dut[k], $"S-parameter {k} point {i}");
+        }
+
         // one-port cal and correction on either port; an ideal load takes the closed form, a characterized load the 3x3 solve
         [Theory]
         [InlineData(CalPort.Port1, false)]
