@@ -71,17 +71,7 @@ namespace Rendalor.Calibration.Tests
             { SparamTableEnum.X41_EX43, SparamTableEnum.X42_EX43, SparamTableEnum.X43_EX43, SparamTableEnum.P4A2_EX43 },
         };
 
-        static InMemoryChannel Channel()
-        {
-            var ch = new InMemoryChannel();
-            ch.FrequencyList = Freqs.ToList();
-            ch.FrequencyIndexes = Enumerable.Range(0, N).ToList();
-            ch.PostProcessingParam.ApplicationNumPoints = N;
-            ch.PostProcessingParam.TotalNumPoints = N;
-            ch.PostProcessingParam.StopIndex = N;
-            ch.RFCalCoefficientsTable.FrequencyList = Freqs.ToList();
-            return ch;
-        }
+        static InMemoryChannel Channel() => HostChannel.Create(Freqs);
 
         static void Measure(InMemoryChannel ch, System.Func<int, C[,]> s, bool lrm = false)
         {

@@ -41,13 +41,7 @@ namespace Rendalor.Calibration.Tests
 
         static InMemoryChannel Channel()
         {
-            var ch = new InMemoryChannel();
-            ch.FrequencyList = Freqs.ToList();
-            ch.FrequencyIndexes = Enumerable.Range(0, N).ToList();
-            ch.PostProcessingParam.ApplicationNumPoints = N;
-            ch.PostProcessingParam.TotalNumPoints = N;
-            ch.PostProcessingParam.StopIndex = N;
-            ch.RFCalCoefficientsTable.FrequencyList = Freqs.ToList();
+            var ch = HostChannel.Create(Freqs);
             ch.FactoryRFCalCoefficientsTable.FrequencyList = Freqs.ToList();
             return ch;
         }

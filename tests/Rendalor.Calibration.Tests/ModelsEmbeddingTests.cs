@@ -19,17 +19,7 @@ namespace Rendalor.Calibration.Tests
         static double Beta(int i) => W(i) / Light;
         static readonly C J = C.ImaginaryOne;
 
-        static InMemoryChannel Channel()
-        {
-            var ch = new InMemoryChannel();
-            ch.FrequencyList = Freqs.ToList();
-            ch.FrequencyIndexes = Enumerable.Range(0, N).ToList();
-            ch.PostProcessingParam.ApplicationNumPoints = N;
-            ch.PostProcessingParam.TotalNumPoints = N;
-            ch.PostProcessingParam.StopIndex = N;
-            ch.RFCalCoefficientsTable.FrequencyList = Freqs.ToList();
-            return ch;
-        }
+        static InMemoryChannel Channel() => HostChannel.Create(Freqs);
 
         static BaseCal OrderSolt(InMemoryChannel ch) =>
             new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.FULL_2_PORT_2_RECEIVER_TWELVE_TERM, default(NIVNAModel));

@@ -45,18 +45,10 @@ namespace Rendalor.Calibration.Tests
 
         static InMemoryChannel Channel()
         {
-            var ch = new InMemoryChannel();
+            var freqs = new List<double>();
             for (int i = 0; i < N; i++)
-            {
-                ch.FrequencyList.Add(1e9 * (i + 1));
-                ch.FrequencyIndexes.Add(i);
-            }
-            ch.PostProcessingParam.ApplicationNumPoints = N;
-            ch.PostProcessingParam.TotalNumPoints = N;
-            ch.PostProcessingParam.StopIndex = N;
-            ch.ActiveSweepType = SweepTypeEnum.LinearFrequency;
-            ch.RFCalCoefficientsTable.FrequencyList.AddRange(ch.FrequencyList);
-            return ch;
+                freqs.Add(1e9 * (i + 1));
+            return HostChannel.Create(freqs);
         }
 
         // the host puts the raw measurement of the two-port s (per point) on the channel and hands it in
