@@ -568,14 +568,15 @@ namespace AC_MiddleTierPublic.MTEnum
         TWO_CAP_PARALLEL_SERIES_4,
         TWO_IND_SERIES_PARALLEL_4,
         TLINE_4,
-        DEF_C_SHUNT,
-        DEF_L_SHUNT,
-        DEF_RLC_SHUNT,
         eCircuit3M,
         eCircuit3X,
         eCircuit3Z,
         eCircuitR,
-        eCircuito
+        eCircuito,
+        // the three four-port lumped circuits: CalCircuitFactory orders RLC4_Model by the names above, RLC4_Model computes by these
+        DEF_C_SHUNT = TWO_CAP_SERIES_PARALLEL_4,
+        DEF_RLC_SHUNT = TWO_CAP_PARALLEL_SERIES_4,
+        DEF_L_SHUNT = TWO_IND_SERIES_PARALLEL_4
     }
 
     public enum E
@@ -910,65 +911,67 @@ namespace AC_MiddleTierPublic.MTEnum
         EL23
     }
 
+    // the files spell one line type in several ways: each spelling is that one value; a reference plane is coax unless set
     public enum LineType
     {
+        Coax,
         MicroStrip,
         WaveGuide,
-        WAVEGUIDE,
-        MICROSTRIP,
         MEASURED,
-        MicroStrip50,
-        WG,
-        Microstrip,
-        Waveguide,
-        Coax,
         MTL,
         MTLTL,
-        Stripline
+        Stripline,
+        MICROSTRIP = MicroStrip,
+        Microstrip = MicroStrip,
+        MicroStrip50 = MicroStrip,
+        WAVEGUIDE = WaveGuide,
+        Waveguide = WaveGuide,
+        WG = WaveGuide
     }
 
+    // each file names the reference plane's parameters in its own way; MicroStripDataIn and WaveGuideDataIn read the first seven names
     public enum LineTypeParameters
     {
-        EFF_DIELECTRIC,
-        STRIP_WIDTH,
-        SUB_DIELECTRIC,
-        SUB_THICK,
-        IMPEDANCE,
-        DIELECTRIC,
-        CUT_OFF,
         EffectiveDielectric,
         StripWidth,
         SubstrateDielectric,
         SubstrateThickness,
         Impedance,
         Dielectric,
-        CutoffFrequency,
-        WGDielectric,
-        WGCutoffFrequency,
-        CutOffFrequency,
-        ER_EFF,
-        WIDTH,
-        ER,
-        HEIGHT,
-        ZC,
-        WG_ER,
-        FC,
-        CutOff,
-        B0,
-        B1,
-        B10,
-        B2,
-        B4,
         CutOffFreq,
-        D,
-        K,
-        MSEfDiel,
-        MSImpedance,
-        MSSubstrDiel,
-        MSSubstrThickness,
-        MSWidth,
-        WGCutoffFreq,
-        WGDielectConst
+        EFF_DIELECTRIC = EffectiveDielectric,
+        ER_EFF = EffectiveDielectric,
+        MSEfDiel = EffectiveDielectric,
+        D = EffectiveDielectric,
+        STRIP_WIDTH = StripWidth,
+        WIDTH = StripWidth,
+        MSWidth = StripWidth,
+        B1 = StripWidth,
+        SUB_DIELECTRIC = SubstrateDielectric,
+        ER = SubstrateDielectric,
+        MSSubstrDiel = SubstrateDielectric,
+        K = SubstrateDielectric,
+        SUB_THICK = SubstrateThickness,
+        HEIGHT = SubstrateThickness,
+        MSSubstrThickness = SubstrateThickness,
+        B2 = SubstrateThickness,
+        IMPEDANCE = Impedance,
+        ZC = Impedance,
+        MSImpedance = Impedance,
+        B4 = Impedance,
+        DIELECTRIC = Dielectric,
+        WGDielectric = Dielectric,
+        WG_ER = Dielectric,
+        WGDielectConst = Dielectric,
+        B10 = Dielectric,
+        CUT_OFF = CutOffFreq,
+        CutOff = CutOffFreq,
+        CutoffFrequency = CutOffFreq,
+        CutOffFrequency = CutOffFreq,
+        WGCutoffFrequency = CutOffFreq,
+        FC = CutOffFreq,
+        WGCutoffFreq = CutOffFreq,
+        B0 = CutOffFreq
     }
 
     public enum LRXDevicesNum
@@ -1457,8 +1460,8 @@ namespace AC_MiddleTierPublic.MTEnum
         NORMAL,
         LOW,
         RECT,
-        DOLPH,
-        KAISER
+        DOLPH = Dolph_Chebyshev,
+        KAISER = Kaiser_Bessel
     }
 
     public enum TDModeEnum
@@ -1501,8 +1504,8 @@ namespace AC_MiddleTierPublic.MTEnum
         NORMAL,
         LOW_SIDELOBE,
         MIN_SIDELOBE,
-        DOLPH,
-        KAISER,
+        DOLPH = Dolph_Chebyshev,
+        KAISER = Kaiser_Bessel,
         MED38243
     }
 

@@ -168,6 +168,29 @@ namespace Rendalor.Calibration.Tests
             Close((even[1] + odd[1]) / 2, s4p.S42[K]);
         }
 
+        // the four-port lumped circuits: two through lines (1-3, 2-4) bridged by one element z, a capacitor, a resistor or an inductor
+        [Theory]
+        [InlineData(CircuitType.TWO_CAP_SERIES_PARALLEL_4)]
+        [InlineData(CircuitType.TWO_CAP_PARALLEL_SERIES_4)]
+        [InlineData(CircuitType.TWO_IND_SERIES_PARALLEL_4)]
+        public void FourPortLumpedCircuitsFollowTheirElement(CircuitType type)
+        {
+            var s4p = new MTS4PData(Freqs);
+            CalCircuitModel m = new CalCircuitFactory().orderCircuit(type, s4p, CalPort.S12D);
+            m.SetParameter(CircuitParam.FW_DEF_CAP, 1.5e-12);
+            m.SetParameter(CircuitParam.FW_DEF_RES, 30.0);
+            m.SetParameter(CircuitParam.FW_DEF_IND, 3e-9);
+            m.createCircuit();
+            C z = type == CircuitType.TWO_CAP_SERIES_PARALLEL_4 ? 1 / (J * W(K) * 1.5e-12) : type == CircuitType.TWO_IND_SERIES_PARALLEL_4 ? J * W(K) * 3e-9 : 30.0;
+            // port 1 driven (2 V behind z0): node a holds ports 1 and 3, node b ports 2 and 4 at vb = va k
+            C k = Z0 / 2 / (z + Z0 / 2);
+            C va = 2 / (2 + (1 - k) * Z0 / z);
+            Close(va - 1, s4p.S11[K]);
+            Close(va * k, s4p.S12[K]);
+            Close(va, s4p.S13[K]);
+            Close(va * k, s4p.S14[K]);
+        }
+
         // ---------- job 11: embedding / de-embedding ----------
 
         // a synthetic error box: terms in OCX order ED1, EP1S, ET11, ET21, EP2L, EX21, ED2, EP2S, ET22, ET12, EP1L, EX12

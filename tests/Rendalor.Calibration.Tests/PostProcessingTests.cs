@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using AC_MiddleTierPublic;
 using AC_MiddleTierPublic.MTEnum;
 using AC_MiddleTierPublic.PostProcessing;
@@ -45,19 +46,24 @@ public class PostProcessingTests
     static void Close(FloatComplex e, FloatComplex a, double tol = 1e-4) =>
         Assert.True(System.Math.Abs(e.Real - a.Real) < tol && System.Math.Abs(e.Imag - a.Imag) < tol, $"expected {e.Real},{e.Imag} got {a.Real},{a.Imag}");
 
-    // job 13: Sdd11 = (S11 - S13 - S31 + S33)/2 for pairs 1-3 / 2-4, and the other pair setups
+    // job 13: Sdd11 = (S11 - S13 - S31 + S33)/2 for pairs 1-3 / 2-4, and the other pair setups; uncalibrated, each S_pq is first
+    // rotated by the port extensions d_p + d_q (ext, 2 ext, 3 ext, 4 ext on ports 1 to 4)
     [Theory]
-    [InlineData(MixedModeType.MMMTE_4_PORT_NON_REDUCED, MixedModePortPairEnum.AC, MixedModeEnum.ET34, 1, 3, -1, true)]
-    [InlineData(MixedModeType.TwoDifferential, MixedModePortPairEnum.AC, MixedModeEnum.EP4S, 1, 3, 1, false)]
-    [InlineData(MixedModeType.MMMTE_4_PORT_NON_REDUCED, MixedModePortPairEnum.BD, MixedModeEnum.ET34, 2, 4, -1, true)]
-    public void MixedModeOfAKnownFourPortGivesDifferentialAndCommonMode(MixedModeType type, MixedModePortPairEnum pair1, MixedModeEnum response, int p, int q, int sign, bool calibrated)
+    [InlineData(MixedModeType.MMMTE_4_PORT_NON_REDUCED, MixedModePortPairEnum.AC, MixedModeEnum.ET34, 1, 3, -1, true, 0.0)]
+    [InlineData(MixedModeType.TwoDifferential, MixedModePortPairEnum.AC, MixedModeEnum.EP4S, 1, 3, 1, false, 0.01)]
+    [InlineData(MixedModeType.MMMTE_4_PORT_NON_REDUCED, MixedModePortPairEnum.BD, MixedModeEnum.ET34, 2, 4, -1, false, 0.01)]
+    public void MixedModeOfAKnownFourPortGivesDifferentialAndCommonMode(MixedModeType type, MixedModePortPairEnum pair1, MixedModeEnum response, int p, int q, int sign, bool calibrated, double ext)
     {
         const int n = 5;
         var ch = Channel(n);
+        var raw = new Dictionary<SparamTableEnum, FloatComplex[]>();
         for (int r = 1; r <= 4; r++)
             for (int c = 1; c <= 4; c++)
+            {
                 for (int i = 0; i < n; i++)
                     ch.SparamData[S(r, c)].DataBuffer[i] = C(System.Math.Sin(r * 7 + c * c + i), System.Math.Cos(r * r * c + 0.3 * i));
+                raw[S(r, c)] = ch.SparamData[S(r, c)].DataBuffer.ToArray();
+            }
         var trace = Trace(ch, n);
         trace.MixedMode.Type = type;
         trace.MixedMode.Pair1 = pair1;
@@ -67,15 +73,16 @@ public class PostProcessingTests
 
         BaseCal cal = Cal(ch, 4);
         if (!calibrated)
-            cal.RotatationSet(ch.ReferencePlane = RefPlane(0, 0, 0, 0));
+            cal.RotatationSet(ch.ReferencePlane = RefPlane(ext, 2 * ext, 3 * ext, 4 * ext));
         cal.PerformMixedModeInit(0);
         cal.PerformMixedModeTransform(0);
 
-        var d = ch.SparamData;
         var s = C(sign, 0);
         for (int i = 0; i < n; i++)
         {
-            var expected = (d[S(p, p)].DataBuffer[i] + s * d[S(p, q)].DataBuffer[i] + s * d[S(q, p)].DataBuffer[i] + d[S(q, q)].DataBuffer[i]) * C(0.5, 0);
+            double beta = 2 * System.Math.PI * ch.FrequencyList[i] / C0;
+            FloatComplex Rotated(int r, int c) => raw[S(r, c)][i] * Polar(1, beta * ext * (r + c));
+            var expected = (Rotated(p, p) + s * Rotated(p, q) + s * Rotated(q, p) + Rotated(q, q)) * C(0.5, 0);
             Close(expected, trace.InOutData[i]);
         }
     }
@@ -155,6 +162,32 @@ public class PostProcessingTests
             Close(Polar(0.5, 2 * System.Math.PI * ch.FrequencyList[i] * pathLength / C0), trace.InOutData[i]);
     }
 
+    // job 14: a reference plane in waveguide (the line type as CalSOLT and CalLRX4 spell it) rotates by the guide's frequency f sqrt(er - (fc/f)^2)
+    [Fact]
+    public void RotationInWaveguideFollowsTheGuideWavelength()
+    {
+        const int n = 4;
+        var ch = Channel(n);
+        ch.ReferencePlane = RefPlane(0.03, 0);
+        ch.ReferencePlane.LineType = LineType.WAVEGUIDE;
+        ch.ReferencePlane.WaveGuideParams.Dielectric = 1.0;
+        ch.ReferencePlane.WaveGuideParams.CutOffFrequency = 0.6e9;
+        var trace = Trace(ch, n);
+        trace.TraceResponseName = ResponseEnum.ReflecPort1;
+        for (int i = 0; i < n; i++)
+            trace.InOutData[i] = C(0.5, 0);
+
+        BaseCal cal = Cal(ch, 2);
+        cal.RotatationSet(ch.ReferencePlane);
+        cal.RotationTransform(0);
+
+        for (int i = 0; i < n; i++)
+        {
+            double f = ch.FrequencyList[i], fc = 0.6e9;
+            Close(Polar(0.5, 2 * System.Math.PI * f * System.Math.Sqrt(1 - fc * fc / (f * f)) * 2 * 0.03 / C0), trace.InOutData[i]);
+        }
+    }
+
     // job 15: low-pass impulse of a reflection delayed by tau peaks at tau; the gate keeps the first echo and drops the second
     [Theory]
     [InlineData(TDGateFunctionEnum.TDG_BANDPASS, 0.0)]
@@ -194,6 +227,61 @@ public class PostProcessingTests
             peak = System.Math.Max(peak, trace.InOutData[i].Real);
         Assert.Equal(trace.InOutData[i1].Real, peak, 6);
         Assert.Equal(secondEcho / 0.5, trace.InOutData[i2].Real / trace.InOutData[i1].Real, 2);
+    }
+
+    // job 15: the low-pass impulse of one reflection at 1 ns (one way), with the host's range window and gate (0.5 to 1.5 ns) shapes
+    static double[] Impulse(TDWindowShapeEnum window, TDGateShapeEnum gate, double beta, double gamma)
+    {
+        const int n = 101;
+        var ch = Channel(n, 100e6, 100e6);
+        var trace = Trace(ch, n);
+        trace.TraceResponseName = ResponseEnum.S11;
+        for (int i = 0; i < n; i++)
+            trace.InOutData[i] = Polar(1, -2 * System.Math.PI * ch.FrequencyList[i] * 2e-9);
+        var td = new TimeDomainSettings { DomainType = TDModeEnum.Lowpass };
+        td.RangeSetup.Stop = 2e-9;
+        td.RangeSetup.Shape = window;
+        td.RangeSetup.Response = TDResponseEnum.TDR_IMPULSE;
+        td.RangeSetup.DCTerm = TDDCTerm.ZERO_DC_TERM;
+        td.GateSetup.Start = 0.5e-9;
+        td.GateSetup.Stop = 1.5e-9;
+        td.GateSetup.Shape = gate;
+        td.RangeSetup.KaiserBesselBeta = td.GateSetup.KaiserBesselBeta = beta;
+        td.RangeSetup.DolphChebyShevGamma = td.GateSetup.DolphChebyShevGamma = gamma;
+
+        BaseCal cal = Cal(ch, 2);
+        cal.CreateTdInit(td, TDTripDefinitionEnum.TWO_PORT, 0);
+        cal.CreateTdGate(td, TDTripDefinitionEnum.TWO_PORT, 0);
+        cal.PerformTd(td, TDTripDefinitionEnum.TWO_PORT, 0);
+        return trace.InOutData.Select(v => (double)NMathFunctions.Abs(v)).ToArray();
+    }
+
+    // job 15: the Kaiser window and gate follow beta (0 is rectangular; next to the peak, the sum of the window's cosines over
+    // the 100 MHz .. 10.1 GHz grid at the 0.02 ns step), and a Dolph-Chebyshev window of lower sidelobes has a wider main lobe
+    [Fact]
+    public void KaiserAndDolphShapesFollowBetaAndGamma()
+    {
+        double[] rect = Impulse(TDWindowShapeEnum.RECTANGULAR, TDGateShapeEnum.RECT, 0, 0);
+        double[] kaiser0 = Impulse(TDWindowShapeEnum.Kaiser_Bessel, TDGateShapeEnum.Kaiser_Bessel, 0, 0);
+        for (int i = 0; i < rect.Length; i++)
+            Assert.Equal(rect[i], kaiser0[i], 1e-4);
+
+        foreach (double beta in new[] { 2.0, 10.0 })
+        {
+            double[] h = Impulse(TDWindowShapeEnum.Kaiser_Bessel, TDGateShapeEnum.RECT, beta, 0);
+            double sum = 0, cosSum = 0;
+            for (int k = 1; k <= 101; k++)
+            {
+                double w = MathNet.Numerics.SpecialFunctions.BesselI0(beta * System.Math.Sqrt(1 - k * k / (101.0 * 101.0)));
+                sum += w;
+                cosSum += w * System.Math.Cos(2 * System.Math.PI * k * 100e6 * 2 * 0.02e-9);
+            }
+            Assert.Equal(cosSum / sum, h[49] / h[50], 0.01);
+        }
+
+        double[] dolph30 = Impulse(TDWindowShapeEnum.Dolph_Chebyshev, TDGateShapeEnum.RECT, 0, 30);
+        double[] dolph80 = Impulse(TDWindowShapeEnum.Dolph_Chebyshev, TDGateShapeEnum.RECT, 0, 80);
+        Assert.True(dolph80[49] / dolph80[50] > dolph30[49] / dolph30[50] + 0.2);
     }
 
     // job 16: the group delay of a pure delay is that delay

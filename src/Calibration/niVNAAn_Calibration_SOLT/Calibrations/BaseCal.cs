@@ -88,12 +88,12 @@ namespace Rendalor.Calibration
       this.myMMRot[SparamTableEnum.R13] = this.rot13;
       this.myMMRot[SparamTableEnum.R14] = this.rot14;
       this.myMMRot[SparamTableEnum.RP1L] = this.rot12;
-      this.myMMRot[SparamTableEnum.RX12] = this.rot4;
+      this.myMMRot[SparamTableEnum.RX12] = this.rot2;
       this.myMMRot[SparamTableEnum.RX23] = this.rot23;
       this.myMMRot[SparamTableEnum.R42] = this.rot24;
       this.myMMRot[SparamTableEnum.RD4] = this.rot13;
       this.myMMRot[SparamTableEnum.RT14] = this.rot23;
-      this.myMMRot[SparamTableEnum.RT41] = this.rot4;
+      this.myMMRot[SparamTableEnum.RT41] = this.rot3;
       this.myMMRot[SparamTableEnum.R43] = this.rot34;
       this.myMMRot[SparamTableEnum.R44] = this.rot14;
       this.myMMRot[SparamTableEnum.R45] = this.rot24;
