@@ -118,6 +118,8 @@ namespace Rendalor.Calibration
 
             setupData();
             Rotate_init();
+            ADET = new FloatComplexMatrix(4, 4);
+            ADET1 = new FloatComplexMatrix(3, 3);
 
             m_CustomHashTable.Add("W1_1", 2.0);
             m_CustomHashTable.Add("W2_1", 1.0);

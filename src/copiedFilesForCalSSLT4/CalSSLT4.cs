@@ -204,6 +204,7 @@ namespace Rendalor.Calibration
             Rotate_init();
 
             ADET = new FloatComplexMatrix(4, 4);
+            ADET1 = new FloatComplexMatrix(3, 3);
 
             // set up thru length default settings
             myThruPorts.Clear();

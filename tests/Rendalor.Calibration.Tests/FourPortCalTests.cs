@@ -155,38 +155,88 @@ namespace Rendalor.Calibration.Tests
             { new C(0.03, 0.0), new C(0.25, -0.15), new C(0.5, 0.3), new C(-0.3, -0.05) },
         };
 
-        [Fact]
-        public void Solt4CalibratesAndCorrectsAFourPort()
+        // each class ordered from the factory, calibrated from its standards and its terms checked; lrm: the class solves the 8-term box
+        static BaseCal Calibrated(InMemoryChannel ch, CalMethod method)
         {
-            InMemoryChannel ch = Channel();
-            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
-            Assert.IsType<CalSOLT4>(cal);
-            cal.ErrorModel = CalType.FullTwoPort;
-
-            SoltStandards(cal, ch);
-            Thrus(cal, ch, Enumerable.Range(0, 6));
+            bool lrm = method == CalMethod.LRM1;
+            if (lrm)
+            {
+                // LRX4: an LRM on each of the two port pairs the host names (1-4 and 2-3), the rest from one connecting thru (1-3)
+                ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalA] = new CalSubSet { PortSelection = CalPort.Port14 };
+                ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalB] = new CalSubSet { PortSelection = CalPort.Port23 };
+            }
+            BaseCal cal = new CalFactory(ch).orderCal(method, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            cal.ErrorModel = lrm ? CalType.LRX4PCal : CalType.FullTwoPort;
+            switch (method)
+            {
+                case CalMethod.SOLT1:
+                    SoltStandards(cal, ch);
+                    Thrus(cal, ch, Enumerable.Range(0, 6));
+                    break;
+                case CalMethod.SSLT1:
+                    for (int p = 0; p < 4; p++)
+                        cal.CalKitDataIn(StdType.Short2, StdParam.Delay, (CalPort)p, 0.01 * (p + 1));
+                    Reflect(cal, ch, CalMeasurementType.Load, null, C.Zero);
+                    Reflect(cal, ch, CalMeasurementType.Short, "S", 0);
+                    Reflect(cal, ch, CalMeasurementType.SlidingShort, "SS", 0);
+                    Thrus(cal, ch, Enumerable.Range(0, 6));
+                    break;
+                case CalMethod.TopShelf:
+                    // a least-squares fit over load, open, short and two more loads
+                    foreach (CalPort pair in Pairs)
+                        cal.CalKitDataIn(StdType.ThruRecip, StdParam.Delay, pair, 0.0);   // the kit's flush thrus
+                    SoltStandards(cal, ch);
+                    for (int p = 1; p <= 4; p++)
+                    {
+                        // the two extra loads are characterized mismatched loads
+                        cal.SetCalStandardModelData("LL" + p, new DoubleComplexVector(new DoubleVector(N, 0.3), new DoubleVector(N, 0.2)));
+                        cal.SetCalStandardModelData("LLL" + p, new DoubleComplexVector(new DoubleVector(N, -0.2), new DoubleVector(N, 0.1 * p)));
+                    }
+                    Reflect(cal, ch, CalMeasurementType.Matched, "LL", 0);
+                    Reflect(cal, ch, CalMeasurementType.Matched2, "LLL", 0);
+                    Thrus(cal, ch, Enumerable.Range(0, 6));
+                    break;
+                case CalMethod.LRM1:
+                    foreach (CalPort pair in new[] { CalPort.Port14, CalPort.Port23, CalPort.Port13 })
+                        cal.addPortMethod(pair, CalMethod.Normal_LRM);
+                    Reflect(cal, ch, CalMeasurementType.Load, null, C.Zero, true);
+                    Reflect(cal, ch, CalMeasurementType.Short, null, -C.One, true);
+                    Thrus(cal, ch, new[] { 2, 3 }, CalMeasurementType.THRU1, true);
+                    Thrus(cal, ch, new[] { 1 }, CalMeasurementType.TRUETHRU, true);
+                    break;
+            }
             cal.PerformCal();
-            AssertTerms(ch);
+            AssertTerms(ch, lrm);
+            return cal;
+        }
 
-            cal.ErrorModel = CalType.E12TL_FULL;
-            Measure(ch, i => Dut);
-            cal.PerformCorrection();
+        static void AssertCorrected(InMemoryChannel ch, int[] ports)
+        {
             for (int i = 0; i < N; i++)
-                for (int k = 0; k < 4; k++)
-                    for (int j = 0; j < 4; j++)
+                foreach (int k in ports)
+                    foreach (int j in ports)
                         Close(Dut[k, j], ch.SparamData[CorrectedTable[k, j]].DataBuffer[i], $"S{k + 1}{j + 1} at point {i}");
         }
 
-        // the 24-term (three-port) correction of the ports the host names: a 3-port on ports 1, 2, 4 (port 3 not connected)
-        [Fact]
-        public void Solt4CorrectsAThreePortWithTheTwentyFourTerms()
+        // the 40-term correction of a four-port, then the 24-term (three-port) one of the ports the host names: 1, 2, 4 (port 3 not connected)
+        [Theory]
+        [InlineData(CalMethod.SOLT1, typeof(CalSOLT4))]
+        [InlineData(CalMethod.SSLT1, typeof(CalSSLT4))]
+        [InlineData(CalMethod.TopShelf, typeof(CalTopShelf4))]
+        [InlineData(CalMethod.LRM1, typeof(CalLRX4))]
+        public void FourPortCalCorrectsWithFortyAndTwentyFourTerms(CalMethod method, System.Type type)
         {
             InMemoryChannel ch = Channel();
-            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
-            cal.ErrorModel = CalType.FullTwoPort;
-            SoltStandards(cal, ch);
-            Thrus(cal, ch, Enumerable.Range(0, 6));
-            cal.PerformCal();
+            BaseCal cal = Calibrated(ch, method);
+            Assert.IsType(type, cal);
+            bool lrm = method == CalMethod.LRM1;
+            if (lrm)
+                Assert.Throws<CalException>(() => cal.ErrorModel = CalType.SOLT);   // a model LRX does not solve is refused
+
+            cal.ErrorModel = CalType.E12TL_FULL;
+            Measure(ch, i => Dut, lrm);
+            cal.PerformCorrection();
+            AssertCorrected(ch, new[] { 0, 1, 2, 3 });
 
             int[] ports = { 0, 1, 3 };
             var dut3 = new C[4, 4];
@@ -195,12 +245,9 @@ namespace Rendalor.Calibration.Tests
                     dut3[k, j] = Dut[k, j];
             cal.ErrorModel = CalType.TRL;
             ch.TrCalibrator.ExistingCal.PortSelection = CalPort.TRL_P124;
-            Measure(ch, i => dut3);
+            Measure(ch, i => dut3, lrm);
             cal.PerformCorrection();
-            for (int i = 0; i < N; i++)
-                foreach (int k in ports)
-                    foreach (int j in ports)
-                        Close(Dut[k, j], ch.SparamData[CorrectedTable[k, j]].DataBuffer[i], $"S{k + 1}{j + 1} at point {i}");
+            AssertCorrected(ch, ports);
         }
 
         // fewer thrus than pairs: the unmeasured trackings come from ET_xy = ET_xc * ET_cy / ET_cc, in one pass (star) or two (chain)
@@ -216,68 +263,6 @@ namespace Rendalor.Calibration.Tests
             Thrus(cal, ch, thrus);
             cal.PerformCal();
             AssertTerms(ch);
-        }
-
-        [Fact]
-        public void Sslt4CalibratesWithTwoShorts()
-        {
-            InMemoryChannel ch = Channel();
-            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SSLT1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
-            Assert.IsType<CalSSLT4>(cal);
-            cal.ErrorModel = CalType.FullTwoPort;
-            for (int p = 0; p < 4; p++)
-                cal.CalKitDataIn(StdType.Short2, StdParam.Delay, (CalPort)p, 0.01 * (p + 1));
-            Reflect(cal, ch, CalMeasurementType.Load, null, C.Zero);
-            Reflect(cal, ch, CalMeasurementType.Short, "S", 0);
-            Reflect(cal, ch, CalMeasurementType.SlidingShort, "SS", 0);
-            Thrus(cal, ch, Enumerable.Range(0, 6));
-            cal.PerformCal();
-            AssertTerms(ch);
-        }
-
-        // TopShelf: a least-squares fit over load, open, short and two more loads
-        [Fact]
-        public void TopShelf4CalibratesByLeastSquares()
-        {
-            InMemoryChannel ch = Channel();
-            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.TopShelf, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
-            Assert.IsType<CalTopShelf4>(cal);
-            cal.ErrorModel = CalType.FullTwoPort;
-            foreach (CalPort pair in Pairs)
-                cal.CalKitDataIn(StdType.ThruRecip, StdParam.Delay, pair, 0.0);   // the kit's flush thrus
-            SoltStandards(cal, ch);
-            for (int p = 1; p <= 4; p++)
-            {
-                // the two extra loads are characterized mismatched loads
-                cal.SetCalStandardModelData("LL" + p, new DoubleComplexVector(new DoubleVector(N, 0.3), new DoubleVector(N, 0.2)));
-                cal.SetCalStandardModelData("LLL" + p, new DoubleComplexVector(new DoubleVector(N, -0.2), new DoubleVector(N, 0.1 * p)));
-            }
-            Reflect(cal, ch, CalMeasurementType.Matched, "LL", 0);
-            Reflect(cal, ch, CalMeasurementType.Matched2, "LLL", 0);
-            Thrus(cal, ch, Enumerable.Range(0, 6));
-            cal.PerformCal();
-            AssertTerms(ch);
-        }
-
-        // LRX4: an LRM on each of the two port pairs the host names (1-4 and 2-3), the rest from one connecting thru (1-3)
-        [Fact]
-        public void Lrx4CalibratesFromTwoLrmPairs()
-        {
-            InMemoryChannel ch = Channel();
-            ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalA] = new CalSubSet { PortSelection = CalPort.Port14 };
-            ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalB] = new CalSubSet { PortSelection = CalPort.Port23 };
-            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.LRM1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
-            Assert.IsType<CalLRX4>(cal);
-            cal.ErrorModel = CalType.LRX4PCal;
-            foreach (CalPort pair in new[] { CalPort.Port14, CalPort.Port23, CalPort.Port13 })
-                cal.addPortMethod(pair, CalMethod.Normal_LRM);
-            Reflect(cal, ch, CalMeasurementType.Load, null, C.Zero, true);
-            Reflect(cal, ch, CalMeasurementType.Short, null, -C.One, true);
-            Thrus(cal, ch, new[] { 2, 3 }, CalMeasurementType.THRU1, true);
-            Thrus(cal, ch, new[] { 1 }, CalMeasurementType.TRUETHRU, true);
-            cal.PerformCal();
-            AssertTerms(ch, true);
-            Assert.Throws<CalException>(() => cal.ErrorModel = CalType.SOLT);   // a model LRX does not solve is refused
         }
     }
 }

@@ -294,6 +294,8 @@ namespace Rendalor.Calibration{
                     case AC_MiddleTierPublic.MTEnum.CalType.SingleRX:
                     case AC_MiddleTierPublic.MTEnum.CalType.LRRM:
                     case AC_MiddleTierPublic.MTEnum.CalType.ENHANCHEDRESPONSE:
+                    case AC_MiddleTierPublic.MTEnum.CalType.E12TL_FULL:
+                    case AC_MiddleTierPublic.MTEnum.CalType.TRL:
                         break;
                     default:
                         throw (new CalException("LRX does not support this Calibration Model"));
