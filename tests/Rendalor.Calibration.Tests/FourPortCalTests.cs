@@ -250,6 +250,34 @@ namespace Rendalor.Calibration.Tests
             AssertCorrected(ch, ports);
         }
 
+        // the assurance two-port on ports 1-2, corrected with the pair's terms, against its model
+        [Theory]
+        [InlineData(1.0, CalStatus.OK)]
+        [InlineData(0.8, CalStatus.Err_InvalidDevice12TAssurance)]   // its transmission well below its model's
+        public void Solt4AssurancePassesOnlyWhenTheDeviceAgreesWithItsModel(double s21Scale, CalStatus expected)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = Calibrated(ch, CalMethod.SOLT1);
+            ch.TrCalibrator.TwoPortCalSubSet[CalNum.Second] = new CalSubSet { PortSelection = CalPort.Port12 };
+
+            var device = new C[4, 4];
+            for (int k = 0; k < 2; k++)
+                for (int j = 0; j < 2; j++)
+                    device[k, j] = Dut[k, j] * (k == 1 && j == 0 ? s21Scale : 1);
+            Measure(ch, i => device);
+            cal.CalDataIn(CalMeasurementType.ASSURREFLECT, CalPort.Port12);
+            for (int k = 0; k < 2; k++)
+                for (int j = 0; j < 2; j++)
+                {
+                    var model = new DoubleComplexVector(N);
+                    for (int i = 0; i < N; i++)
+                        model[i] = new DoubleComplex(Dut[k, j].Real, Dut[k, j].Imaginary);
+                    cal.SetCalStandardModelData($"ASSUR{k + 1}{j + 1}", model);
+                }
+
+            Assert.Equal(expected, cal.PerformAssurance());
+        }
+
         // fewer thrus than pairs: the unmeasured trackings come from ET_xy = ET_xc * ET_cy / ET_cc, in one pass (star) or two (chain)
         [Theory]
         [InlineData(new[] { 0, 1, 2 })]

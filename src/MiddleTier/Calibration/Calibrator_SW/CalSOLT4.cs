@@ -18,20 +18,24 @@ namespace Rendalor.Calibration
         private CenterSpace.NMath.Core.DoubleComplexVector getAssuranceStandard(MTEnum.ResponseEnum mySP, MTEnum.CalType calType, MTEnum.CalMethod calMethod, MTEnum.CalPort thisPort)
         {
             DoubleComplexVector assurance = null;
-            if (calMethod == MTEnum.CalMethod.SOLR)
+            if (calMethod == MTEnum.CalMethod.SOLR || calType == MTEnum.CalType.FullTwoPort)
             {
                 switch (mySP)
                 {
                     case MTEnum.ResponseEnum.S11:
+                    case MTEnum.ResponseEnum.GammaS1A_1P2P:
                         assurance = (DoubleComplexVector)GetCalStandardModel("ASSUR11");
                         break;
                     case MTEnum.ResponseEnum.S12:
+                    case MTEnum.ResponseEnum.GammaS1B_1P2P:
                         assurance = (DoubleComplexVector)GetCalStandardModel("ASSUR12");
                         break;
                     case MTEnum.ResponseEnum.S21:
+                    case MTEnum.ResponseEnum.GammaS2A_1P2P:
                         assurance = (DoubleComplexVector)GetCalStandardModel("ASSUR21");
                         break;
                     case MTEnum.ResponseEnum.S22:
+                    case MTEnum.ResponseEnum.GammaS2B_1P2P:
                         assurance = (DoubleComplexVector)GetCalStandardModel("ASSUR22");
                         break;
                 }
@@ -129,21 +133,25 @@ namespace Rendalor.Calibration
         private FloatComplexVector getAssuranceMeasured(MTEnum.ResponseEnum mySP, MTEnum.CalType calType, MTEnum.CalMethod calMethod)
         {
             FloatComplexVector assurance = null;
-            if (calMethod == MTEnum.CalMethod.SOLR)
+            if (calMethod == MTEnum.CalMethod.SOLR || calType == MTEnum.CalType.FullTwoPort)
             {
                 
                 switch (mySP)
                 {
                     case MTEnum.ResponseEnum.S11:
+                    case MTEnum.ResponseEnum.GammaS1A_1P2P:
                         assurance = sData[ASSUR11];
                         break;
                      case MTEnum.ResponseEnum.S12:
+                     case MTEnum.ResponseEnum.GammaS1B_1P2P:
                         assurance = sData[ASSUR12];
                         break;
                     case MTEnum.ResponseEnum.S21:
+                    case MTEnum.ResponseEnum.GammaS2A_1P2P:
                         assurance = sData[ASSUR21];
                         break;
                     case MTEnum.ResponseEnum.S22:
+                    case MTEnum.ResponseEnum.GammaS2B_1P2P:
                         assurance = sData[ASSUR22];
                         break;
                 }
