@@ -278,6 +278,27 @@ namespace Rendalor.Calibration.Tests
             Assert.Equal(expected, cal.PerformAssurance());
         }
 
+        // the factory cal of ports 1-2 (translated frequency): each tracking is the flush thru's transmission as measured
+        [Fact]
+        public void Solt4FactoryCalTakesTheForwardAndReverseTrackingFromTheThru()
+        {
+            InMemoryChannel ch = Channel();
+            ch.FactoryRFCalCoefficientsTable.FrequencyList = Freqs.ToList();
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            cal.ErrorModel = CalType.FullTwoPort;
+            SoltStandards(cal, ch);
+            Thrus(cal, ch, new[] { 0 });
+            cal.CalPort = CalPort.Port12;
+            cal.PerformFactoryCal();
+
+            for (int i = 0; i < N; i++)
+            {
+                C[,] thru = Raw(i, Thru(0, 1), false);
+                Close(thru[1, 0], ch.FactoryRFCalCoefficientsTable[(ErrorTerms)ET[1, 0]].DataValue[i], $"forward tracking at point {i}");
+                Close(thru[0, 1], ch.FactoryRFCalCoefficientsTable[(ErrorTerms)ET[0, 1]].DataValue[i], $"reverse tracking at point {i}");
+            }
+        }
+
         // fewer thrus than pairs: the unmeasured trackings come from ET_xy = ET_xc * ET_cy / ET_cc, in one pass (star) or two (chain)
         [Theory]
         [InlineData(new[] { 0, 1, 2 })]

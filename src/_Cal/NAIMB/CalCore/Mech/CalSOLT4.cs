@@ -421,7 +421,7 @@ namespace Rendalor.Calibration
             {
                 DoubleComplexVector stdThru = (DoubleComplexVector)GetCalStandardModel(strPort);
 
-                if (myModel == MTEnum.CalType.SOLT)
+                if (myModel == MTEnum.CalType.TransEQ)
                 {
                     MyThru = (DoubleComplexVector)sData[Tyx] / stdThru;
 
@@ -445,7 +445,7 @@ namespace Rendalor.Calibration
             else
             {
                 // If we don't have a transmissive model we just adjust for lenght.
-                if (myModel == MTEnum.CalType.SOLT)
+                if (myModel == MTEnum.CalType.TransEQ)
                 {
                     ThruTemp = (DoubleComplexVector)sData[Tyx] * Thru;
                     // Adjust the new model with the start phase
