@@ -139,16 +139,21 @@ public class PostProcessingTests
         Assert.Throws<CalException>(() => cal.ArbitraryImpedanceTransform());
     }
 
-    // job 14: a reference plane moved by d rotates a reflection by 2*beta*d and a transmission by beta*(d1+d2)
+    // job 14: a reference plane moved by d rotates a reflection by 2*beta*d and a transmission by beta*(d1+d2); in waveguide (the line type
+    // as CalSOLT and CalLRX4 spell it) beta follows the guide's frequency f sqrt(er - (fc/f)^2)
     [Theory]
-    [InlineData(ResponseEnum.ReflecPort1, 0.03, 0.0, 2 * 0.03)]
-    [InlineData(ResponseEnum.ReflecPort2, 0.03, 0.05, 2 * 0.05)]
-    [InlineData(ResponseEnum.TransmissionGain, 0.03, 0.05, 0.08)]
-    public void RotationOfAKnownLengthGivesTheKnownPhase(ResponseEnum response, double d1, double d2, double pathLength)
+    [InlineData(ResponseEnum.ReflecPort1, 0.03, 0.0, 2 * 0.03, LineType.Coax, 0.0)]
+    [InlineData(ResponseEnum.ReflecPort2, 0.03, 0.05, 2 * 0.05, LineType.Coax, 0.0)]
+    [InlineData(ResponseEnum.TransmissionGain, 0.03, 0.05, 0.08, LineType.Coax, 0.0)]
+    [InlineData(ResponseEnum.ReflecPort1, 0.03, 0.0, 2 * 0.03, LineType.WAVEGUIDE, 0.6e9)]
+    public void RotationOfAKnownLengthGivesTheKnownPhase(ResponseEnum response, double d1, double d2, double pathLength, LineType line, double cutoff)
     {
         const int n = 4;
         var ch = Channel(n);
         ch.ReferencePlane = RefPlane(d1, d2);
+        ch.ReferencePlane.LineType = line;
+        ch.ReferencePlane.WaveGuideParams.Dielectric = 1.0;
+        ch.ReferencePlane.WaveGuideParams.CutOffFrequency = cutoff;
         var trace = Trace(ch, n);
         trace.TraceResponseName = response;
         for (int i = 0; i < n; i++)
@@ -159,32 +164,9 @@ public class PostProcessingTests
         cal.RotationTransform(0);
 
         for (int i = 0; i < n; i++)
-            Close(Polar(0.5, 2 * System.Math.PI * ch.FrequencyList[i] * pathLength / C0), trace.InOutData[i]);
-    }
-
-    // job 14: a reference plane in waveguide (the line type as CalSOLT and CalLRX4 spell it) rotates by the guide's frequency f sqrt(er - (fc/f)^2)
-    [Fact]
-    public void RotationInWaveguideFollowsTheGuideWavelength()
-    {
-        const int n = 4;
-        var ch = Channel(n);
-        ch.ReferencePlane = RefPlane(0.03, 0);
-        ch.ReferencePlane.LineType = LineType.WAVEGUIDE;
-        ch.ReferencePlane.WaveGuideParams.Dielectric = 1.0;
-        ch.ReferencePlane.WaveGuideParams.CutOffFrequency = 0.6e9;
-        var trace = Trace(ch, n);
-        trace.TraceResponseName = ResponseEnum.ReflecPort1;
-        for (int i = 0; i < n; i++)
-            trace.InOutData[i] = C(0.5, 0);
-
-        BaseCal cal = Cal(ch, 2);
-        cal.RotatationSet(ch.ReferencePlane);
-        cal.RotationTransform(0);
-
-        for (int i = 0; i < n; i++)
         {
-            double f = ch.FrequencyList[i], fc = 0.6e9;
-            Close(Polar(0.5, 2 * System.Math.PI * f * System.Math.Sqrt(1 - fc * fc / (f * f)) * 2 * 0.03 / C0), trace.InOutData[i]);
+            double f = ch.FrequencyList[i];
+            Close(Polar(0.5, 2 * System.Math.PI * f * System.Math.Sqrt(1 - cutoff * cutoff / (f * f)) * pathLength / C0), trace.InOutData[i]);
         }
     }
 
