@@ -22,17 +22,18 @@ namespace Rendalor.Calibration.Tests
         static C Es2(int i) => new C(0.07 - 0.01 * i, -0.05);
         static C Er2(int i) => C.FromPolarCoordinates(0.85, -0.25 * i);
 
-        // terms in OCX order: ED1, EP1S, ET11, ET21, EP2L, EX21, ED2, EP2S, ET22, ET12, EP1L, EX12
-        static C[] Terms(int i)
+        // terms in OCX order: ED1, EP1S, ET11, ET21, EP2L, EX21, ED2, EP2S, ET22, ET12, EP1L, EX12; a factory box has no load match
+        static C[] Terms(int i, bool factory = false)
         {
             C t = C.Sqrt(Er1(i)) * C.Sqrt(Er2(i));
-            return new[] { Ed1(i), Es1(i), Er1(i), t, Es2(i), C.Zero, Ed2(i), Es2(i), Er2(i), t, Es1(i), C.Zero };
+            C l1 = factory ? C.Zero : Es1(i), l2 = factory ? C.Zero : Es2(i);
+            return new[] { Ed1(i), Es1(i), Er1(i), t, l2, C.Zero, Ed2(i), Es2(i), Er2(i), t, l1, C.Zero };
         }
 
         // raw S-parameters [S11, S12, S21, S22] of a device seen through the box
-        static C[] Raw(int i, C s11, C s12, C s21, C s22)
+        static C[] Raw(int i, C s11, C s12, C s21, C s22, bool factory = false)
         {
-            C[] e = Terms(i);
+            C[] e = Terms(i, factory);
             C d = s11 * s22 - s12 * s21;
             C df = 1 - e[1] * s11 - e[4] * s22 + e[1] * e[4] * d;
             C dr = 1 - e[7] * s22 - e[10] * s11 + e[7] * e[10] * d;
@@ -47,11 +48,11 @@ namespace Rendalor.Calibration.Tests
         }
 
         // the host puts a raw measurement of a device into the channel's buffers
-        static void Measure(InMemoryChannel ch, C s11, C s12, C s21, C s22)
+        static void Measure(InMemoryChannel ch, C s11, C s12, C s21, C s22, bool factory = false)
         {
             for (int i = 0; i < N; i++)
             {
-                C[] r = Raw(i, s11, s12, s21, s22);
+                C[] r = Raw(i, s11, s12, s21, s22, factory);
                 ch.SparamData[SparamTableEnum.S11].DataBuffer[i] = F(r[0]);
                 ch.SparamData[SparamTableEnum.S12].DataBuffer[i] = F(r[1]);
                 ch.SparamData[SparamTableEnum.S21].DataBuffer[i] = F(r[2]);
@@ -201,15 +202,16 @@ namespace Rendalor.Calibration.Tests
         }
 
         [Fact]
-        public void RecalledFactoryCalibrationCarriesTheStoredFactoryTerms()
+        public void RecalledFactoryCalibrationCarriesTheStoredFactoryTermsAndCorrects()
         {
             InMemoryChannel ch = Channel();
             for (int i = 0; i < N; i++)
             {
-                C[] e = Terms(i);
+                C[] e = Terms(i, true);
                 for (int t = 0; t < 12; t++)
                     ch.FactoryRFCalCoefficientsTable[(ErrorTerms)t].DataValue[i] = F(e[t]);
             }
+            ch.TrCalibrator.CalType = CalType.NORMAL_12T;
             BaseCal cal = new CalFactory(ch).RecallFactoryCal(default(NIVNAModel));
 
             // directivity, source match and reflection tracking of both ports and both transmission trackings
@@ -217,6 +219,7 @@ namespace Rendalor.Calibration.Tests
             for (int i = 0; i < N; i++)
                 foreach (int t in factoryTerms)
                     Close(Terms(i)[t], cal.DataOut("OC" + (t + 1))[i]);
+            AssertCorrects(cal, ch, true);
         }
 
         [Theory]
@@ -235,9 +238,9 @@ namespace Rendalor.Calibration.Tests
         // a mismatched, lossy, non-reciprocal device measured through the box comes back as itself
         static readonly C[] Dut = { new C(0.2, -0.1), new C(0.05, 0.02), new C(0.6, -0.4), new C(-0.15, 0.25) };
 
-        static void AssertCorrects(BaseCal cal, InMemoryChannel ch)
+        static void AssertCorrects(BaseCal cal, InMemoryChannel ch, bool factory = false)
         {
-            Measure(ch, Dut[0], Dut[1], Dut[2], Dut[3]);
+            Measure(ch, Dut[0], Dut[1], Dut[2], Dut[3], factory);
             cal.PerformCorrection();
             SparamTableEnum[] outs = { SparamTableEnum.P1A1_ED1X, SparamTableEnum.X12_ED1X, SparamTableEnum.X21_ED2X, SparamTableEnum.P2A2_ED2X };
             for (int i = 0; i < N; i++)

@@ -483,6 +483,7 @@ namespace Rendalor.Calibration
             retVal = new CalSOLT(renroTixModel);
 
             retVal.ChannelAccessPoint = this.channelAccessPoint;
+            retVal.ErrorModel = this.channelAccessPoint.TrCalibrator.CalType;
             retVal.init(this.channelAccessPoint.FactoryRFCalCoefficientsTable.NumPoints, 2);
 
             retVal.DataIn("FREQ", this.channelAccessPoint.FactoryRFCalCoefficientsTable.FrequencyList.ToArray());
