@@ -195,6 +195,40 @@ namespace Rendalor.Calibration.Tests
                     Near(ch.SparamData[CorrT[k]].DataBuffer[i], dut[k], $"S-parameter {k} point {i}");
         }
 
+        // the factory correction's stages on a recalled factory cal: the response stage is exact through a box without mismatch,
+        // the port-1 (S11, S21) and port-2 (S22, S12) stages through a box with source match but no load match (the factory cal computes none)
+        [Theory]
+        [InlineData("Pre", new[] { 0, 1, 2, 3 })]
+        [InlineData("1", new[] { 0, 2 })]
+        [InlineData("2", new[] { 3, 1 })]
+        public void FactoryCorrectionStages_GiveTheDeviceBack(string stage, int[] corrected)
+        {
+            InMemoryChannel ch = Channel();
+            System.Func<int, C[]> box = i => { C[] e = Box(i); e[4] = e[10] = 0; if (stage == "Pre") e[1] = e[7] = 0; return e; };
+            ch.FactoryRFCalCoefficientsTable.FrequencyList = ch.FrequencyList;
+            for (int i = 0; i < N; i++)
+                for (int t = 0; t < 12; t++)
+                    ch.FactoryRFCalCoefficientsTable[(ErrorTerms)t].DataValue[i] = F(box(i)[t]);
+            BaseCal cal = new CalFactory(ch).RecallFactoryCal(default(NIVNAModel));
+            cal.setupData_2();   // the cal's own raw and corrected buffers
+            for (int k = 0; k < 4; k++)
+            {
+                var raw = new List<FloatComplex>();
+                for (int i = 0; i < N; i++)
+                    raw.Add(F(Raw(box(i), Dut)[k]));
+                cal.DataIn("S" + (k / 2 + 1) + (k % 2 + 1) + "R", raw);
+            }
+            if (stage == "Pre")
+                cal.DJFactoryCorrection_Pre(ch.FrequencyList);
+            else if (stage == "1")
+                cal.DJFactoryCorrection_1(ch.FrequencyList);
+            else
+                cal.DJFactoryCorrection_2(ch.FrequencyList);
+            foreach (int k in corrected)
+                for (int i = 0; i < N; i++)
+                    Near(cal.DataListOut("S" + (k / 2 + 1) + (k % 2 + 1) + "C")[i], Dut[k], $"S-parameter {k} point {i}");
+        }
+
         // one-port cal and correction on either port; an ideal load takes the closed form, a characterized load the 3x3 solve
         [Theory]
         [InlineData(CalPort.Port1, false)]

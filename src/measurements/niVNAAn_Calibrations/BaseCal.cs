@@ -488,14 +488,43 @@ namespace Rendalor.Calibration
 
 		#region DJ_AC_Cal Direct Methods For Factory Corrections
 
+		// port 1 (forward): S11 and S21 with the factory terms ED1, EP1S, ET11, ET21
 		public void DJFactoryCorrection_1(System.Collections.Generic.List<double> fc_freq)
 		{
+			Snnr = DataListOut("S11R"); Snnc = DataListOut("S11C");
+			Smnr = DataListOut("S21R"); Smnc = DataListOut("S21C");
+			rf_1P2P_correction(AC_MiddleTierPublic.MTEnum.CalType.Medium_1_2, 0, fc_freq.Count);
+			DataIn("S11C", Snnc);
+			DataIn("S21C", Smnc);
 		}
+		// response only (no source match): S11, S22 by directivity and reflection tracking, S21, S12 by transmission tracking
 		public void DJFactoryCorrection_Pre(System.Collections.Generic.List<double> fc_freq)
 		{
+			S11r = DataListOut("S11R"); S11c = DataListOut("S11C");
+			S12r = DataListOut("S12R"); S12c = DataListOut("S12C");
+			S21r = DataListOut("S21R"); S21c = DataListOut("S21C");
+			S22r = DataListOut("S22R"); S22c = DataListOut("S22C");
+			Snnr = S11r; Snnc = S11c;
+			rf_1P_ResponseCorrection(1, 0, fc_freq.Count);
+			Snnr = S22r; Snnc = S22c;
+			rf_1P_ResponseCorrection(2, 0, fc_freq.Count);
+			Smnr = S21r; Smnc = S21c;
+			rf_TransFreq_correction(AC_MiddleTierPublic.MTEnum.CalType.Trans_Freq_Response_1_2, 0, fc_freq.Count);
+			Smnr = S12r; Smnc = S12c;
+			rf_TransFreq_correction(AC_MiddleTierPublic.MTEnum.CalType.Trans_Freq_Response_2_1, 0, fc_freq.Count);
+			DataIn("S11C", S11c);
+			DataIn("S12C", S12c);
+			DataIn("S21C", S21c);
+			DataIn("S22C", S22c);
 		}
+		// port 2 (reverse): S22 and S12 with the factory terms ED2, EP2S, ET22, ET12
 		public void DJFactoryCorrection_2(System.Collections.Generic.List<double> fc_freq)
 		{
+			Snnr = DataListOut("S22R"); Snnc = DataListOut("S22C");
+			Smnr = DataListOut("S12R"); Smnc = DataListOut("S12C");
+			rf_1P2P_correction(AC_MiddleTierPublic.MTEnum.CalType.Medium_3_4, 0, fc_freq.Count);
+			DataIn("S22C", Snnc);
+			DataIn("S12C", Smnc);
 		}
 		#endregion
 
