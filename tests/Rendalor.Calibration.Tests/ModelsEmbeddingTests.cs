@@ -288,11 +288,14 @@ namespace Rendalor.Calibration.Tests
         }
 
         // adapter removal: cal A with the adapter on port 2, cal B with it on port 1 (side a[0] toward port 1 in both); the result is the
-        // bare ports' calibration, its transmission terms through the adapter's S-parameters; adaptorPort names the adapter's port in the first cal
+        // bare ports' calibration, its transmission terms through the adapter's S-parameters; adaptorPort names the adapter's port in the first cal;
+        // the manual removal (two-port, or on a port pair of a quad cal) takes A with the adapter on port 2
         [Theory]
-        [InlineData(AdaptorPortSelEnum.Port2, 50e-12)]
-        [InlineData(AdaptorPortSelEnum.Port1, 0.0)]   // no length given: estimated from the adapter's phase slope
-        public void AdapterRemovalGivesTheBarePortsCalibration(AdaptorPortSelEnum adaptorPort, double length)
+        [InlineData(AdaptorPortSelEnum.Port2, 50e-12, "AC")]
+        [InlineData(AdaptorPortSelEnum.Port1, 0.0, "AC")]   // no length given: estimated from the adapter's phase slope
+        [InlineData(AdaptorPortSelEnum.Port2, 50e-12, "Manual")]
+        [InlineData(AdaptorPortSelEnum.Port2, 50e-12, "ManualQuad")]
+        public void AdapterRemovalGivesTheBarePortsCalibration(AdaptorPortSelEnum adaptorPort, double length, string call)
         {
             InMemoryChannel ch = Channel();
             BaseCal cal = OrderSolt(ch);
@@ -311,7 +314,11 @@ namespace Rendalor.Calibration.Tests
                 }
             }
             var result = new RFCalCoefficientCollection { FrequencyList = Freqs.ToList() };
-            if (adaptorPort == AdaptorPortSelEnum.Port2)
+            if (call == "Manual")
+                cal.AdapterRemoval_Manual(onPort2, onPort1, result, length);
+            else if (call == "ManualQuad")
+                cal.AdapterRemoval_Manual(onPort2, onPort1, result, length, CalPort.Port12);
+            else if (adaptorPort == AdaptorPortSelEnum.Port2)
                 cal.AdapterRemoval_AC(onPort2, onPort1, result, length, adaptorPort);
             else
                 cal.AdapterRemoval_AC(onPort1, onPort2, result, length, adaptorPort);

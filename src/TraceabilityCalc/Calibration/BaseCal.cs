@@ -282,7 +282,7 @@ namespace Rendalor.Calibration
             writeStandard("BMET12", B[MTEnum.ErrorTerms.ET12].DataValue);
             writeStandard("BMEP2L", B[MTEnum.ErrorTerms.EP2L].DataValue);
             writeStandard("BMEP1L", B[MTEnum.ErrorTerms.EP1L].DataValue);
-            MTEnum.AdaptorPortSelEnum portSel = MTEnum.AdaptorPortSelEnum.FOODA;
+            MTEnum.AdaptorPortSelEnum portSel = MTEnum.AdaptorPortSelEnum.Port2;
             AdapterRemoval(A, B, C, adapterLength, portSel);
             copyTermsIn(C);
 			copyOCXtoMT();
@@ -320,7 +320,7 @@ namespace Rendalor.Calibration
             writeStandard("BMET12", B[MTEnum.ErrorTerms.ET12].DataValue);
             writeStandard("BMEP2L", B[MTEnum.ErrorTerms.EP2L].DataValue);
             writeStandard("BMEP1L", B[MTEnum.ErrorTerms.EP1L].DataValue);		
-            MTEnum.AdaptorPortSelEnum portSel = MTEnum.AdaptorPortSelEnum.FOODA;
+            MTEnum.AdaptorPortSelEnum portSel = MTEnum.AdaptorPortSelEnum.Port2;
             AdapterRemoval_quad(A, B, C, adapterLength, portSel, myPortPair);
             copyTermsIn_quad(C);
             copyOCXtoMTQuad();  
