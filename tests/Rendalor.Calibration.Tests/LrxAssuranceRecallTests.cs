@@ -67,10 +67,8 @@ namespace Rendalor.Calibration.Tests
             Assert.True(C.Abs(expected - new C(actual.Real, actual.Imag)) < tol, $"expected {expected}, got ({actual.Real}, {actual.Imag})");
         }
 
-        [Fact]
-        public void LrmCalibrationRecoversTheErrorBox()
+        static BaseCal LrmCal(InMemoryChannel ch)
         {
-            InMemoryChannel ch = Channel();
             BaseCal cal = new CalFactory(ch).orderCal(CalMethod.LRM1, CalType._12T, default(NIVNAModel));
             cal.addPortMethod(CalPort.AC_LSB_LCD, CalMethod.LRM);
 
@@ -83,6 +81,14 @@ namespace Rendalor.Calibration.Tests
             Measure(ch, C.Zero, 1, 1, C.Zero);
             cal.CalDataIn(CalMeasurementType.THRU1, CalPort.ET12);
             cal.PerformCal();
+            return cal;
+        }
+
+        [Fact]
+        public void LrmCalibrationRecoversTheErrorBox()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = LrmCal(ch);
 
             for (int i = 0; i < N; i++)
             {
@@ -222,10 +228,38 @@ namespace Rendalor.Calibration.Tests
             AssertCorrects(cal, ch, true);
         }
 
+        // the cables moved (the flush thru now reads a matched line g): the thru update of the selected model follows the new thru;
+        // TOI / TOR take its raw transmission as the tracking, _1PP / _2PP the one-path load match and tracking
+        [Theory]
+        [InlineData(CalType.TOI, 3)]
+        [InlineData(CalType.TOR, 9)]
+        [InlineData(CalType._1PP, 3)]
+        [InlineData(CalType._2PP, 9)]
+        public void LrxThruUpdateOfTheSelectedModelFollowsTheNewThru(CalType model, int tracking)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = LrmCal(ch);
+            ch.ReferencePlane.LineType = LineType.Coax;
+            cal.ErrorModel = model;
+            C g = C.FromPolarCoordinates(0.95, -0.6);
+            Measure(ch, C.Zero, g, g, C.Zero);
+            cal.CalDataIn(CalMeasurementType.THRU1, CalPort.ET12);
+            cal.PerformThruUpdate();
+
+            for (int i = 0; i < N; i++)
+            {
+                C[] e = Terms(i), raw = Raw(i, C.Zero, g, g, C.Zero);
+                int load = tracking == 3 ? 4 : 10;
+                bool onePath = model == CalType._1PP || model == CalType._2PP;
+                Close(onePath ? e[tracking] * g : raw[tracking == 3 ? 2 : 1], ch.RFCalCoefficientsTable[(ErrorTerms)tracking].DataValue[i]);
+                Close(onePath ? e[load] * g * g : e[load], ch.RFCalCoefficientsTable[(ErrorTerms)load].DataValue[i]);
+            }
+        }
+
         [Theory]
         [InlineData(CalMethod.LRX1)]
         [InlineData(CalMethod.LRM1)]
-        public void LrxOrderedWithoutATypeAcceptsOnlyTheTwelveTermModel(CalMethod method)
+        public void LrxOrderedWithoutATypeRefusesAModelItDoesNotCompute(CalMethod method)
         {
             BaseCal cal = new CalFactory(Channel()).orderCal(method, default(NIVNAModel));
 

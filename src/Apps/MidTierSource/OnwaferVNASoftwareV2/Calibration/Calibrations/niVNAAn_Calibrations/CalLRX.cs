@@ -1522,7 +1522,8 @@ namespace Rendalor.Calibration {
 			get { return m_errorModel; }
 			set {
 				m_errorModel = value;
-                if (value != AC_MiddleTierPublic.MTEnum.CalType._12T && value != AC_MiddleTierPublic.MTEnum.CalType.NONE) {
+                if (value != AC_MiddleTierPublic.MTEnum.CalType._12T && value != AC_MiddleTierPublic.MTEnum.CalType.NONE
+                    && value != CalType.TOI && value != CalType.TOR && value != CalType.TOI_TOR && value != CalType._1PP && value != CalType._2PP) {
 					throw new CalException("LRX does not support this Calibration Model");
 				}
 			}
