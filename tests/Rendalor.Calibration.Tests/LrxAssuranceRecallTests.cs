@@ -100,6 +100,38 @@ namespace Rendalor.Calibration.Tests
             AssertCorrects(cal, ch);
         }
 
+        // ALRM fits the loads' inductance: loads of 50 ohm + 6 pH, a lossless open of 9 fF and ideal shorts, 12 points over 20-60 GHz
+        [Fact]
+        public void AlrmCalibrationFindsTheLoadInductance()
+        {
+            double[] f = Enumerable.Range(0, 12).Select(k => 20e9 + k * 40e9 / 11).ToArray();
+            InMemoryChannel ch = HostChannel.Create(f);
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.LRM1, CalType._12T, default(NIVNAModel));
+            cal.addPortMethod(CalPort.AC_LSB_LCD, CalMethod.ALRM);
+            void In(CalMeasurementType type, System.Func<C, C> impedance, C s21, params CalPort[] ports)
+            {
+                for (int i = 0; i < f.Length; i++)
+                {
+                    C z = impedance(C.ImaginaryOne * 2 * System.Math.PI * f[i]), g = s21 == 0 ? (z - 50) / (z + 50) : 0;
+                    C[] r = Raw(i, g, s21, s21, g);
+                    ch.SparamData[SparamTableEnum.S11].DataBuffer[i] = F(r[0]);
+                    ch.SparamData[SparamTableEnum.S12].DataBuffer[i] = F(r[1]);
+                    ch.SparamData[SparamTableEnum.S21].DataBuffer[i] = F(r[2]);
+                    ch.SparamData[SparamTableEnum.S22].DataBuffer[i] = F(r[3]);
+                }
+                foreach (CalPort p in ports)
+                    cal.CalDataIn(type, p);
+            }
+            In(CalMeasurementType.Load, jw => 50 + jw * 6e-12, 0, CalPort.Port1, CalPort.Port2);
+            In(CalMeasurementType.Open, jw => 1 / (jw * 9e-15), 0, CalPort.Port1, CalPort.Port2);
+            In(CalMeasurementType.Short, jw => 0, 0, CalPort.Port1, CalPort.Port2);
+            In(CalMeasurementType.THRU1, jw => 0, 1, CalPort.ET12);
+            cal.PerformCal();
+
+            Assert.Equal(6e-12, cal.ALRM_LoadInductance(CalPort.Port1), 14);
+            Assert.Equal(6e-12, cal.ALRM_LoadInductance(CalPort.Port2), 14);
+        }
+
         // the host's stored calibration: the box's twelve terms in the channel's coefficient table
         static void StoreBox(InMemoryChannel ch)
         {

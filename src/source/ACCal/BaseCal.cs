@@ -200,7 +200,7 @@ namespace Rendalor.Calibration
 
         public double ALRM_LoadInductance(MTEnum.CalPort myPort)
         {
-            return 0.0;
+            return GetCalStandardModelParam("L" + strPortConvert(myPort), "SLX");
         }
 
         public void CalKitDataIn(

@@ -1268,6 +1268,8 @@ namespace Rendalor.Calibration {
 				}
 			}
 			double minOff = LoffB[cond];
+			SetCalStandardModelParam((band == 1 ? "L" : "LL") + "1", "SLX", minOff);
+			SetCalStandardModelParam((band == 1 ? "L" : "LL") + "2", "SLX", minOff);
 			DoubleVector logFreq = new DoubleVector(NPoints);
 			logFreq = minOff * 2.0 * Math.PI * FreqAdj;
 			for (int i = start; i < stop; i++) {
