@@ -22,17 +22,18 @@ namespace Rendalor.Calibration.Tests
         static C Es2(int i) => new C(0.07 - 0.01 * i, -0.05);
         static C Er2(int i) => C.FromPolarCoordinates(0.85, -0.25 * i);
 
-        // terms in OCX order: ED1, EP1S, ET11, ET21, EP2L, EX21, ED2, EP2S, ET22, ET12, EP1L, EX12
-        static C[] Terms(int i)
+        // terms in OCX order: ED1, EP1S, ET11, ET21, EP2L, EX21, ED2, EP2S, ET22, ET12, EP1L, EX12; a factory box has no load match
+        static C[] Terms(int i, bool factory = false)
         {
             C t = C.Sqrt(Er1(i)) * C.Sqrt(Er2(i));
-            return new[] { Ed1(i), Es1(i), Er1(i), t, Es2(i), C.Zero, Ed2(i), Es2(i), Er2(i), t, Es1(i), C.Zero };
+            C l1 = factory ? C.Zero : Es1(i), l2 = factory ? C.Zero : Es2(i);
+            return new[] { Ed1(i), Es1(i), Er1(i), t, l2, C.Zero, Ed2(i), Es2(i), Er2(i), t, l1, C.Zero };
         }
 
         // raw S-parameters [S11, S12, S21, S22] of a device seen through the box
-        static C[] Raw(int i, C s11, C s12, C s21, C s22)
+        static C[] Raw(int i, C s11, C s12, C s21, C s22, bool factory = false)
         {
-            C[] e = Terms(i);
+            C[] e = Terms(i, factory);
             C d = s11 * s22 - s12 * s21;
             C df = 1 - e[1] * s11 - e[4] * s22 + e[1] * e[4] * d;
             C dr = 1 - e[7] * s22 - e[10] * s11 + e[7] * e[10] * d;
@@ -47,11 +48,11 @@ namespace Rendalor.Calibration.Tests
         }
 
         // the host puts a raw measurement of a device into the channel's buffers
-        static void Measure(InMemoryChannel ch, C s11, C s12, C s21, C s22)
+        static void Measure(InMemoryChannel ch, C s11, C s12, C s21, C s22, bool factory = false)
         {
             for (int i = 0; i < N; i++)
             {
-                C[] r = Raw(i, s11, s12, s21, s22);
+                C[] r = Raw(i, s11, s12, s21, s22, factory);
                 ch.SparamData[SparamTableEnum.S11].DataBuffer[i] = F(r[0]);
                 ch.SparamData[SparamTableEnum.S12].DataBuffer[i] = F(r[1]);
                 ch.SparamData[SparamTableEnum.S21].DataBuffer[i] = F(r[2]);
@@ -66,10 +67,8 @@ namespace Rendalor.Calibration.Tests
             Assert.True(C.Abs(expected - new C(actual.Real, actual.Imag)) < tol, $"expected {expected}, got ({actual.Real}, {actual.Imag})");
         }
 
-        [Fact]
-        public void LrmCalibrationRecoversTheErrorBox()
+        static BaseCal LrmCal(InMemoryChannel ch)
         {
-            InMemoryChannel ch = Channel();
             BaseCal cal = new CalFactory(ch).orderCal(CalMethod.LRM1, CalType._12T, default(NIVNAModel));
             cal.addPortMethod(CalPort.AC_LSB_LCD, CalMethod.LRM);
 
@@ -82,6 +81,14 @@ namespace Rendalor.Calibration.Tests
             Measure(ch, C.Zero, 1, 1, C.Zero);
             cal.CalDataIn(CalMeasurementType.THRU1, CalPort.ET12);
             cal.PerformCal();
+            return cal;
+        }
+
+        [Fact]
+        public void LrmCalibrationRecoversTheErrorBox()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = LrmCal(ch);
 
             for (int i = 0; i < N; i++)
             {
@@ -91,6 +98,38 @@ namespace Rendalor.Calibration.Tests
             }
 
             AssertCorrects(cal, ch);
+        }
+
+        // ALRM fits the loads' inductance: loads of 50 ohm + 6 pH, a lossless open of 9 fF and ideal shorts, 12 points over 20-60 GHz
+        [Fact]
+        public void AlrmCalibrationFindsTheLoadInductance()
+        {
+            double[] f = Enumerable.Range(0, 12).Select(k => 20e9 + k * 40e9 / 11).ToArray();
+            InMemoryChannel ch = HostChannel.Create(f);
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.LRM1, CalType._12T, default(NIVNAModel));
+            cal.addPortMethod(CalPort.AC_LSB_LCD, CalMethod.ALRM);
+            void In(CalMeasurementType type, System.Func<C, C> impedance, C s21, params CalPort[] ports)
+            {
+                for (int i = 0; i < f.Length; i++)
+                {
+                    C z = impedance(C.ImaginaryOne * 2 * System.Math.PI * f[i]), g = s21 == 0 ? (z - 50) / (z + 50) : 0;
+                    C[] r = Raw(i, g, s21, s21, g);
+                    ch.SparamData[SparamTableEnum.S11].DataBuffer[i] = F(r[0]);
+                    ch.SparamData[SparamTableEnum.S12].DataBuffer[i] = F(r[1]);
+                    ch.SparamData[SparamTableEnum.S21].DataBuffer[i] = F(r[2]);
+                    ch.SparamData[SparamTableEnum.S22].DataBuffer[i] = F(r[3]);
+                }
+                foreach (CalPort p in ports)
+                    cal.CalDataIn(type, p);
+            }
+            In(CalMeasurementType.Load, jw => 50 + jw * 6e-12, 0, CalPort.Port1, CalPort.Port2);
+            In(CalMeasurementType.Open, jw => 1 / (jw * 9e-15), 0, CalPort.Port1, CalPort.Port2);
+            In(CalMeasurementType.Short, jw => 0, 0, CalPort.Port1, CalPort.Port2);
+            In(CalMeasurementType.THRU1, jw => 0, 1, CalPort.ET12);
+            cal.PerformCal();
+
+            Assert.Equal(6e-12, cal.ALRM_LoadInductance(CalPort.Port1), 14);
+            Assert.Equal(6e-12, cal.ALRM_LoadInductance(CalPort.Port2), 14);
         }
 
         // the host's stored calibration: the box's twelve terms in the channel's coefficient table
@@ -201,15 +240,16 @@ namespace Rendalor.Calibration.Tests
         }
 
         [Fact]
-        public void RecalledFactoryCalibrationCarriesTheStoredFactoryTerms()
+        public void RecalledFactoryCalibrationCarriesTheStoredFactoryTermsAndCorrects()
         {
             InMemoryChannel ch = Channel();
             for (int i = 0; i < N; i++)
             {
-                C[] e = Terms(i);
+                C[] e = Terms(i, true);
                 for (int t = 0; t < 12; t++)
                     ch.FactoryRFCalCoefficientsTable[(ErrorTerms)t].DataValue[i] = F(e[t]);
             }
+            ch.TrCalibrator.CalType = CalType.NORMAL_12T;
             BaseCal cal = new CalFactory(ch).RecallFactoryCal(default(NIVNAModel));
 
             // directivity, source match and reflection tracking of both ports and both transmission trackings
@@ -217,12 +257,41 @@ namespace Rendalor.Calibration.Tests
             for (int i = 0; i < N; i++)
                 foreach (int t in factoryTerms)
                     Close(Terms(i)[t], cal.DataOut("OC" + (t + 1))[i]);
+            AssertCorrects(cal, ch, true);
+        }
+
+        // the cables moved (the flush thru now reads a matched line g): the thru update of the selected model follows the new thru;
+        // TOI / TOR take its raw transmission as the tracking, _1PP / _2PP the one-path load match and tracking
+        [Theory]
+        [InlineData(CalType.TOI, 3)]
+        [InlineData(CalType.TOR, 9)]
+        [InlineData(CalType._1PP, 3)]
+        [InlineData(CalType._2PP, 9)]
+        public void LrxThruUpdateOfTheSelectedModelFollowsTheNewThru(CalType model, int tracking)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = LrmCal(ch);
+            ch.ReferencePlane.LineType = LineType.Coax;
+            cal.ErrorModel = model;
+            C g = C.FromPolarCoordinates(0.95, -0.6);
+            Measure(ch, C.Zero, g, g, C.Zero);
+            cal.CalDataIn(CalMeasurementType.THRU1, CalPort.ET12);
+            cal.PerformThruUpdate();
+
+            for (int i = 0; i < N; i++)
+            {
+                C[] e = Terms(i), raw = Raw(i, C.Zero, g, g, C.Zero);
+                int load = tracking == 3 ? 4 : 10;
+                bool onePath = model == CalType._1PP || model == CalType._2PP;
+                Close(onePath ? e[tracking] * g : raw[tracking == 3 ? 2 : 1], ch.RFCalCoefficientsTable[(ErrorTerms)tracking].DataValue[i]);
+                Close(onePath ? e[load] * g * g : e[load], ch.RFCalCoefficientsTable[(ErrorTerms)load].DataValue[i]);
+            }
         }
 
         [Theory]
         [InlineData(CalMethod.LRX1)]
         [InlineData(CalMethod.LRM1)]
-        public void LrxOrderedWithoutATypeAcceptsOnlyTheTwelveTermModel(CalMethod method)
+        public void LrxOrderedWithoutATypeRefusesAModelItDoesNotCompute(CalMethod method)
         {
             BaseCal cal = new CalFactory(Channel()).orderCal(method, default(NIVNAModel));
 
@@ -235,9 +304,9 @@ namespace Rendalor.Calibration.Tests
         // a mismatched, lossy, non-reciprocal device measured through the box comes back as itself
         static readonly C[] Dut = { new C(0.2, -0.1), new C(0.05, 0.02), new C(0.6, -0.4), new C(-0.15, 0.25) };
 
-        static void AssertCorrects(BaseCal cal, InMemoryChannel ch)
+        static void AssertCorrects(BaseCal cal, InMemoryChannel ch, bool factory = false)
         {
-            Measure(ch, Dut[0], Dut[1], Dut[2], Dut[3]);
+            Measure(ch, Dut[0], Dut[1], Dut[2], Dut[3], factory);
             cal.PerformCorrection();
             SparamTableEnum[] outs = { SparamTableEnum.P1A1_ED1X, SparamTableEnum.X12_ED1X, SparamTableEnum.X21_ED2X, SparamTableEnum.P2A2_ED2X };
             for (int i = 0; i < N; i++)

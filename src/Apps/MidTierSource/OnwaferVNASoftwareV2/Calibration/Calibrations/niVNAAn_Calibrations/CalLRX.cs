@@ -1268,6 +1268,8 @@ namespace Rendalor.Calibration {
 				}
 			}
 			double minOff = LoffB[cond];
+			SetCalStandardModelParam((band == 1 ? "L" : "LL") + "1", "SLX", minOff);
+			SetCalStandardModelParam((band == 1 ? "L" : "LL") + "2", "SLX", minOff);
 			DoubleVector logFreq = new DoubleVector(NPoints);
 			logFreq = minOff * 2.0 * Math.PI * FreqAdj;
 			for (int i = start; i < stop; i++) {
@@ -1522,7 +1524,8 @@ namespace Rendalor.Calibration {
 			get { return m_errorModel; }
 			set {
 				m_errorModel = value;
-                if (value != AC_MiddleTierPublic.MTEnum.CalType._12T && value != AC_MiddleTierPublic.MTEnum.CalType.NONE) {
+                if (value != AC_MiddleTierPublic.MTEnum.CalType._12T && value != AC_MiddleTierPublic.MTEnum.CalType.NONE
+                    && value != CalType.TOI && value != CalType.TOR && value != CalType.TOI_TOR && value != CalType._1PP && value != CalType._2PP) {
 					throw new CalException("LRX does not support this Calibration Model");
 				}
 			}
