@@ -271,7 +271,6 @@ namespace Rendalor.Calibration.Tests
         {
             InMemoryChannel ch = Channel();
             BaseCal cal = LrmCal(ch);
-            ch.ReferencePlane.LineType = LineType.Coax;
             cal.ErrorModel = model;
             C g = C.FromPolarCoordinates(0.95, -0.6);
             Measure(ch, C.Zero, g, g, C.Zero);
