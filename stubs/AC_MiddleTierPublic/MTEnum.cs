@@ -14,8 +14,7 @@ namespace AC_MiddleTierPublic.MTEnum
     public enum AdaptorPortSelEnum
     {
         Port1,
-        Port2,
-        FOODA
+        Port2
     }
 
     public enum AppDevice
