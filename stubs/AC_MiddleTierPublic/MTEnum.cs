@@ -360,7 +360,6 @@ namespace AC_MiddleTierPublic.MTEnum
         LRRM,
         ENHANCHEDRESPONSE,
         LRR,
-        LXX,
         TOI,
         TOR,
         _1PP,
@@ -403,7 +402,6 @@ namespace AC_MiddleTierPublic.MTEnum
         QUAD4PORT,
         QUAD3PORT,
         QUAD2PORT,
-        TRANS_FREQ_21,
         SOLT2_P2_21,
         NONE,
         FULL_2_PORT_2_RECEIVER_SIX_TERM,
@@ -470,7 +468,7 @@ namespace AC_MiddleTierPublic.MTEnum
         TwoPort,
         XMatrix,
         e2P_Insertable_Devices,
-        // one correction model, named differently by PerformCal, DJCorrection() and DJCorrection(start, n), PerformCorrection
+        // one correction model, named differently by PerformCal, DJCorrection() and DJCorrection(start, n), PerformCorrection, the four-port transmission corrections
         Full_2_Port = NORMAL_12T,
         e1PFullOnePath_12Term = NORMAL_12T,
         E12T = NORMAL_12T,
@@ -488,6 +486,8 @@ namespace AC_MiddleTierPublic.MTEnum
         eReverseTransmissionTracking = THRU_TRL5,
         FrequencyResponse12 = THRU_TRL5,
         cwTransmissionUnknownThru = THRU_TRL5,
+        TRANS_FREQ_21 = THRU_TRL5,
+        LXX = THRU_TRL5,
         Medium_1_2 = REFLECT_TRL2,
         e1P1P_NormalizedOnePath_12term = REFLECT_TRL2,
         E12TL = REFLECT_TRL2,

@@ -250,6 +250,31 @@ namespace Rendalor.Calibration.Tests
             AssertCorrected(ch, ports);
         }
 
+        // the flex correction with only the single-parameter keys: each transmission entry is its raw value over its own path's tracking
+        [Theory]
+        [InlineData(CalMethod.SOLT1)]
+        [InlineData(CalMethod.LRM1)]
+        public void SingleParameterTransmissionsTakeTheirOwnPathsTracking(CalMethod method)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = Calibrated(ch, method);
+            bool lrm = method == CalMethod.LRM1;
+            Measure(ch, i => Dut, lrm);
+            var selection = new Dictionary<ResponseEnum, bool>();
+            for (var r = ResponseEnum.S11; r <= ResponseEnum.S44; r++)
+                selection[r] = false;
+            for (var r = ResponseEnum.Trans_Freq_Response_2_1; r <= ResponseEnum.P1_Port; r++)
+                if (r != ResponseEnum.P3_One_Port && r != ResponseEnum.P4_One_Port)
+                    selection[r] = true;
+            cal.PerformFlexCorrection(selection);
+
+            for (int i = 0; i < N; i++)
+                for (int k = 0; k < 4; k++)
+                    for (int j = 0; j < 4; j++)
+                        if (k != j)
+                            Close(Raw(i, Dut, lrm)[k, j] / Terms(i, lrm)[ET[k, j]], ch.SparamData[CorrectedTable[k, j]].DataBuffer[i], $"S{k + 1}{j + 1} at point {i}");
+        }
+
         // the assurance two-port on ports 1-2, corrected with the pair's terms, against its model
         [Theory]
         [InlineData(1.0, CalStatus.OK)]
