@@ -275,6 +275,40 @@ namespace Rendalor.Calibration.Tests
                             Close(Raw(i, Dut, lrm)[k, j] / Terms(i, lrm)[ET[k, j]], ch.SparamData[CorrectedTable[k, j]].DataBuffer[i], $"S{k + 1}{j + 1} at point {i}");
         }
 
+        // a host's direct calls, pair by pair: the pair's 12-term correction of a two-port on it, then each of its ports' one-port correction of a reflect
+        [Fact]
+        public void Solt4DirectPairAndPortCorrectionsTakeTheNamedPair()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = Calibrated(ch, CalMethod.SOLT1);
+            C gamma = new C(0.3, -0.2);
+            System.Action<int, int, C[,]> raw = (k, j, s) => cal.DataIn($"S{k + 1}{j + 1}R", Enumerable.Range(0, N).Select(i => Raw(i, s, false)[k, j]).Select(c => new FloatComplex((float)c.Real, (float)c.Imaginary)).ToList());
+            for (int t = 0; t < 6; t++)
+            {
+                int[] xy = PairPorts[t];
+                var device = new C[4, 4];
+                foreach (int k in xy)
+                    foreach (int j in xy)
+                        device[k, j] = Dut[k, j];
+                foreach (int k in xy)
+                    foreach (int j in xy)
+                        raw(k, j, device);
+                cal.DJCorrection(Pairs[t]);
+                for (int i = 0; i < N; i++)
+                    foreach (int k in xy)
+                        foreach (int j in xy)
+                            Close(device[k, j], cal.DataListOut($"S{k + 1}{j + 1}C")[i], $"pair {t}: S{k + 1}{j + 1} at point {i}");
+
+                foreach (int p in xy)
+                {
+                    raw(p, p, Reflect(q => gamma));
+                    cal.DJ1PCorrection(p + 1, Pairs[t]);
+                    for (int i = 0; i < N; i++)
+                        Close(gamma, cal.DataListOut($"S{p + 1}{p + 1}C")[i], $"pair {t}: port {p + 1} at point {i}");
+                }
+            }
+        }
+
         // the assurance two-port on ports 1-2, corrected with the pair's terms, against its model
         [Theory]
         [InlineData(1.0, CalStatus.OK)]

@@ -724,6 +724,9 @@ namespace Rendalor.Calibration
 
 		public void DJCorrection(AC_MiddleTierPublic.MTEnum.CalPort thisPort)
 		{
+			CalPort = thisPort;
+			init_Quad(CalPort);
+
 			Sxxr = DataListOut(strR11);
 			Sxyr = DataListOut(strR12);
 			Syxr = DataListOut(strR21);
@@ -733,9 +736,6 @@ namespace Rendalor.Calibration
 			Sxyc = DataListOut(strC12);
 			Syxc = DataListOut(strC21);
 			Syyc = DataListOut(strC22);
-
-			CalPort = thisPort;
-			init_Quad(CalPort);
 
 			rf_12_term_correction_q();
 
