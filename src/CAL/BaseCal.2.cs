@@ -699,6 +699,7 @@ namespace Rendalor.Calibration
                 else if (myEMDE == EmbedType.EMBED && myEDE4[calp] == EmbedType.DEEMBED)
                 {
                     star4(false, true);
+                    myEDE4[calp] = EmbedType.EMBED;
                 }
                 else if (myEMDE == EmbedType.DEEMBED && myEDE4[calp] == EmbedType.EMBED)
                 {

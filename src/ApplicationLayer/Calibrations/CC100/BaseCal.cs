@@ -74,7 +74,7 @@ namespace Rendalor.Calibration
 								if (inEDESetup == false)
 								{
 									init_EDE_Quad(fmatrix, pairList[j]);
-									if (myEDE4[pairList[j]] == MTEnum.EmbedType.Embed)
+									if (myEDE4[pairList[j]] != MTEnum.EmbedType.Embed)
 									{
 										star4(true, myStart, myPts);
 									}

@@ -80,7 +80,7 @@ namespace Rendalor.Calibration
                                 if (!inEDESetup)
                                 {
                                     init_EDE_Quad(UserdefS4P, keysList[i]);
-                                    if (myEDE4[keysList[i]] == AC_MiddleTierPublic.MTEnum.EmbedType.EmbeddingA)
+                                    if (myEDE4[keysList[i]] != AC_MiddleTierPublic.MTEnum.EmbedType.EmbeddingA)
                                         star4(true, start, numAppPoints);
                                     else
                                         star4(false, start, numAppPoints);
