@@ -11,8 +11,8 @@ namespace Rendalor.Calibration.Tests
 {
     public class FourPortCalTests
     {
-        const int N = 3;
-        static readonly double[] Freqs = { 1e9, 4e9, 7e9 };
+        internal const int N = 3;
+        internal static readonly double[] Freqs = { 1e9, 4e9, 7e9 };
 
         // OCX indices of the 4-port terms (BaseCal's constants): directivity, source match, load match per port; tracking [receiver, source]
         static readonly int[] ED = { 0, 6, 12, 24 }, ES = { 1, 7, 19, 33 }, EL = { 10, 4, 18, 32 };
@@ -63,7 +63,7 @@ namespace Rendalor.Calibration.Tests
         };
 
         // where PerformCorrection leaves the corrected S-parameters
-        static readonly SparamTableEnum[,] CorrectedTable =
+        internal static readonly SparamTableEnum[,] CorrectedTable =
         {
             { SparamTableEnum.P1A1_ED1X, SparamTableEnum.X12_ED1X, SparamTableEnum.P1R3_ED4X, SparamTableEnum.X14_ED4X },
             { SparamTableEnum.X21_ED2X, SparamTableEnum.P2A2_ED2X, SparamTableEnum.P3R2_ED4X, SparamTableEnum.X24_EX12 },
@@ -71,9 +71,9 @@ namespace Rendalor.Calibration.Tests
             { SparamTableEnum.X41_EX43, SparamTableEnum.X42_EX43, SparamTableEnum.X43_EX43, SparamTableEnum.P4A2_EX43 },
         };
 
-        static InMemoryChannel Channel() => HostChannel.Create(Freqs);
+        internal static InMemoryChannel Channel() => HostChannel.Create(Freqs);
 
-        static void Measure(InMemoryChannel ch, System.Func<int, C[,]> s, bool lrm = false)
+        internal static void Measure(InMemoryChannel ch, System.Func<int, C[,]> s, bool lrm = false)
         {
             for (int i = 0; i < N; i++)
             {
@@ -147,7 +147,7 @@ namespace Rendalor.Calibration.Tests
         }
 
         // a mismatched, lossy, non-reciprocal 4-port
-        static readonly C[,] Dut =
+        internal static readonly C[,] Dut =
         {
             { new C(0.2, -0.1), new C(0.05, 0.02), new C(0.3, 0.1), new C(-0.02, 0.04) },
             { new C(0.6, -0.4), new C(-0.15, 0.25), new C(0.01, -0.03), new C(0.2, 0.2) },
@@ -156,7 +156,7 @@ namespace Rendalor.Calibration.Tests
         };
 
         // each class ordered from the factory, calibrated from its standards and its terms checked; lrm: the class solves the 8-term box
-        static BaseCal Calibrated(InMemoryChannel ch, CalMethod method)
+        internal static BaseCal Calibrated(InMemoryChannel ch, CalMethod method)
         {
             bool lrm = method == CalMethod.LRM1;
             if (lrm)

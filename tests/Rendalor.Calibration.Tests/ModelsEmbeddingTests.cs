@@ -3,9 +3,11 @@ using System.Linq;
 using AC_MiddleTierPublic;
 using AC_MiddleTierPublic.MTEnum;
 using CenterSpace.NMath.Core;
+using MathNet.Numerics.LinearAlgebra;
 using Rendalor.Calibration;
 using Xunit;
 using C = System.Numerics.Complex;
+using Four = Rendalor.Calibration.Tests.FourPortCalTests;
 
 namespace Rendalor.Calibration.Tests
 {
@@ -291,6 +293,101 @@ namespace Rendalor.Calibration.Tests
             List<FloatComplex>[] got = MeasureAndCorrect(cal, ch, Cascade(Cascade(FixA, Dut), Flip(FixB)));
             for (int k = 0; k < 4; k++)
                 Close(Dut[k], got[k][K], 1e-3, $"S[{k}]");
+        }
+
+        // lossy, mismatched four-port fixtures, passing 1-3 and 2-4
+        static readonly C[,] Fix4A =
+        {
+            { new C(0.08, 0.03), new C(0.02, -0.01), new C(0.7, -0.5), new C(0.03, 0.02) },
+            { new C(0.02, -0.01), new C(-0.06, 0.1), new C(0.04, 0.01), new C(0.6, 0.55) },
+            { new C(0.7, -0.5), new C(0.04, 0.01), new C(0.05, -0.07), new C(-0.01, 0.03) },
+            { new C(0.03, 0.02), new C(0.6, 0.55), new C(-0.01, 0.03), new C(0.1, 0.02) },
+        };
+        static readonly C[,] Fix4B =
+        {
+            { new C(-0.05, 0.04), new C(0.01, 0.03), new C(0.3, 0.8), new C(-0.02, 0.01) },
+            { new C(0.01, 0.03), new C(0.09, -0.02), new C(0.02, 0.02), new C(0.85, -0.1) },
+            { new C(0.3, 0.8), new C(0.02, 0.02), new C(-0.07, 0.03), new C(0.02, -0.01) },
+            { new C(-0.02, 0.01), new C(0.85, -0.1), new C(0.02, -0.01), new C(0.04, 0.06) },
+        };
+
+        // fixture f on the pair's ports of four-port d: both taken in the pair's port order (the pair, then the other two), f's first two toward the analyzer
+        static C[,] On(C[,] f, C[,] d, CalPort pair)
+        {
+            int x = (int)pair / 10 - 1, y = (int)pair % 10 - 1;
+            int[] p = new[] { x, y }.Concat(Enumerable.Range(0, 4).Where(k => k != x && k != y)).ToArray();
+            var A = Matrix<C>.Build.Dense(4, 4, (i, j) => f[p[i], p[j]]);
+            var B = Matrix<C>.Build.Dense(4, 4, (i, j) => d[p[i], p[j]]);
+            Matrix<C> A11 = A.SubMatrix(0, 2, 0, 2), A12 = A.SubMatrix(0, 2, 2, 2), A21 = A.SubMatrix(2, 2, 0, 2), A22 = A.SubMatrix(2, 2, 2, 2);
+            Matrix<C> B11 = B.SubMatrix(0, 2, 0, 2), B12 = B.SubMatrix(0, 2, 2, 2), B21 = B.SubMatrix(2, 2, 0, 2), B22 = B.SubMatrix(2, 2, 2, 2);
+            Matrix<C> I = Matrix<C>.Build.DenseIdentity(2), u = (I - B11 * A22).Inverse(), v = (I - A22 * B11).Inverse();
+            var r = Matrix<C>.Build.Dense(4, 4);
+            r.SetSubMatrix(0, 0, A11 + A12 * u * B11 * A21); r.SetSubMatrix(0, 2, A12 * u * B12);
+            r.SetSubMatrix(2, 0, B21 * v * A21); r.SetSubMatrix(2, 2, B22 + B21 * v * A22 * B12);
+            var s = new C[4, 4];
+            for (int i = 0; i < 4; i++)
+                for (int j = 0; j < 4; j++)
+                    s[p[i], p[j]] = r[i, j];
+            return s;
+        }
+
+        static MTS4PData S4P(C[,] s)
+        {
+            var d = new MTS4PData(Four.Freqs);
+            for (int k = 0; k < 4; k++)
+                for (int j = 0; j < 4; j++)
+                    for (int i = 0; i < Four.N; i++)
+                        ((List<FloatComplex>)d.GetType().GetProperty($"S{k + 1}{j + 1}").GetValue(d))[i] = F(s[k, j]);
+            return d;
+        }
+
+        // a four-port cal corrects a device measured behind four-port fixtures on a pair, by the 40-term correction or the flex one with all
+        // sixteen selected: DEEMBED removes a fixture, EMBED adds one, and a second call on the pair acts on the first's result
+        [Theory]
+        [InlineData(false, CalPort.Port12)]
+        [InlineData(true, CalPort.Port12)]
+        [InlineData(false, CalPort.Port34)]
+        [InlineData(true, CalPort.Port34)]
+        public void FourPortFixturesAreRemovedByDeembeddingAndAddedByEmbedding(bool flex, CalPort pair)
+        {
+            InMemoryChannel ch = Four.Channel();
+            BaseCal cal = Four.Calibrated(ch, CalMethod.SOLT1);
+            cal.ErrorModel = CalType.E12TL_FULL;
+            C[,] dut = Four.Dut, aDut = On(Fix4A, dut, pair);
+            // the host's IsOn, the first call (with fixture A), the second and its fixture, the raw device, a fixture put back on the result, what that gives
+            var cases = new (bool on, EmbedType first, EmbedType? second, C[,] fix2, C[,] raw, C[,] back, C[,] expected)[]
+            {
+                (false, EmbedType.DEEMBED, null, null, aDut, null, aDut),
+                (true, EmbedType.DEEMBED, null, null, aDut, null, dut),
+                (true, EmbedType.EMBED, null, null, dut, null, aDut),
+                (true, EmbedType.DEEMBED, EmbedType.DEEMBED, Fix4A, On(Fix4A, aDut, pair), null, dut),        // A twice: both removed
+                (true, EmbedType.DEEMBED, EmbedType.EMBED, Fix4B, aDut, null, On(Fix4B, dut, pair)),
+                (true, EmbedType.EMBED, EmbedType.DEEMBED, Fix4B, dut, Fix4B, aDut),                         // A added, B removed
+            };
+            foreach (var c in cases)
+            {
+                ch.EmbeddingDeembedding.FourPortDUTMatrix.Clear();
+                ch.EmbeddingDeembedding.IsOn = c.on;
+                cal.PerformEmbedDeembed(c.first, CalType.E12TL_FULL, pair, S4P(Fix4A));
+                if (c.second != null)
+                    cal.PerformEmbedDeembed(c.second.Value, CalType.E12TL_FULL, pair, S4P(c.fix2));
+                Four.Measure(ch, i => c.raw);
+                if (flex)
+                    cal.PerformFlexCorrection(Enumerable.Range(0, 16).ToDictionary(k => (ResponseEnum)System.Enum.Parse(typeof(ResponseEnum), $"S{k / 4 + 1}{k % 4 + 1}"), k => true));
+                else
+                    cal.PerformCorrection();
+                for (int i = 0; i < Four.N; i++)
+                {
+                    var got = new C[4, 4];
+                    for (int k = 0; k < 4; k++)
+                        for (int j = 0; j < 4; j++)
+                            got[k, j] = new C(ch.SparamData[Four.CorrectedTable[k, j]].DataBuffer[i].Real, ch.SparamData[Four.CorrectedTable[k, j]].DataBuffer[i].Imag);
+                    got = c.back == null ? got : On(c.back, got, pair);
+                    for (int k = 0; k < 4; k++)
+                        for (int j = 0; j < 4; j++)
+                            Close(c.expected[k, j], F(got[k, j]), 2e-3, $"{c.first} {c.second} on {c.on}: S{k + 1}{j + 1} at point {i}");
+                }
+            }
         }
 
         // ---------- job 12: network extraction ----------
