@@ -86,11 +86,11 @@ namespace Rendalor.Calibration.Tests
 
         static C[,] Reflect(System.Func<int, C> g) => new C[,] { { g(0), 0, 0, 0 }, { 0, g(1), 0, 0 }, { 0, 0, g(2), 0 }, { 0, 0, 0, g(3) } };
 
-        static C[,] Thru(int a, int b)
+        static C[,] Thru(int a, int b, C? line = null)
         {
             var s = new C[4, 4];
-            s[a, b] = 1;
-            s[b, a] = 1;
+            s[a, b] = line ?? 1;
+            s[b, a] = line ?? 1;
             return s;
         }
 
@@ -106,12 +106,13 @@ namespace Rendalor.Calibration.Tests
                 cal.CalDataIn(type, (CalPort)p);
         }
 
-        // a flush thru on each of the given port pairs; the host marks each pair's transmission measurement complete
-        static void Thrus(BaseCal cal, InMemoryChannel ch, IEnumerable<int> thrus, CalMeasurementType type = CalMeasurementType.ThruTrue, bool lrm = false)
+        // a flush thru (or a matched line of the given transmission) on each of the given port pairs; the host marks each pair's
+        // transmission measurement complete
+        static void Thrus(BaseCal cal, InMemoryChannel ch, IEnumerable<int> thrus, CalMeasurementType type = CalMeasurementType.ThruTrue, bool lrm = false, System.Func<int, C> line = null)
         {
             foreach (int t in thrus)
             {
-                Measure(ch, i => Thru(PairPorts[t][0], PairPorts[t][1]), lrm);
+                Measure(ch, i => Thru(PairPorts[t][0], PairPorts[t][1], line?.Invoke(i)), lrm);
                 // the thru's second copy, in the recip-ortho buffers (xx, xy, yx, yy); no switch terms (Forward, Reverse stay zero)
                 int x = PairPorts[t][0], y = PairPorts[t][1];
                 ch.RecipOrthoData[RecipOrthoTableEnum.Fwds21].DataBuffer = new List<FloatComplex>(ch.SparamData[RawTable[x, x]].DataBuffer);
@@ -248,6 +249,33 @@ namespace Rendalor.Calibration.Tests
             Measure(ch, i => dut3, lrm);
             cal.PerformCorrection();
             AssertCorrected(ch, ports);
+        }
+
+        // a thru update on a 50 mm line on 1-4 (the host naming every pair, PORT_1234) through cables that moved, so that the line now
+        // reads g times its model: the 1-4 trackings follow it (times g), and the load matches of ports 1 and 4 (times g^2); 36 terms stay
+        [Fact]
+        public void Lrx4ThruUpdateFollowsTheNewThruOnAllFortyTerms()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = Calibrated(ch, CalMethod.LRM1);
+            C g = C.FromPolarCoordinates(0.95, -0.6);
+            cal.CalKitDataIn(StdType.ThruRecip, StdParam.Delay, CalPort.Port14, 0.05);
+            ch.TrCalibrator.CompletedTransmissions.Clear();
+            Thrus(cal, ch, new[] { 2 }, CalMeasurementType.THRU1, true, i => g * C.Exp(-C.ImaginaryOne * 2 * System.Math.PI * Freqs[i] * 0.05 / 299792458.0));
+            cal.ErrorModel = CalType.LRXQUAD;
+            cal.CalPort = CalPort.PORT_1234;
+            cal.PerformThruUpdate();
+
+            for (int i = 0; i < N; i++)
+            {
+                C[] e = Terms(i, true);
+                e[ET[0, 3]] *= g;
+                e[ET[3, 0]] *= g;
+                e[EL[0]] *= g * g;
+                e[EL[3]] *= g * g;
+                for (int t = 0; t < 40; t++)
+                    Close(e[t], ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[i], $"term {t} at point {i}", 1e-5);
+            }
         }
 
         // the assurance two-port on ports 1-2, corrected with the pair's terms, against its model

@@ -310,17 +310,17 @@ namespace Rendalor.Calibration{
             copyTermIn("OC2", AC_MiddleTierPublic.MTEnum.ErrorTerms.EL);
             copyTermIn("OC3", AC_MiddleTierPublic.MTEnum.ErrorTerms.ELx);
             copyTermIn("OC4", AC_MiddleTierPublic.MTEnum.ErrorTerms.ELxx);
-            copyTermIn("OC5", AC_MiddleTierPublic.MTEnum.ErrorTerms.EP);
+            copyTermIn("OC5", AC_MiddleTierPublic.MTEnum.ErrorTerms.EP2L);
             copyTermIn("OC6", AC_MiddleTierPublic.MTEnum.ErrorTerms.EPxx);
             copyTermIn("OC7", AC_MiddleTierPublic.MTEnum.ErrorTerms.ERSx);
             copyTermIn("OC8", AC_MiddleTierPublic.MTEnum.ErrorTerms.ERx);
             copyTermIn("OC9", AC_MiddleTierPublic.MTEnum.ErrorTerms.ERxx);
-            copyTermIn("OC10", AC_MiddleTierPublic.MTEnum.ErrorTerms.ET);
+            copyTermIn("OC10", AC_MiddleTierPublic.MTEnum.ErrorTerms.ET12);
             copyTermIn("OC11", AC_MiddleTierPublic.MTEnum.ErrorTerms.ETx);
             copyTermIn("OC12", AC_MiddleTierPublic.MTEnum.ErrorTerms.ETxx);
             if (NPorts == 4)
             {
-                copyTermIn("OC13", AC_MiddleTierPublic.MTEnum.ErrorTerms.ED2);
+                copyTermIn("OC13", AC_MiddleTierPublic.MTEnum.ErrorTerms.ED3);
                 copyTermIn("OC20", AC_MiddleTierPublic.MTEnum.ErrorTerms.ET2);
                 copyTermIn("OC18", AC_MiddleTierPublic.MTEnum.ErrorTerms.EP2);
                 copyTermIn("OC25", AC_MiddleTierPublic.MTEnum.ErrorTerms.ER2);
@@ -328,7 +328,7 @@ namespace Rendalor.Calibration{
                 copyTermIn("OC32", AC_MiddleTierPublic.MTEnum.ErrorTerms.EP2xx);
                 copyTermIn("OC19", AC_MiddleTierPublic.MTEnum.ErrorTerms.ET2x);
                 copyTermIn("OC33", AC_MiddleTierPublic.MTEnum.ErrorTerms.ER2x);
-                copyTermIn("OC16", AC_MiddleTierPublic.MTEnum.ErrorTerms.EL2);
+                copyTermIn("OC16", AC_MiddleTierPublic.MTEnum.ErrorTerms.ET13);
                 copyTermIn("OC23", AC_MiddleTierPublic.MTEnum.ErrorTerms.EP2x);
                 copyTermIn("OC26", AC_MiddleTierPublic.MTEnum.ErrorTerms.ERS2);
                 copyTermIn("OC35", AC_MiddleTierPublic.MTEnum.ErrorTerms.ERS2xx);
