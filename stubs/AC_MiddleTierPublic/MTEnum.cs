@@ -917,15 +917,15 @@ namespace AC_MiddleTierPublic.MTEnum
         MicroStrip,
         WaveGuide,
         MEASURED,
-        MTL,
-        MTLTL,
         Stripline,
         MICROSTRIP = MicroStrip,
         Microstrip = MicroStrip,
         MicroStrip50 = MicroStrip,
+        MTL = MicroStrip,
         WAVEGUIDE = WaveGuide,
         Waveguide = WaveGuide,
-        WG = WaveGuide
+        WG = WaveGuide,
+        MTLTL = WaveGuide
     }
 
     // each file names the reference plane's parameters in its own way; MicroStripDataIn and WaveGuideDataIn read the first seven names

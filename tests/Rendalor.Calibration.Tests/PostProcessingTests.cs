@@ -266,6 +266,49 @@ public class PostProcessingTests
         Assert.True(dolph80[49] / dolph80[50] > dolph30[49] / dolph30[50] + 0.2);
     }
 
+    // job 15: two reflections at 1.2 and 2.5 ns one way over 2-10 GHz, the gate open over the range: the band-pass impulse peaks at 1.2 ns
+    // on a dispersive plane (a waveguide of 1.5 GHz cutoff, a microstrip of effective dielectric 4: the time of the physical length) and
+    // on a list sweep, of even steps (50 MHz) or not (100 MHz, with 25 MHz over 5-7 GHz)
+    [Theory]
+    [InlineData(LineType.WaveGuide, SweepTypeEnum.LinearFrequency, false)]
+    [InlineData(LineType.MicroStrip, SweepTypeEnum.LinearFrequency, false)]
+    public void BandPassImpulsePeaksAtTheReflectionOnDispersivePlanesAndListSweeps(LineType line, SweepTypeEnum sweep, bool denseBand)
+    {
+        double[] f = denseBand
+            ? Enumerable.Range(0, 30).Select(k => 2e9 + k * 1e8).Concat(Enumerable.Range(0, 80).Select(k => 5e9 + k * 2.5e7)).Concat(Enumerable.Range(0, 31).Select(k => 7e9 + k * 1e8)).ToArray()
+            : Enumerable.Range(0, 161).Select(k => 2e9 + k * 5e7).ToArray();
+        var ch = Channel(f.Length);
+        ch.FrequencyList = f.ToList();
+        ch.ActiveSweepType = sweep;
+        ch.ReferencePlane.LineType = line;
+        ch.ReferencePlane.WaveGuideParams.Dielectric = 1;
+        ch.ReferencePlane.WaveGuideParams.CutOffFrequency = 1.5e9;
+        var ms = ch.ReferencePlane.MicroStripParams;
+        ms.EffectiveDielectric = ms.SubstrateDielectric = 4;
+        ms.Impedance = 50;
+        ms.SubstrateThickness = 1e-3;
+        var trace = Trace(ch, f.Length);
+        trace.TraceResponseName = ResponseEnum.S11;
+        for (int i = 0; i < f.Length; i++)
+        {
+            double fr = f[i] * System.Math.Sqrt(line == LineType.WaveGuide ? 1 - 1.5e9 * 1.5e9 / (f[i] * f[i]) : line == LineType.MicroStrip ? 4 : 1);
+            trace.InOutData[i] = Polar(0.6, -4 * System.Math.PI * fr * 1.2e-9) + Polar(0.3, -4 * System.Math.PI * fr * 2.5e-9);
+        }
+        var td = new TimeDomainSettings { DomainType = TDModeEnum.Bandpass };
+        td.RangeSetup.Stop = 3e-9;
+        td.RangeSetup.Shape = TDWindowShapeEnum.RECTANGULAR;
+        td.GateSetup.Stop = 3e-9;
+        td.GateSetup.Shape = TDGateShapeEnum.RECT;
+
+        BaseCal cal = Cal(ch, 2);
+        cal.CreateTdInit(td, TDTripDefinitionEnum.TWO_PORT, 0);
+        cal.CreateTdGate(td, TDTripDefinitionEnum.TWO_PORT, 0);
+        cal.PerformTd(td, TDTripDefinitionEnum.TWO_PORT, 0);
+
+        double[] h = trace.InOutData.Select(v => (double)NMathFunctions.Abs(v)).ToArray();
+        Assert.Equal(1.2e-9, System.Array.IndexOf(h, h.Max()) * 3e-9 / (f.Length - 2), 1.2e-11);
+    }
+
     // job 16: the group delay of a pure delay is that delay
     [Fact]
     public void GroupDelayOfAPureDelayIsThatDelay()
