@@ -1419,14 +1419,15 @@ namespace AC_MiddleTierPublic.MTEnum
     {
         PowerSweep,
         Power,
-        Harmonic,
         PowerSweepCW,
         LinearFrequency,
         ListFewerPoint,
         POWER_SWEEP,
         BROADBAND_POWER_SWEEP,
         POWER,
-        Power_SWEEP
+        Power_SWEEP,
+        // one host value, the list sweep: CreateTdInit and CreateTdGate test it as ListFewerPoint, PerformTdCommon as Harmonic
+        Harmonic = ListFewerPoint
     }
 
     public enum TDDCTerm

@@ -272,6 +272,8 @@ public class PostProcessingTests
     [Theory]
     [InlineData(LineType.WaveGuide, SweepTypeEnum.LinearFrequency, false)]
     [InlineData(LineType.MicroStrip, SweepTypeEnum.LinearFrequency, false)]
+    [InlineData(LineType.Coax, SweepTypeEnum.ListFewerPoint, true)]
+    [InlineData(LineType.Coax, SweepTypeEnum.ListFewerPoint, false)]
     public void BandPassImpulsePeaksAtTheReflectionOnDispersivePlanesAndListSweeps(LineType line, SweepTypeEnum sweep, bool denseBand)
     {
         double[] f = denseBand
