@@ -917,15 +917,15 @@ namespace AC_MiddleTierPublic.MTEnum
         MicroStrip,
         WaveGuide,
         MEASURED,
-        MTL,
-        MTLTL,
         Stripline,
         MICROSTRIP = MicroStrip,
         Microstrip = MicroStrip,
         MicroStrip50 = MicroStrip,
+        MTL = MicroStrip,
         WAVEGUIDE = WaveGuide,
         Waveguide = WaveGuide,
-        WG = WaveGuide
+        WG = WaveGuide,
+        MTLTL = WaveGuide
     }
 
     // each file names the reference plane's parameters in its own way; MicroStripDataIn and WaveGuideDataIn read the first seven names
@@ -1419,14 +1419,15 @@ namespace AC_MiddleTierPublic.MTEnum
     {
         PowerSweep,
         Power,
-        Harmonic,
         PowerSweepCW,
         LinearFrequency,
         ListFewerPoint,
         POWER_SWEEP,
         BROADBAND_POWER_SWEEP,
         POWER,
-        Power_SWEEP
+        Power_SWEEP,
+        // one host value, the list sweep: CreateTdInit and CreateTdGate test it as ListFewerPoint, PerformTdCommon as Harmonic
+        Harmonic = ListFewerPoint
     }
 
     public enum TDDCTerm
