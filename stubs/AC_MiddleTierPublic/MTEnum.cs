@@ -1418,16 +1418,17 @@ namespace AC_MiddleTierPublic.MTEnum
     public enum SweepTypeEnum
     {
         PowerSweep,
-        Power,
         PowerSweepCW,
         LinearFrequency,
         ListFewerPoint,
-        POWER_SWEEP,
-        BROADBAND_POWER_SWEEP,
-        POWER,
-        Power_SWEEP,
         // one host value, the list sweep: CreateTdInit and CreateTdGate test it as ListFewerPoint, PerformTdCommon as Harmonic
-        Harmonic = ListFewerPoint
+        Harmonic = ListFewerPoint,
+        // one host value, the power sweep, under each file's spelling
+        Power = PowerSweep,
+        POWER_SWEEP = PowerSweep,
+        BROADBAND_POWER_SWEEP = PowerSweep,
+        POWER = PowerSweep,
+        Power_SWEEP = PowerSweep
     }
 
     public enum TDDCTerm

@@ -173,6 +173,26 @@ namespace Rendalor.Calibration.Tests
             }
         }
 
+        // the host sweeps power at one frequency of the cal (PwrSwpFreqIndex): every point takes that frequency's terms, and a cal ordered then that frequency
+        [Fact]
+        public void PowerSweep_EveryPointTakesTheSweptFrequency()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = SoltCal(ch);
+            ch.ActiveSweepType = SweepTypeEnum.PowerSweep;
+            ch.PostProcessingParam.PwrSwpFreqIndex = 3;
+            // an amplifier whose gain falls with each power step
+            System.Func<int, C[]> amp = i => new[] { Dut[0], Dut[1], Dut[2] * (4 - 0.5 * i), Dut[3] };
+            for (int k = 0; k < 4; k++)
+                for (int i = 0; i < N; i++)
+                    ch.SparamData[RawT[k]].DataBuffer[i] = F(Raw(Box(3), amp(i))[k]);
+            cal.PerformCorrection();
+            for (int k = 0; k < 4; k++)
+                for (int i = 0; i < N; i++)
+                    Near(ch.SparamData[CorrT[k]].DataBuffer[i], amp(i)[k], $"S-parameter {k} point {i}");
+            Assert.All(new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.NORMAL_12T, default(NIVNAModel)).DataFreqOut("FREQ"), f => Assert.Equal(ch.FrequencyList[3], f));
+        }
+
         // flex correction of one direction only (enhanced response): exact for a device matched and isolated the other way
         [Theory]
         [InlineData(true)]
