@@ -159,10 +159,12 @@ namespace AC_MiddleTierPublic.MTEnum
     {
         CalA,
         CalB,
-        First,
-        Second,
-        Cal1,
-        Cal2
+        // one sub-set, keyed once by the host: Perform_Quad_Cal reads CalA/CalB, Perform_Quad_Cal_1/_2 and the singleton First/Second,
+        // CalSOLT4 First/Second in one file and Cal1/Cal2 in another
+        First = CalA,
+        Second = CalB,
+        Cal1 = CalA,
+        Cal2 = CalB
     }
 
     // single ports 0..3 (port 1 is 0); port pairs, triples and the quad by their digits (Port12 = 12, Port123 = 123, Port1234 = 1234)
@@ -425,7 +427,6 @@ namespace AC_MiddleTierPublic.MTEnum
         P1,
         LRL,
         Both,
-        CalLRLTwoPort,
         E04L_FULL,
         E04S_FULL,
         E12TL_FULL,
@@ -501,7 +502,9 @@ namespace AC_MiddleTierPublic.MTEnum
         Response_Only = ONE_PORT_RESP_ONLY,
         E04S = ONE_PORT_RESP_ONLY,
         NA_Port_1_and_Port_2_Response_Only = BOTH_TWO_RESP_ONLY,
-        E02S = BOTH_TWO_RESP_ONLY
+        E02S = BOTH_TWO_RESP_ONLY,
+        // the four-port LRX: Perform_Quad_Cal_1/_2 test it as CalLRLTwoPort, Perform_Quad_Cal as LRX4PCal
+        CalLRLTwoPort = LRX4PCal
     }
 
     public enum CircuitParam
@@ -986,8 +989,9 @@ namespace AC_MiddleTierPublic.MTEnum
     public enum LRXMatchType
     {
         MTT_LOAD1,
-        LRX_MatchType_Port1,
-        Low
+        // the first port's load: CalLRX tests it as MTT_LOAD1, CalLRX4's ALRM steps as LRX_MatchType_Port1 and Low
+        LRX_MatchType_Port1 = MTT_LOAD1,
+        Low = MTT_LOAD1
     }
 
     public enum LRXReflectionTypeUse
@@ -1015,7 +1019,8 @@ namespace AC_MiddleTierPublic.MTEnum
 
     public enum LRXThreePortCalType
     {
-        Singleton
+        Singleton,
+        TwoLRL
     }
 
     public enum MixedModeEnum
