@@ -22,6 +22,7 @@ namespace Rendalor.Calibration
 
         private void Perform_Quad_Cal_1()
         {
+            MTEnum.CalPort portCal = CalPort;
             List<AC_MiddleTierPublic.MTEnum.ErrorTerms> notDoneTerms = Load_Calc_Derive_Terms(CalPort);
             List<AC_MiddleTierPublic.MTEnum.ErrorTerms> doneTerms = new List<AC_MiddleTierPublic.MTEnum.ErrorTerms>();
 
@@ -63,6 +64,7 @@ namespace Rendalor.Calibration
             doneTerms.Add(enumyx);
             notDoneTerms.Remove(enumxy);
             doneTerms.Add(enumxy);
+            this.CalPort = portCal;
 
         }
         private void Perform_Quad_Cal_2()
