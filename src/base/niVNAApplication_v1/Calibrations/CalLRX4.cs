@@ -208,7 +208,7 @@ namespace Rendalor.Calibration
             // P2043_R is actually denominated in x, rather than the Z term "EPZS".
             // We are undoing ESP1213_DR here.
             tmp = Er * (DoubleComplexVector)sData[TiZ];
-            tmp = tmp * (DoubleComplexVector)OCX[EPxL]* expMinus2gForward;
+            tmp = tmp * (DoubleComplexVector)OCX[EPxL]* expMinusgForward;
             y = ((DoubleComplexVector)sData[TZZ] - tmp);
             for(int i=0; i < NPoints; i++)
                 OCX[EDZ][i] = new FloatComplex(y[i].Real, y[i].Imag);
@@ -225,7 +225,7 @@ namespace Rendalor.Calibration
                 z = GetCalStandardModel("O" + ZPort);
                 x = (DoubleComplexVector)(OCX[EDZ] - sData[OZ]);
             }
-            y = Er * (DoubleComplexVector)sData[TiZ] * expgForward - (DoubleComplexVector)z * x;
+            y = Er * (DoubleComplexVector)sData[TiZ] * expgForward + x / (DoubleComplexVector)z;
             ii = (x + Er * (DoubleComplexVector)sData[TiZ] * (DoubleComplexVector)OCX[EPxL] * expMinusgForward);
             tmp = y / ii;
             for (int i=0; i < NPoints; i++)
