@@ -75,7 +75,7 @@ namespace Rendalor.Calibration.Tests
 
         internal static void Measure(InMemoryChannel ch, System.Func<int, C[,]> s, bool lrm = false)
         {
-            for (int i = 0; i < N; i++)
+            for (int i = 0; i < ch.FrequencyList.Count; i++)
             {
                 C[,] r = Raw(i, s(i), lrm);
                 for (int k = 0; k < 4; k++)
@@ -97,11 +97,11 @@ namespace Rendalor.Calibration.Tests
         static readonly CalPort[] Pairs = { CalPort.Port12, CalPort.Port13, CalPort.Port14, CalPort.Port23, CalPort.Port24, CalPort.Port34 };
         static readonly int[][] PairPorts = { new[] { 0, 1 }, new[] { 0, 2 }, new[] { 0, 3 }, new[] { 1, 2 }, new[] { 1, 3 }, new[] { 2, 3 } };
 
-        // a reflect standard on all four ports at once; its value from the cal's own model of it ("S", "SS", ...), or given
-        static void Reflect(BaseCal cal, InMemoryChannel ch, CalMeasurementType type, string model, C ideal, bool lrm = false)
+        // a reflect standard on all four ports at once; its value from the cal's own model of it ("S", "SS", ...), or given (per port and point)
+        static void Reflect(BaseCal cal, InMemoryChannel ch, CalMeasurementType type, string model, C ideal, bool lrm = false, System.Func<int, int, C> at = null)
         {
             FloatComplexVector[] m = Enumerable.Range(1, 4).Select(p => model == null ? null : cal.GetCalStandardModel(model + p)).ToArray();
-            Measure(ch, i => Reflect(p => m[p] == null ? ideal : new C(m[p][i].Real, m[p][i].Imag)), lrm);
+            Measure(ch, i => Reflect(p => m[p] != null ? new C(m[p][i].Real, m[p][i].Imag) : at?.Invoke(p, i) ?? ideal), lrm);
             for (int p = 0; p < 4; p++)
                 cal.CalDataIn(type, (CalPort)p);
         }
@@ -137,12 +137,14 @@ namespace Rendalor.Calibration.Tests
             Assert.True(C.Abs(expected - new C(actual.Real, actual.Imag)) < tol, $"{what}: expected {expected}, got ({actual.Real}, {actual.Imag})");
         }
 
-        static void AssertTerms(InMemoryChannel ch, bool lrm = false)
+        // the terms of the first ports (all four: the 40)
+        static void AssertTerms(InMemoryChannel ch, bool lrm = false, int ports = 4)
         {
-            for (int i = 0; i < N; i++)
+            var terms = Enumerable.Range(0, ports).SelectMany(p => new[] { ED[p], ES[p], EL[p] }.Concat(Enumerable.Range(0, ports).Select(j => ET[p, j])));
+            for (int i = 0; i < ch.FrequencyList.Count; i++)
             {
                 C[] e = Terms(i, lrm);
-                for (int t = 0; t < 40; t++)
+                foreach (int t in ports == 4 ? Enumerable.Range(0, 40) : terms)
                     Close(e[t], ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[i], $"term {t} at point {i}");
             }
         }
@@ -160,14 +162,10 @@ namespace Rendalor.Calibration.Tests
         internal static BaseCal Calibrated(InMemoryChannel ch, CalMethod method)
         {
             bool lrm = method == CalMethod.LRM1;
-            if (lrm)
-            {
-                // LRX4: an LRM on each of the two port pairs the host names (1-4 and 2-3), the rest from one connecting thru (1-3)
-                ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalA] = new CalSubSet { PortSelection = CalPort.Port14 };
-                ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalB] = new CalSubSet { PortSelection = CalPort.Port23 };
-            }
-            BaseCal cal = new CalFactory(ch).orderCal(method, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
-            cal.ErrorModel = lrm ? CalType.LRX4PCal : CalType.FullTwoPort;
+            // LRX4: an LRM on each of the two port pairs the host names (1-4 and 2-3), the rest from one connecting thru (1-3)
+            BaseCal cal = lrm ? Lrx4(ch, CalType.LRX4PCal, CalPort.Port14) : new CalFactory(ch).orderCal(method, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            if (!lrm)
+                cal.ErrorModel = CalType.FullTwoPort;
             switch (method)
             {
                 case CalMethod.SOLT1:
@@ -384,6 +382,70 @@ namespace Rendalor.Calibration.Tests
                 Close(thru[1, 0], ch.FactoryRFCalCoefficientsTable[(ErrorTerms)ET[1, 0]].DataValue[i], $"forward tracking at point {i}");
                 Close(thru[0, 1], ch.FactoryRFCalCoefficientsTable[(ErrorTerms)ET[0, 1]].DataValue[i], $"reverse tracking at point {i}");
             }
+        }
+
+        // LRX4 ordered from the factory computing the given model, the host's two LRX sub-sets keyed on pairs a and b
+        static BaseCal Lrx4(InMemoryChannel ch, CalType model, CalPort a, CalPort b = CalPort.Port23)
+        {
+            ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalA] = new CalSubSet { PortSelection = a };
+            ch.TrCalibrator.LRXParams.LRXSubSetCollections.SubSets[CalNum.CalB] = new CalSubSet { PortSelection = b };
+            BaseCal cal = new CalFactory(ch).orderCal(CalMethod.LRM1, CalType.FULL_2_PORT_2_RECEIVER_SIX_TERM, default(NIVNAModel));
+            cal.ErrorModel = model;
+            return cal;
+        }
+
+        // the two-step ALRM (PerformCal_Part_1, then _2) on pairs 1-3 and 2-4, joined by a thru on 1-4: loads of 50 ohm + jwL (6 pH on
+        // ports 1 and 3, 3 pH on 2 and 4), the kit's opens lossless offsets (0.1 and 0.06 mm), ideal shorts, 12 points over 20-60 GHz
+        [Fact]
+        public void Lrx4TwoStepAlrmFindsEachLoadInductanceAndAllFortyTerms()
+        {
+            double[] f = Enumerable.Range(0, 12).Select(k => 20e9 + k * 40e9 / 11).ToArray();
+            InMemoryChannel ch = HostChannel.Create(f);
+            BaseCal cal = Lrx4(ch, CalType.LRX4PCal, CalPort.Port13, CalPort.Port24);
+            System.Func<int, double> l = p => p % 2 == 0 ? 6e-12 : 3e-12;
+            for (int p = 0; p < 4; p++)
+                cal.CalKitDataIn(StdType.Open, StdParam.Delay, (CalPort)p, p % 2 == 0 ? 1e-4 : 6e-5);
+            Reflect(cal, ch, CalMeasurementType.Load, null, 0, true, (p, i) => new C(0, 2 * System.Math.PI * f[i] * l(p)) / new C(100, 2 * System.Math.PI * f[i] * l(p)));
+            Reflect(cal, ch, CalMeasurementType.Open, "O", 0, true);
+            Reflect(cal, ch, CalMeasurementType.Short, null, -C.One, true);
+            Thrus(cal, ch, new[] { 1, 4 }, CalMeasurementType.THRU1, true);
+            Thrus(cal, ch, new[] { 2 }, CalMeasurementType.TRUETHRU, true);
+            foreach (CalPort pair in new[] { CalPort.Port13, CalPort.Port24, CalPort.Port14 })
+                cal.addPortMethod(pair, CalMethod.ThreePort_LRM);
+            cal.PerformCal_Part_1();
+            cal.PerformCal_Part_2();
+
+            AssertTerms(ch, true);
+            for (int p = 0; p < 4; p++)
+                Assert.Equal(l(p), cal.ALRM_LoadInductance((CalPort)p), 15);
+        }
+
+        // the three-port cals of ports 1-3, each from its LRMs: the singleton (an LRM on 2-3; port 1 from its short and a 20 ps line thru on
+        // 1-2), and two LRLs (1-3, then 2-3, the second pair the host names for it); the 18 three-port terms
+        [Theory]
+        [InlineData(LRXThreePortCalType.Singleton)]
+        [InlineData(LRXThreePortCalType.TwoLRL)]
+        public void Lrx3PortCalsGiveTheThreePortTerms(LRXThreePortCalType type)
+        {
+            InMemoryChannel ch = Channel();
+            bool single = type == LRXThreePortCalType.Singleton;
+            var sets = ch.TrCalibrator.LRXParams.LRXSubSetCollections;
+            sets.ThreePortCalType = type;
+            sets.ThreePortSingleEndedPort = CalPort.Port1;
+            sets.ThreePortSingletonThruPort = CalPort.Port12;
+            sets.CalBPortForThreePortTwoLRL = CalPort.Port23;
+            BaseCal cal = Lrx4(ch, CalType.LRX3PCal, single ? CalPort.Port23 : CalPort.Port13);
+            cal.CalKitDataIn(StdType.ThruRecip, StdParam.Delay, CalPort.Port12, 20e-12 * 299792458.0);
+            Reflect(cal, ch, CalMeasurementType.Load, null, C.Zero, true);
+            Reflect(cal, ch, CalMeasurementType.Short, null, -C.One, true);
+            Thrus(cal, ch, single ? new[] { 3 } : new[] { 1, 3 }, CalMeasurementType.THRU1, true);
+            if (single)
+                Thrus(cal, ch, new[] { 0 }, CalMeasurementType.ThruTrue, true, i => C.Exp(-C.ImaginaryOne * 2 * System.Math.PI * Freqs[i] * 20e-12));
+            foreach (CalPort pair in new[] { CalPort.Port13, CalPort.Port23 })
+                cal.addPortMethod(pair, CalMethod.Normal_LRM);
+            cal.PerformCal();
+
+            AssertTerms(ch, true, 3);
         }
 
         // fewer thrus than pairs: the unmeasured trackings come from ET_xy = ET_xc * ET_cy / ET_cc, in one pass (star) or two (chain)
