@@ -22,6 +22,7 @@ namespace Rendalor.Calibration
 
         private void Perform_Quad_Cal_1()
         {
+            MTEnum.CalPort portCal = CalPort;
             List<AC_MiddleTierPublic.MTEnum.ErrorTerms> notDoneTerms = Load_Calc_Derive_Terms(CalPort);
             List<AC_MiddleTierPublic.MTEnum.ErrorTerms> doneTerms = new List<AC_MiddleTierPublic.MTEnum.ErrorTerms>();
 
@@ -63,6 +64,7 @@ namespace Rendalor.Calibration
             doneTerms.Add(enumyx);
             notDoneTerms.Remove(enumxy);
             doneTerms.Add(enumxy);
+            this.CalPort = portCal;
 
         }
         private void Perform_Quad_Cal_2()
@@ -206,7 +208,7 @@ namespace Rendalor.Calibration
             // P2043_R is actually denominated in x, rather than the Z term "EPZS".
             // We are undoing ESP1213_DR here.
             tmp = Er * (DoubleComplexVector)sData[TiZ];
-            tmp = tmp * (DoubleComplexVector)OCX[EPxL]* expMinus2gForward;
+            tmp = tmp * (DoubleComplexVector)OCX[EPxL]* expMinusgForward;
             y = ((DoubleComplexVector)sData[TZZ] - tmp);
             for(int i=0; i < NPoints; i++)
                 OCX[EDZ][i] = new FloatComplex(y[i].Real, y[i].Imag);
@@ -223,7 +225,7 @@ namespace Rendalor.Calibration
                 z = GetCalStandardModel("O" + ZPort);
                 x = (DoubleComplexVector)(OCX[EDZ] - sData[OZ]);
             }
-            y = Er * (DoubleComplexVector)sData[TiZ] * expgForward - (DoubleComplexVector)z * x;
+            y = Er * (DoubleComplexVector)sData[TiZ] * expgForward + x / (DoubleComplexVector)z;
             ii = (x + Er * (DoubleComplexVector)sData[TiZ] * (DoubleComplexVector)OCX[EPxL] * expMinusgForward);
             tmp = y / ii;
             for (int i=0; i < NPoints; i++)
