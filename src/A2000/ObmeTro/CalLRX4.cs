@@ -242,7 +242,7 @@ namespace Rendalor.Calibration
                         else if (calMethod2 == AC_MiddleTierPublic.MTEnum.CalMethod.Normal_LRL)
                             Perform_12TCal_LRL(freqIndex, NPoints, 2);
                         else if (calMethod2 == AC_MiddleTierPublic.MTEnum.CalMethod.ThreePort_LRM)
-                            Perform_12TCal_ALRM(0, NPoints, 2);
+                            Perform_12TCal_ALRM(freqIndex, NPoints, 2);
                     }
                     break;
                 case AC_MiddleTierPublic.MTEnum.CalType.LRRM:
@@ -561,7 +561,7 @@ namespace Rendalor.Calibration
                 else if (calMethod2 == AC_MiddleTierPublic.MTEnum.CalMethod.Normal_LRL)
                     Perform_12TCal_LRL(freqIndex, NPoints, 2);
                 else if (calMethod2 == AC_MiddleTierPublic.MTEnum.CalMethod.ThreePort_LRM)
-                    Perform_12TCal_ALRM_1(current, NPoints, 1);
+                    Perform_12TCal_ALRM_1(freqIndex, NPoints, 2);
             }
         }
         private void Perform_Quad_Cal_2port_ALRM1(AC_MiddleTierPublic.MTEnum.CalPort myPort)
@@ -594,7 +594,7 @@ namespace Rendalor.Calibration
                 else if (calMethod2 == AC_MiddleTierPublic.MTEnum.CalMethod.Normal_LRL)
                     Perform_12TCal_LRL(freqIndex, NPoints, 2);
                 else if (calMethod2 == AC_MiddleTierPublic.MTEnum.CalMethod.ThreePort_LRM)
-                    Perform_12TCal_ALRM_1(current, NPoints, 1);
+                    Perform_12TCal_ALRM_1(freqIndex, NPoints, 2);
             }
         }
 
@@ -629,7 +629,7 @@ namespace Rendalor.Calibration
                 else if (calMethod2 == AC_MiddleTierPublic.MTEnum.CalMethod.Normal_LRL)
                     Perform_12TCal_LRL(freqIndex, NPoints, 2);
                 else if (calMethod2 == AC_MiddleTierPublic.MTEnum.CalMethod.ThreePort_LRM)
-                    Perform_12TCal_ALRM_2(current, NPoints, 1);
+                    Perform_12TCal_ALRM_2(freqIndex, NPoints, 2);
             }
         }
         private void Perform_Quad_Cal()
