@@ -677,7 +677,7 @@ namespace Rendalor.Calibration {
 						lineZ[iz] = zMin + iz * (zMax - zMin) / (nZ - 1);
 						lineLen[il] = lenMin + il * (lenMax - lenMin) / (nLen - 1);
 						sumSq = 0.0;
-						for (int ff = 0; ff < NPoints; ff++) {
+						for (int ff = start; ff < stop; ff++) {
 							if (Freq[ff] > 5.0E9) {
 								DoubleComplex zLoad = new DoubleComplex(Zref, 2.0 * Math.PI * Freq[ff] * LoffB[test]);
 								double zTan = lineZ[iz] * NMathFunctions.Tan(betaR[ff] * lineLen[il]);
@@ -1250,7 +1250,7 @@ namespace Rendalor.Calibration {
 			for (test = 0; test < upt; test++) {
 				LoffB[test] = -5.0E-12 + lamda + test * 1.0E-13;
 				trialPerf = 0.0;
-				for (int ff = 9; ff < NPoints; ff++) {
+				for (int ff = Math.Max(9, start); ff < stop; ff++) {
 					tmp = new DoubleComplex(Zref, 2.0 * Math.PI * Freq[ff] * LoffB[test]);
 					tmp = tmp / (Zref);
 					DoubleComplex cgamma = new DoubleComplex(0.01, betaR[ff]);  //cgamma holds gamma (the loss and propagation constant)
