@@ -456,8 +456,8 @@ namespace Rendalor.Calibration
                 OCX[S11][i] = (OCX[S11][i] - det * s11[i1]) / b;
                 OCX[S12][i] = (s22[i1] - a * OCX[S12][i]) / b;
                 OCX[S21][i] = s21[i1] * s12[i1] * OCX[S21][i] / (b * b);
-                OCX[S22][i] = s21a[i1] * s21[i1] * OCX[S22][i] / ((OneComplex - OCX[S12][i] * s11[i1]) * (OneComplex - s22a[i1] * OCX[4][i]));
-                OCX[4][i] = s11a[i1] + s21a[i1] * s12a[i1] * OCX[4][i] / (OneComplex - s22a[i1] * OCX[4][i]);
+                OCX[S22][i] = s12a[i1] * s21[i1] * OCX[S22][i] / (b * (OneComplex - s11a[i1] * OCX[4][i]));
+                OCX[4][i] = s22a[i1] + s21a[i1] * s12a[i1] * OCX[4][i] / (OneComplex - s11a[i1] * OCX[4][i]);
 
                 FloatComplex det1;
                 FloatComplex a1;
@@ -468,8 +468,8 @@ namespace Rendalor.Calibration
                 OCX[6][i] = (OCX[6][i] - det1 * s11a[i1]) / b1;
                 OCX[7][i] = (s22a[i1] - a1 * OCX[7][i]) / b1;
                 OCX[8][i] = s21a[i1] * s12a[i1] * OCX[8][i] / (b1 * b1);
-                OCX[9][i] = s21a[i1] * s21[i1] * OCX[9][i] / ((OneComplex - s11[i1] * OCX[7][i]) * (OneComplex - s22a[i1] * OCX[EP1L][i]));
-                OCX[EP1L][i] = s11[i1] + s21[i1] * s12[i1] * OCX[EP1L][i] / (OneComplex - s22[i1] * OCX[EP1L][i]);
+                OCX[9][i] = s21a[i1] * s12[i1] * OCX[9][i] / (b1 * (OneComplex - s11[i1] * OCX[EP1L][i]));
+                OCX[EP1L][i] = s22[i1] + s21[i1] * s12[i1] * OCX[EP1L][i] / (OneComplex - s11[i1] * OCX[EP1L][i]);
             }
         }
 
@@ -506,8 +506,8 @@ namespace Rendalor.Calibration
                 OCX[S11][i] = (OCX[S11][i] - det * s11[i1]) / b;
                 OCX[S12][i] = (s22[i1] - a * OCX[S12][i]) / b;
                 OCX[S21][i] = s21[i1] * s12[i1] * OCX[S21][i] / (b * b);
-                OCX[S22][i] = s21a[i1] * s21[i1] * OCX[S22][i] / ((OneComplex - OCX[S12][i] * s11[i1]) * (OneComplex - s22a[i1] * OCX[4][i]));
-                OCX[4][i] = s11a[i1] + s21a[i1] * s12a[i1] * OCX[4][i] / (OneComplex - s22a[i1] * OCX[4][i]);
+                OCX[S22][i] = s12a[i1] * s21[i1] * OCX[S22][i] / (b * (OneComplex - s11a[i1] * OCX[4][i]));
+                OCX[4][i] = s22a[i1] + s21a[i1] * s12a[i1] * OCX[4][i] / (OneComplex - s11a[i1] * OCX[4][i]);
 
                 FloatComplex det1;
                 FloatComplex a1;
@@ -520,8 +520,8 @@ namespace Rendalor.Calibration
                 OCX[6][i] = (OCX[6][i] - det1 * s11a[i1]) / b1;
                 OCX[7][i] = (s22a[i1] - a1 * OCX[7][i]) / b1;
                 OCX[8][i] = s21a[i1] * s12a[i1] * OCX[8][i] / (b1 * b1);
-                OCX[9][i] = s21a[i1] * s21[i1] * OCX[9][i] / ((OneComplex - s11[i1] * OCX[7][i]) * (OneComplex - s22a[i1] * OCX[EP1L][i]));
-                OCX[EP1L][i] = s11[i1] + s21[i1] * s12[i1] * OCX[EP1L][i] / (OneComplex - s22[i1] * OCX[EP1L][i]);
+                OCX[9][i] = s21a[i1] * s12[i1] * OCX[9][i] / (b1 * (OneComplex - s11[i1] * OCX[EP1L][i]));
+                OCX[EP1L][i] = s22[i1] + s21[i1] * s12[i1] * OCX[EP1L][i] / (OneComplex - s11[i1] * OCX[EP1L][i]);
             }
         }
 
