@@ -19,7 +19,7 @@ namespace Rendalor.Calibration
             int myBin = 0;
             if (thisFreq <= 250E6)
                 myBin = 0;
-            if (thisFreq <= 400E6)
+            else if (thisFreq <= 400E6)
                 myBin = 1;
             else if (thisFreq <= 800E6)
                 myBin = 2;
@@ -83,7 +83,7 @@ namespace Rendalor.Calibration
                 }
                 else
                 {
-                    mylow = thispoint + 1;
+                    mylow = thispoint;
                     indx1 = mylow;
                 }
             }
