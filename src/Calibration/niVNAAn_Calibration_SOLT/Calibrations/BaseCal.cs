@@ -362,7 +362,9 @@ namespace Rendalor.Calibration
         ++index3;
       }
       double num1 = NMathFunctions.Mean(phaseVector);
-      double d = -num1 * 299792458.0 / (2.0 * Math.PI * list[0]);
+      if (lineType == LineType.MicroStrip50 || lineType == LineType.WG)
+        this.RpDiel1 = 1.0;
+      double d = -num1 * 299792458.0 / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI * list[0]);
       switch (traceResponseName)
       {
         case ResponseEnum.r_S11:
