@@ -506,7 +506,7 @@ namespace Rendalor.Calibration
         {
             DoubleVector Zl = new DoubleVector(NPoints);
             DoubleVector Freq = new DoubleVector(NPoints);
-            double LinEl = (double)m_HashTable["LINELZ"];
+            double LinEl = (double)m_HashTable["LINEL"];
             double[] DoubleCoeff = new double[4];
 
             DoubleCoeff[0] = (double)m_HashTable["LINELZ"];
