@@ -12,6 +12,17 @@ namespace CenterSpace.NMath.Core
             data = new T[rows, cols];
         }
 
+        internal NMathMatrix(int rows, int cols, T value) : this(rows, cols)
+        {
+            for (int i = 0; i < rows; i++)
+            {
+                for (int j = 0; j < cols; j++)
+                {
+                    data[i, j] = value;
+                }
+            }
+        }
+
         public int Rows => data.GetLength(0);
         public int Cols => data.GetLength(1);
 
@@ -62,16 +73,7 @@ namespace CenterSpace.NMath.Core
     {
         public FloatComplexMatrix(int rows, int cols) : base(rows, cols) { }
 
-        public FloatComplexMatrix(int rows, int cols, FloatComplex value) : base(rows, cols)
-        {
-            for (int i = 0; i < rows; i++)
-            {
-                for (int j = 0; j < cols; j++)
-                {
-                    data[i, j] = value;
-                }
-            }
-        }
+        public FloatComplexMatrix(int rows, int cols, FloatComplex value) : base(rows, cols, value) { }
 
         public FloatComplexMatrix ConjTranspose()
         {
@@ -86,19 +88,6 @@ namespace CenterSpace.NMath.Core
             return r;
         }
 
-        public static implicit operator DoubleComplexMatrix(FloatComplexMatrix a)
-        {
-            DoubleComplexMatrix r = new DoubleComplexMatrix(a.Rows, a.Cols);
-            for (int i = 0; i < a.Rows; i++)
-            {
-                for (int j = 0; j < a.Cols; j++)
-                {
-                    r[i, j] = a[i, j];
-                }
-            }
-            return r;
-        }
-
         public static FloatComplexMatrix operator -(FloatComplexMatrix a) => (FloatComplexMatrix)a.Map(x => -x);
         public static FloatComplexMatrix operator +(FloatComplexMatrix a, FloatComplexMatrix b) => Zip(a, b, (x, y) => x + y);
         public static FloatComplexMatrix operator -(FloatComplexMatrix a, FloatComplexMatrix b) => Zip(a, b, (x, y) => x - y);
@@ -108,6 +97,8 @@ namespace CenterSpace.NMath.Core
     public class DoubleComplexMatrix : NMathMatrix<DoubleComplex>
     {
         public DoubleComplexMatrix(int rows, int cols) : base(rows, cols) { }
+
+        public DoubleComplexMatrix(int rows, int cols, DoubleComplex value) : base(rows, cols, value) { }
 
         public static DoubleComplexMatrix operator -(DoubleComplexMatrix a) => (DoubleComplexMatrix)a.Map(x => -x);
         public static DoubleComplexMatrix operator -(DoubleComplexMatrix a, DoubleComplexMatrix b) => Zip(a, b, (x, y) => x - y);

@@ -283,7 +283,7 @@ namespace Rendalor.Calibration
             {
                 int r = mxIn.Rows;
                 int c = mxIn.Cols;
-                FloatComplex d = new FloatComplex( 1e-15, 0 );
+                FloatComplex d = new FloatComplex( 1e-15f, 0 );
                 mxIn = new FloatComplexMatrix(r, c, d );
                 mxIn[r - 1, c - 1] = -mxIn[r-1, c-1];
             }
@@ -298,8 +298,8 @@ namespace Rendalor.Calibration
             {
                 int r = mxIn.Rows;
                 int c = mxIn.Cols;
-                FloatComplex d = new FloatComplex(1e-15, 0);
-                mxIn = new FloatComplexMatrix(r, c, d);
+                DoubleComplex d = new DoubleComplex(1e-15, 0);
+                mxIn = new DoubleComplexMatrix(r, c, d);
                 mxIn[r - 1, c - 1] = -mxIn[r - 1, c - 1];
             }
             result = NMathFunctions.Inverse(mxIn);
