@@ -463,7 +463,7 @@ namespace Rendalor.Calibration
                                     {
                                         CalPort = MTEnum.CalPort.Port1234;
                                         Perform_12T_Quad_ThruUpdate();
-                                        PerformIsolationQuad(CalPort);
+                                        Perform_Quad_Isolation();
                                     }
                                 }
                             }
@@ -503,7 +503,7 @@ namespace Rendalor.Calibration
                                     {
                                         CalPort = MTEnum.CalPort.Port1234;
                                         Perform_12T_Quad_ThruUpdate();
-                                        PerformIsolationQuad(CalPort);
+                                        Perform_Quad_Isolation();
                                     }
                                 }
                             }
