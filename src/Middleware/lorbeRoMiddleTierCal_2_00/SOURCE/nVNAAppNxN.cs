@@ -217,7 +217,7 @@ namespace Rendalor.Calibration
 				// of result.
 				double phase_tes = NMathFunctions.Arg(test);
 				double phase_tes1 = NMathFunctions.Arg(test1);
-				if (System.Math.Abs(phase_tes - phase_tes1) > System.Math.PI/2)
+				if (System.Math.Abs(System.Math.IEEERemainder(phase_tes - phase_tes1, 2.0 * System.Math.PI)) > System.Math.PI/2)
 				{
 					for( int kp = 0; kp < NPoints; kp++)
 					{
@@ -271,6 +271,8 @@ namespace Rendalor.Calibration
 							dSCal[k] = sdeemb.S21[0];
 						}		
 					}
+					else
+						throw new CalException("NxN IF data does not match measurement points");
 				}
 				else
 				{
@@ -385,7 +387,7 @@ namespace Rendalor.Calibration
 				// of result.
 				double phase_tes = NMathFunctions.Arg(test);
 				double phase_tes1 = NMathFunctions.Arg(test1);
-				if (System.Math.Abs(phase_tes - phase_tes1) > System.Math.PI/2)
+				if (System.Math.Abs(System.Math.IEEERemainder(phase_tes - phase_tes1, 2.0 * System.Math.PI)) > System.Math.PI/2)
 				{
 					for( int kp = 0; kp < NPoints; kp++)
 					{
