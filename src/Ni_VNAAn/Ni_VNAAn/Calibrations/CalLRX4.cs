@@ -44,6 +44,10 @@ namespace Rendalor.Calibration
                 {
                     matchToUseLRXType = ChannelAccessPoint.TrCalibrator.LRXParams.LRXDevice[MTEnum.LRXDevicesNum.Num3].MatchModel.MatchUseInALRM;
                 }
+                else
+                {
+                    matchToUseLRXType = new MTEnum.LRXMatchType();
+                }
 
                 L11 = LLx;
                 L22 = LLy;
@@ -227,7 +231,7 @@ namespace Rendalor.Calibration
                         impedances[imp] = impedanceMin + imp * (impedanceMax - impedanceMin) / (impedanceSteps - 1);
                         lengths[len] = lengthMin + len * (lengthMax - lengthMin) / (lengthSteps - 1);
                         sumSquares = 0.0;
-                        for (int p = 0; p < NPoints; p++)
+                        for (int p = start; p < stop; p++)
                         {
                             if (Freq[p] > 5e9)
                             {
