@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using CenterSpace.NMath.Core;
 using AC_MiddleTierPublic.MTEnum;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
@@ -153,7 +154,7 @@ namespace Rendalor.Calibration
 								tokens = line.Split(ToChars);
 								if (tokens.Length != 3)
 									throw new Exception();					// WRONG NUMBER OF VALUES, SOMETHING WRONG
-								this.FreqList.Add(multiplier * Convert.ToDouble(tokens[0]));
+								this.FreqList.Add(multiplier * Convert.ToDouble(tokens[0].Replace(',', '.'), CultureInfo.InvariantCulture));
 								this.S11.Add(ConvertSParam(cnvmode, tokens[1], tokens[2]));
 							}
 						}
