@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 using CenterSpace.NMath.Core;
 using AC_MiddleTierPublic.MTEnum;
@@ -188,7 +189,7 @@ namespace Rendalor.Calibration
 								tokens = line.Split(ToChars);
 								if (tokens.Length != 9)
 									throw new Exception();					// WRONG NUMBER OF VALUES, SOMETHING WRONG
-								this.FreqList.Add(multiplier * Convert.ToDouble(tokens[0]));
+								this.FreqList.Add(multiplier * Convert.ToDouble(tokens[0].Replace(',', '.'), CultureInfo.InvariantCulture));
 								this.S11.Add(ConvertSParam(cnvmode, tokens[1], tokens[2]));
 								this.S21.Add(ConvertSParam(cnvmode, tokens[3], tokens[4]));
 								this.S12.Add(ConvertSParam(cnvmode, tokens[5], tokens[6]));
@@ -224,8 +225,8 @@ namespace Rendalor.Calibration
 			double x, y;
             try
             {
-                x = Convert.ToDouble(sx);
-                y = Convert.ToDouble(sy);
+                x = Convert.ToDouble(sx.Replace(',', '.'), CultureInfo.InvariantCulture);
+                y = Convert.ToDouble(sy.Replace(',', '.'), CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -329,6 +330,8 @@ namespace Rendalor.Calibration
 			{
 				r = x;
 				i = y;
+				if (convmode == ConvMode.LogMagPhase)
+					r = float.MinValue;											// LOWEST dB, READS BACK AS ZERO
 			}
 			else
 			{
