@@ -169,7 +169,7 @@ namespace Rendalor.Calibration
             {
                 arrrslt[k] = -5.0E-12 + beta_new + k * 1E-13;
                 aveResult = 0;
-                for (j = 9; j < NPoints; j++)
+                for (j = Math.Max(start, 9); j < stop; j++)
                 {
                     DoubleComplex F0460a = new DoubleComplex(z0, 2.0 * Math.PI * Freq[j] * arrrslt[k]);
                     F0460a = F0460a / z0;
