@@ -353,7 +353,7 @@ namespace Rendalor.Calibration
             }
             this.ThruLength = tLength;
             this.RefImpedance = refImp;
-            this.NPorts = 2;
+            this.NPorts = 4;
 
             initCommon(nPts);
             DataIn("FREQ", inFreq);
