@@ -416,7 +416,7 @@ namespace Rendalor.Calibration
 				}
 				else if (m_circuitType == MTEnum.CircuitType.DEF_C_SHUNT)
 				{
-					z = new DoubleComplex(0.0,1.0/(w[pp]*myCapacitance));
+					z = new DoubleComplex(0.0,-1.0/(w[pp]*myCapacitance));
 				}
 				// Calculate the reflection coefficients
 				rho1 = (z_ref*(2.0*z+z_ref))/(2.0*z+3.0*z_ref);
