@@ -388,13 +388,13 @@ namespace Rendalor.Calibration
 
             if (IncludeIsolation)
             {
-                retVal = (Smnr[MapIndex] - OCX[TE][MapIndex]) / OCX[TD][MapIndex];
+                retVal = (Smnr[index] - OCX[TE][MapIndex]) / OCX[TD][MapIndex];
             }
             else
             {
-                retVal = Smnr[MapIndex] / OCX[TD][MapIndex];
+                retVal = Smnr[index] / OCX[TD][MapIndex];
             }
-            Smnc[MapIndex] = retVal;
+            Smnc[index] = retVal;
         }
 
         private void rf_TransFreq_correction(AC_MiddleTierPublic.MTEnum.CalType myModel, int srtindex, int npoints)
@@ -509,23 +509,23 @@ namespace Rendalor.Calibration
 
             int MapIndex = m_freqMap[index];
 
-            retVal1 = (Snnr[MapIndex] - OCX[ED1][MapIndex]) / OCX[ED2][MapIndex];
+            retVal1 = (Snnr[index] - OCX[ED1][MapIndex]) / OCX[ED2][MapIndex];
             retVal2 = 1.0f + retVal1 * OCX[EP1S][MapIndex];
             retVal3 = retVal1 / retVal2;
 
             if (IncludeIsolation)
             {
-                retVal4 = (Smnr[MapIndex] - OCX[TE][MapIndex]) / OCX[ES11][MapIndex];
+                retVal4 = (Smnr[index] - OCX[TE][MapIndex]) / OCX[ES11][MapIndex];
             }
             else
             {
-                retVal4 = (Smnr[MapIndex]) / OCX[ES11][MapIndex];
+                retVal4 = (Smnr[index]) / OCX[ES11][MapIndex];
             }
 
             retVal1 = retVal4 / retVal2;
 
-            Snnc[MapIndex] = retVal3;
-            Smnc[MapIndex] = retVal1;
+            Snnc[index] = retVal3;
+            Smnc[index] = retVal1;
         }
 
         private void rf_1P2P_correction(AC_MiddleTierPublic.MTEnum.CalType myModel, int srtindex, int npoints)
@@ -659,10 +659,10 @@ namespace Rendalor.Calibration
 
             int MapIndex = m_freqMap[index];
 
-            retVal1 = Snnr[MapIndex] - OCX[ED][MapIndex];
+            retVal1 = Snnr[index] - OCX[ED][MapIndex];
             retVal2 = retVal1 / (OCX[ET][MapIndex] + OCX[EPS][MapIndex] * retVal1);
 
-            Snnc[MapIndex] = retVal2;
+            Snnc[index] = retVal2;
         }
 
         private void rf_1P_correction(int port, int srtindex, int npoints)
