@@ -644,7 +644,7 @@ namespace Rendalor.Calibration
             startRange = startRange * 1E9;
             stopRange = stopRange * 1E9;
             double delt = stopRange - startRange;
-            bool isRefl = true;
+            bool isRefl = false;
 
             if (myTrip == AC_MiddleTierPublic.MTEnum.TDTripDefinitionEnum.ONE_PORT_REFLECTION)
             {
@@ -988,7 +988,7 @@ namespace Rendalor.Calibration
 
             timelist = new double[tdPoints];
 
-            bool isRefl = true;
+            bool isRefl = false;
             if (myTrip == AC_MiddleTierPublic.MTEnum.TDTripDefinitionEnum.ONE_PORT_REFLECTION)
             {
                 isRefl = true;
@@ -1198,7 +1198,7 @@ namespace Rendalor.Calibration
             // built a 5 point vector and least squares data to get the phase deviation
             // and build the complex number (real and imaginary part add up to 1)
             // without phase issues with multiple passes around the circle.
-            if (maxInd > 0 && maxInd < tdPoints - 2)
+            if (maxInd > 1 && maxInd < tdPoints - 2)
             {
                 DoubleMatrix tempX = new DoubleMatrix(5, 1);
                 DoubleVector tempY = new DoubleVector(5);
@@ -1263,7 +1263,7 @@ namespace Rendalor.Calibration
             // built a 5 point vector and least squares data to get the phase deviation
             // and build the complex number (real and imaginary part add up to 1)
             // without phase issues with multiple passes around the circle.
-            if (maxInd > 0 && maxInd < tdPoints - 2)
+            if (maxInd > 1 && maxInd < tdPoints - 2)
             {
                 DoubleMatrix tempX = new DoubleMatrix(5, 1);
                 DoubleVector tempY = new DoubleVector(5);
@@ -1330,7 +1330,7 @@ namespace Rendalor.Calibration
             // built a 5 point vector and least squares data to get the phase deviation
             // and build the complex number (real and imaginary part add up to 1)
             // without phase issues with multiple passes around the circle.
-            if (maxInd > 0 && maxInd < tdPoints - 2)
+            if (maxInd > 1 && maxInd < tdPoints - 2)
             {
                 DoubleMatrix tempX = new DoubleMatrix(5, 1);
                 DoubleVector tempY = new DoubleVector(5);
@@ -1458,7 +1458,7 @@ namespace Rendalor.Calibration
             double span = freq[freqPoints - 1] - freq[0] + 200 * df;
             for (int i = 0; i < (freqPoints + 200); i++)
             {
-                fvec_h[i] = freq[0] + i * (span / (freqPoints + 199));
+                fvec_h[i] = (freq[0] + i * (span / (freqPoints + 199))) / 1.0E9;
             }
             double[] fvec_ds = doubleSidedFreq((freqPoints + 200), fvec_h);
 
@@ -1540,7 +1540,7 @@ namespace Rendalor.Calibration
 
             double dvs = dv1;
             double Ao = 2 * Math.PI * fstp;
-            double Ad = 2 * Math.PI * fvec_ds[0] / 1.0E9;
+            double Ad = 2 * Math.PI * fvec_ds[0];
 
             DoubleComplex fStartPhasor;
             DoubleComplex fMultPhasor;
