@@ -35,8 +35,8 @@ namespace Rendalor.Calibration
                     if (myNPorts == 2)
                     {
                         B[0, 0] = (DoubleComplex)outputBuff[SparamTableEnum.S11m].DataBuffer[ldxData];
-                        B[0, 1] = (DoubleComplex)outputBuff[SparamTableEnum.S21m].DataBuffer[ldxData];
-                        B[1, 0] = (DoubleComplex)outputBuff[SparamTableEnum.S12m].DataBuffer[ldxData];
+                        B[0, 1] = (DoubleComplex)outputBuff[SparamTableEnum.S12m].DataBuffer[ldxData];
+                        B[1, 0] = (DoubleComplex)outputBuff[SparamTableEnum.S21m].DataBuffer[ldxData];
                         B[1, 1] = (DoubleComplex)outputBuff[SparamTableEnum.S22m].DataBuffer[ldxData];
 
                         D[0, 0] = (m_ArbitraryImpedance[0] - Ref1) / (m_ArbitraryImpedance[0] + Ref1);
@@ -51,8 +51,8 @@ namespace Rendalor.Calibration
                         F = NMathFunctions.Product(F, H);
 
                         outputBuff[SparamTableEnum.S11m].DataBuffer[ldxData] = new FloatComplex(F[0, 0].Real, F[0, 0].Imag);
-                        outputBuff[SparamTableEnum.S21m].DataBuffer[ldxData] = new FloatComplex(F[0, 1].Real, F[0, 1].Imag);
-                        outputBuff[SparamTableEnum.S12m].DataBuffer[ldxData] = new FloatComplex(F[1, 0].Real, F[1, 0].Imag);
+                        outputBuff[SparamTableEnum.S12m].DataBuffer[ldxData] = new FloatComplex(F[0, 1].Real, F[0, 1].Imag);
+                        outputBuff[SparamTableEnum.S21m].DataBuffer[ldxData] = new FloatComplex(F[1, 0].Real, F[1, 0].Imag);
                         outputBuff[SparamTableEnum.S22m].DataBuffer[ldxData] = new FloatComplex(F[1, 1].Real, F[1, 1].Imag);
                     }
 
