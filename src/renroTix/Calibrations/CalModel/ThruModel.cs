@@ -28,6 +28,8 @@ namespace Rendalor.Calibration
 			m_FreqAdj = new DoubleVector(nPoints);
 
 			m_ModelData = new FloatComplexVector(nPoints);
+			m_HashTable["FREQ"] = m_Freq;
+			m_HashTable["MODEL"] = m_ModelData;
 		}
 
 		
@@ -166,7 +168,6 @@ namespace Rendalor.Calibration
 				i1 = new DoubleComplex( (skindep[i])*length/log10_e_x20, ptod[i] );
 
 				double ImpZ = zo*zo - refimp*refimp;
-				if (ImpZ < 0.1) ImpZ = 0.1; // Decent approximation
 
 				double ImpMat = zo*zo + refimp*refimp;
 				double Z1Z2 = 2.0*zo*refimp;
@@ -215,7 +216,6 @@ namespace Rendalor.Calibration
 				i1 = new DoubleComplex( (skindep[i])*length/log10_e_x20, ptod[i] );
 
 				double ImpZ = zo*zo - refimp*refimp;
-				if (ImpZ < 0.1) ImpZ = 0.1; // Decent approximation
 
 				double ImpMat = zo*zo + refimp*refimp;
 				double Z1Z2 = 2.0*zo*refimp;
