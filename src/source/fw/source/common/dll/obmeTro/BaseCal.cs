@@ -485,9 +485,9 @@ namespace Rendalor.Calibration
                     {
                         myBuffer.Add(myInBuffer[myStart - k]);
                     }
-                    for (int k = 0; k <= myStart; k++)
+                    for (int k = 0; k <= myStart && myBuffer.Count < nWindow; k++)
                     {
-                        myBuffer.Add(myInBuffer[myStart - k]);
+                        myBuffer.Add(myInBuffer[k]);
                     }
 
                     smoothStartFlag[myTrace] = false;
