@@ -117,10 +117,10 @@ namespace Rendalor.Calibration   {
                                 sxy += fmy[k] * ldp[k];
                             }
 
-                            double det = windowLength * sx2 - sx * sx;
+                            double det = nBuffer * sx2 - sx * sx;
 
                             double offset = (sx2 * sy - sx * sxy) / det;
-                            double slope = (windowLength * sxy - sx * sy) / det;
+                            double slope = (nBuffer * sxy - sx * sy) / det;
 
                             myVal = -slope / 360.0;
 
@@ -190,10 +190,10 @@ namespace Rendalor.Calibration   {
                                         sxy += fmy[k] * ldp[k];
                                     }
 
-                                    double det = windowLength * sx2 - sx * sx;
+                                    double det = nBuffer * sx2 - sx * sx;
 
                                     double offset = (sx2 * sy - sx * sxy) / det;
-                                    double slope = (windowLength * sxy - sx * sy) / det;
+                                    double slope = (nBuffer * sxy - sx * sy) / det;
 
 
                                     myVal = -slope / 360.0;
