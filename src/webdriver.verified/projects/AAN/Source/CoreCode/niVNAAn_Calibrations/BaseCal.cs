@@ -133,10 +133,11 @@ namespace Rendalor.Calibration
                     OCX[EPpS][k] = p;
                     OCX[ETpp][k] = q;
 
-                    FloatComplex r = (s21b[j] * s12a[j] * OCX[ETxp][k]) / ((OCX[EPpS][k] * s11a[j] - e) * (OCX[EPxL][k] * s11b[j] - f));
+                    FloatComplex r = (s21b[j] * s12a[j] * OCX[ETxp][k]) / (d * (OCX[EPxL][k] * s11b[j] - f));
                     FloatComplex t = (OCX[EPxL][k] - s22b[j]) / (s11b[j] * OCX[EPxL][k] - f);
                     FloatComplex v = s21a[j] * s12b[j] * OCX[ETpx][k] / ((OCX[EPxS][k] * s11b[j] - f) * (OCX[EPpL][k] * s11a[j] - e));
                     FloatComplex w = (OCX[EPpL][k] - s22a[j]) / (s11a[j] * OCX[EPpL][k] - e);
+                    FloatComplex dL = OCX[EPpL][k] * s11a[j] - e;
 
 
                     OCX[ETxp][k] = r;
@@ -144,18 +145,18 @@ namespace Rendalor.Calibration
                     OCX[ETpx][k] = v;
                     OCX[EPpL][k] = w;
 
-                    r = (s21b[j] * s12a[j] * OCX[ETyp][k]) / ((OCX[EPpS][k] * s11a[j] - e) * (OCX[EPyL][k] * s11b[j] - f));
+                    r = (s21b[j] * s12a[j] * OCX[ETyp][k]) / (d * (OCX[EPyL][k] * s11b[j] - f));
                     t = (OCX[EPyL][k] - s22b[j]) / (s11b[j] * OCX[EPyL][k] - f);
-                    v = s21a[j] * s12b[j] * OCX[ETpy][k] / ((OCX[EPyS][k] * s11b[j] - f) * (OCX[EPpL][k] * s11a[j] - e));
+                    v = s21a[j] * s12b[j] * OCX[ETpy][k] / ((OCX[EPyS][k] * s11b[j] - f) * dL);
                     w = (OCX[EPpL][k] - s22a[j]) / (s11a[j] * OCX[EPpL][k] - e);
 
                     OCX[ETyp][k] = r;
                     OCX[EPyL][k] = t;
                     OCX[ETpy][k] = v;
 
-                    r = (s21b[j] * s12a[j] * OCX[ETzp][k]) / ((OCX[EPpS][k] * s11a[j] - e) * (OCX[EPzL][k] * s11b[j] - f));
+                    r = (s21b[j] * s12a[j] * OCX[ETzp][k]) / (d * (OCX[EPzL][k] * s11b[j] - f));
                     t = (OCX[EPzL][k] - s22b[j]) / (s11b[j] * OCX[EPzL][k] - f);
-                    v = s21a[j] * s12b[j] * OCX[ETpz][k] / ((OCX[EPzS][k] * s11b[j] - f) * (OCX[EPpL][k] * s11a[j] - e));
+                    v = s21a[j] * s12b[j] * OCX[ETpz][k] / ((OCX[EPzS][k] * s11b[j] - f) * dL);
                     w = (OCX[EPpL][k] - s22a[j]) / (s11a[j] * OCX[EPpL][k] - e);
 
                     OCX[ETzp][k] = r;
@@ -194,7 +195,7 @@ namespace Rendalor.Calibration
                     OCX[EPpS][k] = p;
                     OCX[ETpp][k] = q;
 
-                    FloatComplex r = (s21b[j] * s12a[j] * OCX[ETxp][k]) / ((OCX[EPpS][k] * s11a[j] - e) * (OCX[EPxL][k] * s11b[j] - f));
+                    FloatComplex r = (s21b[j] * s12a[j] * OCX[ETxp][k]) / (d * (OCX[EPxL][k] * s11b[j] - f));
                     FloatComplex t = (OCX[EPxL][k] - s22b[j]) / (s11b[j] * OCX[EPxL][k] - f);
                     FloatComplex v = s21a[j] * s12b[j] * OCX[ETpx][k] / ((OCX[EPxS][k] * s11b[j] - f) * (OCX[EPpL][k] * s11a[j] - e));
                     FloatComplex w = (OCX[EPpL][k] - s22a[j]) / (s11a[j] * OCX[EPpL][k] - e);
@@ -314,28 +315,29 @@ namespace Rendalor.Calibration
                     FloatComplex k1; //reverse tracking
                     FloatComplex l;
 
-                    i = s12b[j] * s21a[j] * OCX[ETxp][k] / ((1.0f - OCX[EPpS][k] * s11a[j]) * (1.0f - OCX[EPxL][k] * s11b[j]));
+                    i = s12b[j] * s21a[j] * OCX[ETxp][k] / (e * (1.0f - OCX[EPxL][k] * s11b[j]));
                     j1 = s22b[j] + s12b[j] * s21b[j] * OCX[EPxL][k] / (1.0f - s11b[j] * OCX[EPxL][k]);
                     k1 = s12a[j] * s21b[j] * OCX[ETpx][k] / ((1.0f - OCX[EPxS][k] * s11b[j]) * (1.0f - OCX[EPpL][k] * s11a[j]));
                     l = s22a[j] + s12a[j] * s21a[j] * OCX[EPpL][k] / (1.0f - s11a[j] * OCX[EPpL][k]);
+                    FloatComplex pL = 1.0f - OCX[EPpL][k] * s11a[j];
 
                     OCX[ETxp][k] = i;
                     OCX[EPxL][k] = j1;
                     OCX[ETpx][k] = k1;
                     OCX[EPpL][k] = l;
 
-                    i = s12b[j] * s21a[j] * OCX[ETyp][k] / ((1.0f - OCX[EPpS][k] * s11a[j]) * (1.0f - OCX[EPyL][k] * s11b[j]));
+                    i = s12b[j] * s21a[j] * OCX[ETyp][k] / (e * (1.0f - OCX[EPyL][k] * s11b[j]));
                     j1 = s22b[j] + s12b[j] * s21b[j] * OCX[EPyL][k] / (1.0f - s11b[j] * OCX[EPyL][k]);
-                    k1 = s12a[j] * s21b[j] * OCX[ETpy][k] / ((1.0f - OCX[EPyS][k] * s11b[j]) * (1.0f - OCX[EPpL][k] * s11a[j]));
+                    k1 = s12a[j] * s21b[j] * OCX[ETpy][k] / ((1.0f - OCX[EPyS][k] * s11b[j]) * pL);
                     l = s22a[j] + s12a[j] * s21a[j] * OCX[EPpL][k] / (1.0f - s11a[j] * OCX[EPpL][k]);
 
                     OCX[ETyp][k] = i;
                     OCX[EPyL][k] = j1;
                     OCX[ETpy][k] = k1;
 
-                    i = s12b[j] * s21a[j] * OCX[ETzp][k] / ((1.0f - OCX[EPpS][k] * s11a[j]) * (1.0f - OCX[EPzL][k] * s11b[j]));
+                    i = s12b[j] * s21a[j] * OCX[ETzp][k] / (e * (1.0f - OCX[EPzL][k] * s11b[j]));
                     j1 = s22b[j] + s12b[j] * s21b[j] * OCX[EPzL][k] / (1.0f - s11b[j] * OCX[EPzL][k]);
-                    k1 = s12a[j] * s21b[j] * OCX[ETpz][k] / ((1.0f - OCX[EPzS][k] * s11b[j]) * (1.0f - OCX[EPpL][k] * s11a[j]));
+                    k1 = s12a[j] * s21b[j] * OCX[ETpz][k] / ((1.0f - OCX[EPzS][k] * s11b[j]) * pL);
                     l = s22a[j] + s12a[j] * s21a[j] * OCX[EPpL][k] / (1.0f - s11a[j] * OCX[EPpL][k]);
 
                     OCX[ETzp][k] = i;
@@ -376,7 +378,7 @@ namespace Rendalor.Calibration
                     FloatComplex k1; //reverse tracking
                     FloatComplex l;
 
-                    i = s12b[j] * s21a[j] * OCX[ETxp][k] / ((1.0f - OCX[EPpS][k] * s11a[j]) * (1.0f - OCX[EPxL][k] * s11b[j]));
+                    i = s12b[j] * s21a[j] * OCX[ETxp][k] / (e * (1.0f - OCX[EPxL][k] * s11b[j]));
                     j1 = s22b[j] + s12b[j] * s21b[j] * OCX[EPxL][k] / (1.0f - s11b[j] * OCX[EPxL][k]);
                     k1 = s12a[j] * s21b[j] * OCX[ETpx][k] / ((1.0f - OCX[EPxS][k] * s11b[j]) * (1.0f - OCX[EPpL][k] * s11a[j]));
                     l = s22a[j] + s12a[j] * s21a[j] * OCX[EPpL][k] / (1.0f - s11a[j] * OCX[EPpL][k]);
