@@ -77,6 +77,11 @@ namespace Rendalor.Calibration
                             break;
                     }
                 }
+                else
+                {
+                    lMatchType = new LRXMatchType();
+                    devnum = chan;
+                }
                 l1 = LLx;
                 l2 = LLy;
 

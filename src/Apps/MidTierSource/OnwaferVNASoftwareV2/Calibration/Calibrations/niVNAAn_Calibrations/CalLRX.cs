@@ -551,6 +551,10 @@ namespace Rendalor.Calibration {
 						loadModel = "2";
 					}
 				}
+				else {
+					mttLoad = LRXMatchType.MTT_LOAD1;
+					loadModel = "1";
+				}
 				L1_idx = LL1;
 				L2_idx = LL2;
 				T11_idx = LL11;
@@ -926,6 +930,10 @@ namespace Rendalor.Calibration {
 					else {
 						loadModel = "2";
 					}
+				}
+				else {
+					mttLoad = LRXMatchType.MTT_LOAD1;
+					loadModel = "1";
 				}
 				L1_idx = LL1;
 				L2_idx = LL2;
