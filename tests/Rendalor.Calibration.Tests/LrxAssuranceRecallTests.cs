@@ -100,9 +100,13 @@ namespace Rendalor.Calibration.Tests
             AssertCorrects(cal, ch);
         }
 
-        // ALRM fits the loads' inductance: loads of 50 ohm + 6 pH, a lossless open of 9 fF and ideal shorts, 12 points over 20-60 GHz
-        [Fact]
-        public void AlrmCalibrationFindsTheLoadInductance()
+        // ALRM fits the loads' inductance: loads of 50 ohm + 6 pH, a lossless open of 9 fF and ideal shorts, 12 points over 20-60 GHz;
+        // with a break point the second band (its loads and thru measured as band-2 standards) fits the same loads from the break up
+        [Theory]
+        [InlineData(0.0, false)]
+        [InlineData(55e9, false)]
+        [InlineData(55e9, true)]
+        public void AlrmCalibrationFindsTheLoadInductance(double breakPoint, bool twoStep)
         {
             double[] f = Enumerable.Range(0, 12).Select(k => 20e9 + k * 40e9 / 11).ToArray();
             InMemoryChannel ch = HostChannel.Create(f);
@@ -126,10 +130,24 @@ namespace Rendalor.Calibration.Tests
             In(CalMeasurementType.Open, jw => 1 / (jw * 9e-15), 0, CalPort.Port1, CalPort.Port2);
             In(CalMeasurementType.Short, jw => 0, 0, CalPort.Port1, CalPort.Port2);
             In(CalMeasurementType.THRU1, jw => 0, 1, CalPort.ET12);
+            In(CalMeasurementType.Matched, jw => 50 + jw * 6e-12, 0, CalPort.Port1, CalPort.Port2);
+            In(CalMeasurementType.THRU3, jw => 0, 1, CalPort.ET12);
+            cal.BreakPoint = breakPoint;
+            cal.addPortMethod2(CalPort.AC_LSB_LCD, CalMethod.ALRM);
+            if (twoStep)
+            {
+                foreach (LRXDevicesNum d in new[] { LRXDevicesNum.DEVICE2, LRXDevicesNum.DEVICE4 })
+                    ch.TrCalibrator.LRXParams.LRXDevice[d] = new LRXDeviceSettings();   // each band's load: port 1's
+                cal.PerformCal_Part_1();
+                Assert.Equal(cal.ALRM_LoadInductance(CalPort.Port1), cal.GetCalStandardModelParam("LL1", "SLX"), 14);
+                return;
+            }
             cal.PerformCal();
 
             Assert.Equal(6e-12, cal.ALRM_LoadInductance(CalPort.Port1), 14);
             Assert.Equal(6e-12, cal.ALRM_LoadInductance(CalPort.Port2), 14);
+            if (breakPoint > 0)
+                Assert.Equal(6e-12, cal.GetCalStandardModelParam("LL1", "SLX"), 14);
         }
 
         // the host's stored calibration: the box's twelve terms in the channel's coefficient table

@@ -284,12 +284,32 @@ namespace Rendalor.Calibration.Tests
                 Close(Box(K)[t], ch.RFCalCoefficientsTable[(ErrorTerms)t].DataValue[K], 1e-4, $"term {t}");
         }
 
-        [Fact]
-        public void DeembeddingBothFixturesAtOnceLeavesTheDevice()
+        // a fixture on one port removed by the one-port path (ONE_PORT and FOUR_PORT reach Deembed_1P): the device comes back
+        [Theory]
+        [InlineData(CalType.ONE_PORT, CalPort.Port1)]
+        [InlineData(CalType.ONE_PORT, CalPort.Port2)]
+        [InlineData(CalType.FOUR_PORT, CalPort.Port1)]
+        [InlineData(CalType.FOUR_PORT, CalPort.Port2)]
+        public void DeembeddingOneFixtureByTheOnePortPathLeavesTheDevice(CalType type, CalPort port)
         {
             InMemoryChannel ch = Channel();
             BaseCal cal = Recall(ch);
-            cal.PerformEmbedDeembed(EmbedType.Deembed, CalType.P12T, CalPort.Port1, S2P(FixA), S2P(FixB));
+            cal.PerformEmbedDeembed(EmbedType.DEEMBED, type, port, S2P(FixA));
+            C[] raw = port == CalPort.Port1 ? Cascade(FixA, Dut) : Cascade(Dut, Flip(FixA));
+            List<FloatComplex>[] got = MeasureAndCorrect(cal, ch, raw);
+            for (int k = 0; k < 4; k++)
+                Close(Dut[k], got[k][K], 1e-4, $"S[{k}]");
+        }
+
+        [Theory]
+        [InlineData(CalType.P12T)]
+        [InlineData(CalType.P1)]
+        [InlineData(CalType.LRL)]
+        public void DeembeddingBothFixturesAtOnceLeavesTheDevice(CalType type)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = Recall(ch);
+            cal.PerformEmbedDeembed(EmbedType.Deembed, type, CalPort.Port1, S2P(FixA), S2P(FixB));
             List<FloatComplex>[] got = MeasureAndCorrect(cal, ch, Cascade(Cascade(FixA, Dut), Flip(FixB)));
             for (int k = 0; k < 4; k++)
                 Close(Dut[k], got[k][K], 1e-3, $"S[{k}]");
@@ -388,6 +408,47 @@ namespace Rendalor.Calibration.Tests
                             Close(c.expected[k, j], F(got[k, j]), 2e-3, $"{c.first} {c.second} on {c.on}: S{k + 1}{j + 1} at point {i}");
                 }
             }
+        }
+
+        // two-port fixture f (its port 1 toward the analyzer) on port p of four-port d
+        static C[,] OnPort(C[] f, C[,] d, int p)
+        {
+            var s = new C[4, 4];
+            C den = 1 - f[3] * d[p, p];
+            for (int k = 0; k < 4; k++)
+                for (int j = 0; j < 4; j++)
+                    s[k, j] = k == p && j == p ? f[0] + f[1] * f[2] * d[p, p] / den
+                            : k == p ? f[1] * d[p, j] / den
+                            : j == p ? d[k, p] * f[2] / den
+                            : d[k, j] + d[k, p] * f[3] * d[p, j] / den;
+            return s;
+        }
+
+        // the 40-term (quad) path: a two-port fixture on one port of a four-port cal, removed (DEEMBED) or added (EMBED)
+        [Theory]
+        [InlineData(EmbedType.DEEMBED, CalPort.Port1)]
+        [InlineData(EmbedType.DEEMBED, CalPort.Port3)]
+        [InlineData(EmbedType.EMBED, CalPort.Port2)]
+        [InlineData(EmbedType.EMBED, CalPort.Port4)]
+        public void ATwoPortFixtureOnOnePortOfAFourPortCalIsRemovedOrAdded(EmbedType type, CalPort port)
+        {
+            InMemoryChannel ch = Four.Channel();
+            BaseCal cal = Four.Calibrated(ch, CalMethod.SOLT1);
+            cal.ErrorModel = CalType.E12TL_FULL;
+            var fix = new MTS2PData(Four.Freqs.ToList());
+            for (int i = 0; i < Four.N; i++)
+            {
+                fix.S11[i] = F(FixA[0]); fix.S12[i] = F(FixA[1]); fix.S21[i] = F(FixA[2]); fix.S22[i] = F(FixA[3]);
+            }
+            cal.PerformEmbedDeembed(type, CalType.FOURTY_TERM, port, fix);
+            C[,] withFix = OnPort(FixA, Four.Dut, (int)port);
+            Four.Measure(ch, i => type == EmbedType.DEEMBED ? withFix : Four.Dut);
+            cal.PerformCorrection();
+            C[,] expected = type == EmbedType.DEEMBED ? Four.Dut : withFix;
+            for (int i = 0; i < Four.N; i++)
+                for (int k = 0; k < 4; k++)
+                    for (int j = 0; j < 4; j++)
+                        Close(expected[k, j], ch.SparamData[Four.CorrectedTable[k, j]].DataBuffer[i], 1e-4, $"S{k + 1}{j + 1} at point {i}");
         }
 
         // ---------- job 12: network extraction ----------

@@ -129,6 +129,28 @@ public class PostProcessingTests
         }
     }
 
+    // complex port impedances on a non-reciprocal two-port: the transform of the measured buffers (S11m ...) agrees with
+    // that of the corrected ones, S12 and S21 included
+    [Fact]
+    public void ArbitraryImpedanceOfTheMeasuredBuffersMatchesTheCorrectedOnes()
+    {
+        const int n = 3;
+        var ch = Channel(n);
+        FloatComplex[] s = { C(0.2, -0.1), C(0.05, 0.02), C(0.6, -0.4), C(-0.15, 0.25) };
+        SparamTableEnum[] measured = { SparamTableEnum.S11m, SparamTableEnum.S12m, SparamTableEnum.S21m, SparamTableEnum.S22m };
+        for (int i = 0; i < n; i++)
+            for (int k = 0; k < 4; k++)
+                ch.SparamData[S(k / 2 + 1, k % 2 + 1)].DataBuffer[i] = ch.SparamData[measured[k]].DataBuffer[i] = s[k];
+        BaseCal cal = Cal(ch, 2);
+        cal.ArbitraryImpedancePortSetting(PortNumberEnum.ReferencePortP1, 25, 10);
+        cal.ArbitraryImpedancePortSetting(PortNumberEnum.ReferencePortP2, 75, -20);
+        cal.ArbitraryImpedanceTransform();
+        cal.ArbitraryImpedanceTransform(ch.SparamData);
+        for (int i = 0; i < n; i++)
+            for (int k = 0; k < 4; k++)
+                Close(ch.SparamData[S(k / 2 + 1, k % 2 + 1)].DataBuffer[i], ch.SparamData[measured[k]].DataBuffer[i]);
+    }
+
     // job 14: a sweep with more application points than the calibration has is refused
     [Fact]
     public void ArbitraryImpedanceRefusesMorePointsThanTheCalibration()
@@ -168,6 +190,30 @@ public class PostProcessingTests
             double f = ch.FrequencyList[i];
             Close(Polar(0.5, 2 * System.Math.PI * f * System.Math.Sqrt(1 - cutoff * cutoff / (f * f)) * pathLength / C0), trace.InOutData[i]);
         }
+    }
+
+    // auto length of a coax line in a dielectric (er 2.25), from a swept trace or in the host's CW mode: its physical length
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AutoLengthOfACoaxLineInADielectricGivesItsPhysicalLength(bool cw)
+    {
+        const int n = 4;
+        const double er = 2.25, length = 0.05;
+        var ch = Channel(n);
+        ch.CwMode.IsCwOn = cw;
+        ch.ReferencePlane = RefPlane(0.0, 0.0);
+        ch.ReferencePlane.LineType = LineType.Coax;
+        ch.ReferencePlane.DielectricVal = er;
+        var trace = Trace(ch, n);
+        trace.TraceResponseName = ResponseEnum.r_S21;
+        for (int i = 0; i < n; i++)
+        {
+            double f = ch.FrequencyList[cw ? 0 : i];
+            trace.InOutData[i] = Polar(0.9, -2 * System.Math.PI * f * System.Math.Sqrt(er) * length / C0);
+        }
+        BaseCal cal = Cal(ch, 2);
+        Assert.Equal(length, cal.RotatationAutoLength(ch.ReferencePlane, 0, trace.InOutData), 4);
     }
 
     // job 15: low-pass impulse of a reflection delayed by tau peaks at tau; the gate keeps the first echo and drops the second

@@ -193,6 +193,39 @@ namespace Rendalor.Calibration.Tests
             Assert.All(new CalFactory(ch).orderCal(CalMethod.SOLT1, CalType.NORMAL_12T, default(NIVNAModel)).DataFreqOut("FREQ"), f => Assert.Equal(ch.FrequencyList[3], f));
         }
 
+        // a power sweep at one frequency of the cal, corrected point by point through the cal's own buffers (DJCorrection(index)) by a
+        // one-port, transmission-response or one-path model: each point's raw value, that frequency's terms, the result at the same point
+        [Theory]
+        [InlineData(CalType.One_Port_S11)]
+        [InlineData(CalType.Trans_Freq_Response_1_2)]
+        [InlineData(CalType.Medium_1_2)]
+        public void PowerSweep_PointByPointCorrectionKeepsEachPoint(CalType model)
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = SoltCal(ch);
+            ch.ActiveSweepType = SweepTypeEnum.PowerSweep;
+            ch.PostProcessingParam.PwrSwpFreqIndex = 3;
+            // an amplifier, matched at its output and isolated backward, whose gain and input match change with each power step
+            System.Func<int, C[]> amp = i => new[] { Dut[0] * (1 - 0.1 * i), C.Zero, Dut[2] * (4 - 0.5 * i), C.Zero };
+            for (int k = 0; k < 4; k++)
+                for (int i = 0; i < N; i++)
+                    ch.SparamData[RawT[k]].DataBuffer[i] = F(Raw(Box(3), amp(i))[k]);
+            cal.PerformCorrection();   // the host's power sweep: every point on the swept frequency's terms
+            for (int k = 0; k < 4; k++)
+                cal.DataIn("S" + (k / 2 + 1) + (k % 2 + 1) + "R", new List<FloatComplex>(ch.SparamData[RawT[k]].DataBuffer));
+            cal.ErrorModel = model;
+            for (int i = 0; i < N; i++)
+                cal.DJCorrection(i);
+            for (int i = 0; i < N; i++)
+            {
+                if (model != CalType.Trans_Freq_Response_1_2)
+                    Near(cal.DataListOut("S11C")[i], amp(i)[0], $"S11 point {i}");
+                C s21 = model == CalType.Medium_1_2 ? amp(i)[2] : Raw(Box(3), amp(i))[2] / Box(3)[3];
+                if (model != CalType.One_Port_S11)
+                    Near(cal.DataListOut("S21C")[i], s21, $"S21 point {i}");
+            }
+        }
+
         // flex correction of one direction only (enhanced response): exact for a device matched and isolated the other way
         [Theory]
         [InlineData(true)]
