@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Collections.Generic;
 using CenterSpace.NMath.Core;
 using AC_MiddleTierPublic;
@@ -191,7 +192,7 @@ namespace Rendalor.Calibration
                                 line = CrunchLine(line);
                                 temps = line.Split(delimas);
                                 if (temps.Length != 19) { throw new Exception(""); }
-                                FreqList.Add(freqcnv * Convert.ToDouble(temps[0]));
+                                FreqList.Add(freqcnv * Convert.ToDouble(temps[0].Replace(',', '.'), CultureInfo.InvariantCulture));
                                 S11.Add(ConvertSParam(cnvmode, temps[1], temps[2]));
                                 S12.Add(ConvertSParam(cnvmode, temps[3], temps[4]));
                                 S13.Add(ConvertSParam(cnvmode, temps[5], temps[6]));

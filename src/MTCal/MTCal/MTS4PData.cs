@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using AC_MiddleTierPublic.PostProcessing.Calibration;
 using AC_MiddleTierPublic;
 using CenterSpace.NMath.Core;
@@ -282,7 +283,7 @@ namespace Rendalor.Calibration
                                 line = CrunchLine(line);
                                 temps = line.Split(delimas);
                                 if (temps.Length != 33) { throw new Exception(""); }
-                                FreqList.Add(freqcnv * Convert.ToDouble(temps[0]));
+                                FreqList.Add(freqcnv * Convert.ToDouble(temps[0].Replace(',', '.'), CultureInfo.InvariantCulture));
                                 S11.Add(ConvertSParam(cnvmode, temps[1], temps[2]));
                                 S12.Add(ConvertSParam(cnvmode, temps[3], temps[4]));
                                 S13.Add(ConvertSParam(cnvmode, temps[5], temps[6]));
