@@ -92,6 +92,32 @@ namespace Rendalor.Calibration.Tests
             Close(standard == CalStandard.Line ? gl : C.Exp(-gl), m.ModelOut()[K]);
         }
 
+        [Theory]
+        [InlineData(25.0)]           // a thru line below the reference impedance reflects with a negative sign
+        [InlineData(75.0)]
+        public void ThruReflectionFollowsItsLineImpedance(double z)
+        {
+            CalStandardModel m = new CalDeviceFactory().orderCalDevice(CalStandard.Thru, N);
+            m.DataIn("FREQ", Freqs);
+            m.DataIn("LENGTH", 0.04);
+            m.DataIn("LINEIMPED", z);
+            C s11 = Line(z, new C(0, Beta(K) * 0.04))[0];
+            Close(s11, m.ModelOut_S11()[K], what: "S11");
+            Close(s11, m.ModelOut_S11OR()[K], what: "S11 OR");
+        }
+
+        [Fact]
+        public void LoadSeenThroughAPlainLineLengthAsCalLrxSetsIt()
+        {
+            CalStandardModel m = new CalDeviceFactory().orderCalDevice(CalStandard.Load, N);
+            m.DataIn("FREQ", Freqs);
+            m.DataIn("LOADRES", 60.0);
+            m.DataIn("LINEL", 0.003);
+            double t = System.Math.Tan(Beta(K) * 0.003);
+            C zin = Z0 * (60.0 + J * Z0 * t) / (Z0 + J * 60.0 * t);
+            Close((zin - Z0) / (zin + Z0), m.ModelOut()[K]);
+        }
+
         [Fact]
         public void CharacterizedDataReplacesTheFormulaAndUnknownNamesAreRefused()
         {

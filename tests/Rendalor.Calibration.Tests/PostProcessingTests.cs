@@ -379,6 +379,27 @@ public class PostProcessingTests
             Assert.Equal(tau * 1e9, trace.InOutData[i].Real * 1e9, 4);
     }
 
+    // job 16: the legacy group-delay routine also gives a pure delay at every point, the sweep's ends included
+    [Fact]
+    public void LegacyGroupDelayOfAPureDelayIsThatDelay()
+    {
+        const int n = 21;
+        double tau = 2.5e-9;
+        var ch = Channel(n);
+        var input = new List<FloatComplex>();
+        for (int i = 0; i < n; i++)
+            input.Add(Polar(0.8, -2 * System.Math.PI * ch.FrequencyList[i] * tau));
+        var output = new List<FloatComplex>(input);
+
+        BaseCal cal = Cal(ch, 2);
+        int displayStart = 0, displayStop = 0;
+        cal.comPerformGD_old(ch.FrequencyList, input, output, new List<FloatComplex>(), 5, ref displayStart, ref displayStop, 0, n - 1, n, 0);
+
+        Assert.Equal(n - 1, displayStop);
+        for (int i = 0; i < n; i++)
+            Assert.Equal(tau * 1e9, output[i].Real * 1e9, 4);
+    }
+
     // job 16: smoothing keeps a linear phase and shrinks alternating magnitude noise
     [Fact]
     public void SmoothingKeepsTheTrendAndShrinksTheNoise()
@@ -402,6 +423,32 @@ public class PostProcessingTests
             Assert.Equal(0, System.Math.Atan2(rel.Imag, rel.Real), 4);
         }
     }
+    // job 16: group-delay smoothing fed one point at a time keeps producing one output per point, for even windows too
+    [Theory]
+    [InlineData(4)]
+    [InlineData(5)]
+    public void GroupDelaySmoothingPointByPointAdvancesEveryCall(int window)
+    {
+        const int n = 14;
+        var ch = Channel(n);
+        var trace = Trace(ch, n);
+        trace.Smoothing.SmoothingPoints = window;
+        for (int i = 0; i < n; i++)
+            trace.InOutData[i] = C(1e-9, 0);
+
+        BaseCal cal = Cal(ch, 2);
+        int displayStart = 0, displayStop = 0;
+        for (int p = 0; p < n - 1; p++)
+        {
+            cal.PerformSmoothing(0, ref displayStart, ref displayStop, p, p, true);
+            if (p > window / 2 + 1)
+            {
+                Assert.Equal(p - window / 2 - 1, displayStart);
+                Assert.Equal(p - window / 2 - 1, displayStop);
+            }
+        }
+    }
+
     // job 18: three unknown 2-ports measured in pairs (s12 = A*B, s13 = A*C, s23 = B*C): NxN solves each one's transmission
     [Theory]
     [InlineData(AppDevice.APP_DEV_S, 0)]
@@ -463,5 +510,66 @@ public class PostProcessingTests
         for (int t = 0; t < terms.Length; t++)
             for (int k = 0; k < interpolated.NumPoints; k++)
                 Close(Term(t, interpolated.FrequencyList[k]), interpolated[terms[t]].DataValue[k], 1e-3);
+    }
+
+    // job 18: the length given for the sign check and the device's own phase at the first point lie either side of -pi
+    [Fact]
+    public void NxNKeepsTheSignWhenThePhaseSitsOnTheBranchCut()
+    {
+        const int n = 11;
+        double f0 = 1e9, toLength = C0 / (2 * System.Math.PI * f0);
+        double[] mag = { 0.9, 0.8, 0.7 }, length = { (System.Math.PI + 0.05) * toLength, 0.12, 0.31 };
+        var freq = new double[n];
+        for (int k = 0; k < n; k++)
+            freq[k] = f0 + k * 1e8;
+        FloatComplex T(int dev, int k) => Polar(mag[dev], -2 * System.Math.PI * freq[k] * length[dev] / C0);
+        MTS2PData Pair(int a, int b)
+        {
+            var s2p = new MTS2PData(freq);
+            for (int k = 0; k < n; k++)
+                s2p.S21[k] = s2p.S12[k] = T(a, k) * T(b, k);
+            return s2p;
+        }
+
+        RFApplication app = new RFApplicationFactory().orderApplication(AppType.NXN, n);
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_12B, Pair(0, 1));
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_13B, Pair(0, 2));
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_23B, Pair(1, 2));
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_LENGTH, AppDevice.APP_DEV_S, (System.Math.PI - 0.05) * toLength);
+        var result = new MTS2PData(freq);
+        app.SetParameter(ApplicationParam.APP_PARAM_GET_S2P, AppDevice.APP_DEV_S, result);
+        app.DoIt();
+
+        for (int k = 0; k < n; k++)
+            Close(T(0, k), result.S21[k]);
+    }
+
+    // job 18: IF data of another point count that is not CW cannot be used: the solver says so instead of storing NaN
+    [Fact]
+    public void NxNRefusesIfDataItCannotMatchToTheSweep()
+    {
+        const int n = 11;
+        var freq = new double[n];
+        for (int k = 0; k < n; k++)
+            freq[k] = 1e9 + k * 1e8;
+        MTS2PData Pair()
+        {
+            var s2p = new MTS2PData(freq);
+            for (int k = 0; k < n; k++)
+                s2p.S21[k] = s2p.S12[k] = Polar(0.8, -0.3 * k);
+            return s2p;
+        }
+        var ifData = new MTS2PData(new[] { 1e9, 1.5e9, 2e9 });
+        for (int k = 0; k < 3; k++)
+            ifData.S21[k] = ifData.S12[k] = Polar(0.9, -0.2 * k);
+
+        RFApplication app = new RFApplicationFactory().orderApplication(AppType.NXN, n);
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_12B, Pair());
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_13B, Pair());
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_23B, Pair());
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P_DEEMB, AppDevice.APP_DEV_BLANK, ifData);
+        var result = new MTS2PData(freq);
+        app.SetParameter(ApplicationParam.APP_PARAM_GET_S2P, AppDevice.APP_DEV_S, result);
+        Assert.Throws<CalException>(() => app.DoIt());
     }
 }

@@ -81,6 +81,44 @@ public class TouchstoneTimeDomainTests
     }
 
     [Fact]
+    public void ZeroSParametersSurviveAWriteAndReadInDb()
+    {
+        var two = new MTS2PData(new List<double> { 1e9, 2e9 });
+        two.S21[0] = new FloatComplex(0.5f, 0f);
+        var four = new MTS4PData(new double[] { 1e9, 2e9 });
+        string out2 = TempFile(".s2p"), out4 = TempFile(".s4p");
+        two.writes2pfile((int)ConvMode.LogMagPhase, out2);
+        four.writesFile((int)ConvMode.LogMagPhase, out4);
+        Assert.DoesNotContain("Infinity", File.ReadAllText(out2) + File.ReadAllText(out4));
+        var two2 = new MTS2PData(out2);
+        var four2 = new MTS4PData(out4);
+        AssertClose(new FloatComplex(0f, 0f), two2.S11[0]);
+        AssertClose(new FloatComplex(0.5f, 0f), two2.S21[0]);
+        AssertClose(new FloatComplex(0f, 0f), four2.S34[1]);
+    }
+
+    [Fact]
+    public void DotDecimalS1PReadsOnACommaDecimalMachine()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            string s1p = TempFile(".s1p");
+            File.WriteAllLines(s1p, new[] { "# GHZ S RI R 50", "1.5 0.25 -0.5" });
+            var one = new MTS1PData(s1p);
+            Assert.Equal(1.5e9, one.FreqList[0], 3);
+            AssertClose(new FloatComplex(0.25f, -0.5f), one.S11[0]);
+            string own = TempFile(".s1p");
+            one.writesFile((int)ConvMode.RealImag, own);
+            var again = new MTS1PData(own);
+            Assert.Equal(1.5e9, again.FreqList[0], 3);
+            AssertClose(new FloatComplex(0.25f, -0.5f), again.S11[0]);
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
+    [Fact]
     public void CorruptTouchstoneLineIsReported()
     {
         string file = TempFile(".s2p");
@@ -137,6 +175,63 @@ public class TouchstoneTimeDomainTests
         var first = Reflection(freq, (0.5, 2e-9));
         for (int k = 60; k < 140; k++)
             Assert.True(NMathFunctions.Abs(gated[k] - first[k]) < 0.05, $"point {k}: {NMathFunctions.Abs(gated[k] - first[k])}");
+    }
+
+    [Fact]
+    public void LowPassGateThroughTheFullPathRemovesTheSecondReflection()
+    {
+        double[] freq = Grid(200, 50e6);
+        var data = Reflection(freq, (0.5, 2e-9), (0.3, 6e-9));
+        var td = new timeDomain();
+        td.zobs_calcLowPassFGT(freq.Length, TDTripDefinitionEnum.TWO_PORT, TDSparamType.S21, freq, data, 0, 10e-9, 1e-9, 3e-9, false,
+            TDWindowShapeEnum.RECTANGULAR, TDGateShapeEnum.NORMAL, TDDCTerm.ZERO_DC_TERM,
+            out int tdPoints, out double[] timelist, out DoubleComplexVector tdAR, out double[] gate, out DoubleComplexVector tdARGated, out DoubleComplexVector gated);
+        var first = Reflection(freq, (0.5, 2e-9));
+        for (int k = 60; k < 140; k++)
+            Assert.True(NMathFunctions.Abs(gated[k] - first[k]) < 0.05, $"point {k}: {NMathFunctions.Abs(gated[k] - first[k])}");
+    }
+
+    [Fact]
+    public void TransmissionStepResponseIsTheSameThroughTheGatedPath()
+    {
+        double[] freq = Grid(200, 50e6);
+        var data = Reflection(freq, (0.5, 2e-9));
+        var td = new timeDomain();
+        td.zobs_calcLowPassFGTStep(freq.Length, TDTripDefinitionEnum.TWO_PORT, TDSparamType.S21, freq, data, 0, 10e-9, 0, 10e-9, false,
+            TDWindowShapeEnum.RECTANGULAR, TDGateShapeEnum.RECT, TDDCTerm.ZERO_DC_TERM,
+            out int tdPoints, out double[] timelist, out DoubleComplexVector step, out double[] gate, out DoubleComplexVector gated, out DoubleComplexVector fgt);
+        td.calcLowPassWindow(freq.Length, TDWindowShapeEnum.RECTANGULAR, out int n, out DoubleVector window);
+        td.calcLowPass(freq.Length, TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, ref freq, data, 0, 10e-9, ref window,
+            TDDCTerm.ZERO_DC_TERM, TDExtrapolationMethodType.FULL_EXTRAPOLATE, out int points, out DoubleComplexVector impulse);
+        td.calcLowPassStep_Fast(freq.Length, TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, ref freq, data, 0, 10e-9,
+            TDWindowShapeEnum.RECTANGULAR, TDDCTerm.ZERO_DC_TERM, points, impulse, out DoubleComplexVector expected);
+        for (int i = 0; i < tdPoints; i++)
+            Assert.Equal(expected[i].Real, step[i].Real, 6);
+    }
+
+    [Fact]
+    public void GatedBandPassTransmissionPeaksAtItsDelay()
+    {
+        double[] freq = Grid(201, 50e6);
+        double tau = 2e-9;
+        var td = new timeDomain();
+        td.zobs_calcBandPassFGT(freq.Length, TDTripDefinitionEnum.TWO_PORT, freq, Reflection(freq, (0.5, tau)), 0, 10e-9, 0, 10e-9, false,
+            TDWindowShapeEnum.RECTANGULAR, TDGateShapeEnum.RECT,
+            out int tdPoints, out double[] timelist, out DoubleComplexVector tdAR, out double[] gate, out DoubleComplexVector gated, out DoubleComplexVector fgt);
+        int peak = NMathFunctions.MaxIndex(NMathFunctions.Abs(tdAR));
+        Assert.True(System.Math.Abs(timelist[peak] - tau) <= (timelist[1] - timelist[0]) / 2, $"peak at {timelist[peak]}");
+    }
+
+    [Fact]
+    public void BandPassPhasorHandlesAPeakAtTheSecondTimePoint()
+    {
+        double[] freq = Grid(101, 50e6);
+        double start = 0, stop = 9.9e-9, dt = (stop - start) / (freq.Length - 2);
+        var td = new timeDomain();
+        td.calcBandPassWindow(freq.Length, TDWindowShapeEnum.RECTANGULAR, out int n, out DoubleVector window);
+        td.calcBandPassPhasor(freq.Length, TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, ref freq, Reflection(freq, (0.5, start + dt)),
+            start, stop, ref window, out int tdPoints, out DoubleComplexVector tdAR);
+        Assert.Equal(1, NMathFunctions.MaxIndex(NMathFunctions.Abs(tdAR)));
     }
 
     [Theory]
