@@ -42,7 +42,7 @@ namespace Rendalor.Calibration.Tests
             return new[] { (z * z - Z0 * Z0) * C.Sinh(gl) / den, 2 * z * Z0 / den };
         }
 
-        // ---------- job 9: calibration-standard models and cal-kit data ----------
+        // ---------- calibration-standard models and cal-kit data ----------
 
         [Fact]
         public void CalKitDataShapesTheStandardModelsOfAnOrderedCalibration()
@@ -135,7 +135,7 @@ namespace Rendalor.Calibration.Tests
             Assert.Throws<CalException>(() => new CalDeviceFactory().orderCalDevice(CalStandard.Open, N).DataIn("LENGTH", 0.1));
         }
 
-        // ---------- job 10: circuit models ----------
+        // ---------- circuit models ----------
 
         [Fact]
         public void TwoPortCircuitsFromTheFactoryFillTheirS2P()
@@ -219,7 +219,7 @@ namespace Rendalor.Calibration.Tests
             Close(va * k, s4p.S14[K]);
         }
 
-        // ---------- job 11: embedding / de-embedding ----------
+        // ---------- embedding / de-embedding ----------
 
         // a synthetic error box: terms in OCX order ED1, EP1S, ET11, ET21, EP2L, EX21, ED2, EP2S, ET22, ET12, EP1L, EX12
         static C[] Box(int i)
@@ -477,7 +477,7 @@ namespace Rendalor.Calibration.Tests
                         Close(expected[k, j], ch.SparamData[Four.CorrectedTable[k, j]].DataBuffer[i], 1e-4, $"S{k + 1}{j + 1} at point {i}");
         }
 
-        // ---------- job 12: network extraction ----------
+        // ---------- network extraction ----------
 
         // a reciprocal adapter with delay tau: [S11, S12, S21, S22], its S11 toward the analyzer
         static C[] Adapter(int i, double tau, C s11, C s22)

@@ -46,7 +46,7 @@ public class PostProcessingTests
     static void Close(FloatComplex e, FloatComplex a, double tol = 1e-4) =>
         Assert.True(System.Math.Abs(e.Real - a.Real) < tol && System.Math.Abs(e.Imag - a.Imag) < tol, $"expected {e.Real},{e.Imag} got {a.Real},{a.Imag}");
 
-    // job 13: Sdd11 = (S11 - S13 - S31 + S33)/2 for pairs 1-3 / 2-4, and the other pair setups; uncalibrated, each S_pq is first
+    // Sdd11 = (S11 - S13 - S31 + S33)/2 for pairs 1-3 / 2-4, and the other pair setups; uncalibrated, each S_pq is first
     // rotated by the port extensions d_p + d_q (ext, 2 ext, 3 ext, 4 ext on ports 1 to 4)
     [Theory]
     [InlineData(MixedModeType.MMMTE_4_PORT_NON_REDUCED, MixedModePortPairEnum.AC, MixedModeEnum.ET34, 1, 3, -1, true, 0.0)]
@@ -95,7 +95,7 @@ public class PostProcessingTests
         return rp;
     }
 
-    // job 14: a thru between 25 and 100 ohm ports; (4-port) a 100 ohm load in 100 ohm is matched, a 50 ohm load in 25 ohm gives (50-25)/(50+25)
+    // a thru between 25 and 100 ohm ports; (4-port) a 100 ohm load in 100 ohm is matched, a 50 ohm load in 25 ohm gives (50-25)/(50+25)
     [Theory]
     [InlineData(2)]
     [InlineData(4)]
@@ -151,7 +151,7 @@ public class PostProcessingTests
                 Close(ch.SparamData[S(k / 2 + 1, k % 2 + 1)].DataBuffer[i], ch.SparamData[measured[k]].DataBuffer[i]);
     }
 
-    // job 14: a sweep with more application points than the calibration has is refused
+    // a sweep with more application points than the calibration has is refused
     [Fact]
     public void ArbitraryImpedanceRefusesMorePointsThanTheCalibration()
     {
@@ -161,7 +161,7 @@ public class PostProcessingTests
         Assert.Throws<CalException>(() => cal.ArbitraryImpedanceTransform());
     }
 
-    // job 14: a reference plane moved by d rotates a reflection by 2*beta*d and a transmission by beta*(d1+d2); in waveguide (the line type
+    // a reference plane moved by d rotates a reflection by 2*beta*d and a transmission by beta*(d1+d2); in waveguide (the line type
     // as CalSOLT and CalLRX4 spell it) beta follows the guide's frequency f sqrt(er - (fc/f)^2)
     [Theory]
     [InlineData(ResponseEnum.ReflecPort1, 0.03, 0.0, 2 * 0.03, LineType.Coax, 0.0)]
@@ -216,7 +216,7 @@ public class PostProcessingTests
         Assert.Equal(length, cal.RotatationAutoLength(ch.ReferencePlane, 0, trace.InOutData), 4);
     }
 
-    // job 15: low-pass impulse of a reflection delayed by tau peaks at tau; the gate keeps the first echo and drops the second
+    // low-pass impulse of a reflection delayed by tau peaks at tau; the gate keeps the first echo and drops the second
     [Theory]
     [InlineData(TDGateFunctionEnum.TDG_BANDPASS, 0.0)]
     [InlineData(TDGateFunctionEnum.TDG_NOTCH, 0.3)]
@@ -257,7 +257,7 @@ public class PostProcessingTests
         Assert.Equal(secondEcho / 0.5, trace.InOutData[i2].Real / trace.InOutData[i1].Real, 2);
     }
 
-    // job 15: the low-pass impulse of one reflection at 1 ns (one way), with the host's range window and gate (0.5 to 1.5 ns) shapes
+    // the low-pass impulse of one reflection at 1 ns (one way), with the host's range window and gate (0.5 to 1.5 ns) shapes
     static double[] Impulse(TDWindowShapeEnum window, TDGateShapeEnum gate, double beta, double gamma)
     {
         const int n = 101;
@@ -284,7 +284,7 @@ public class PostProcessingTests
         return trace.InOutData.Select(v => (double)NMathFunctions.Abs(v)).ToArray();
     }
 
-    // job 15: the Kaiser window and gate follow beta (0 is rectangular; next to the peak, the sum of the window's cosines over
+    // the Kaiser window and gate follow beta (0 is rectangular; next to the peak, the sum of the window's cosines over
     // the 100 MHz .. 10.1 GHz grid at the 0.02 ns step), and a Dolph-Chebyshev window of lower sidelobes has a wider main lobe
     [Fact]
     public void KaiserAndDolphShapesFollowBetaAndGamma()
@@ -312,7 +312,7 @@ public class PostProcessingTests
         Assert.True(dolph80[49] / dolph80[50] > dolph30[49] / dolph30[50] + 0.2);
     }
 
-    // job 15: two reflections at 1.2 and 2.5 ns one way over 2-10 GHz, the gate open over the range: the band-pass impulse peaks at 1.2 ns
+    // two reflections at 1.2 and 2.5 ns one way over 2-10 GHz, the gate open over the range: the band-pass impulse peaks at 1.2 ns
     // on a dispersive plane (a waveguide of 1.5 GHz cutoff, a microstrip of effective dielectric 4: the time of the physical length) and
     // on a list sweep, of even steps (50 MHz) or not (100 MHz, with 25 MHz over 5-7 GHz)
     [Theory]
@@ -357,7 +357,7 @@ public class PostProcessingTests
         Assert.Equal(1.2e-9, System.Array.IndexOf(h, h.Max()) * 3e-9 / (f.Length - 2), 1.2e-11);
     }
 
-    // job 16: the group delay of a pure delay is that delay
+    // the group delay of a pure delay is that delay
     [Fact]
     public void GroupDelayOfAPureDelayIsThatDelay()
     {
@@ -379,7 +379,7 @@ public class PostProcessingTests
             Assert.Equal(tau * 1e9, trace.InOutData[i].Real * 1e9, 4);
     }
 
-    // job 16: the legacy group-delay routine also gives a pure delay at every point, the sweep's ends included
+    // the legacy group-delay routine also gives a pure delay at every point, the sweep's ends included
     [Fact]
     public void LegacyGroupDelayOfAPureDelayIsThatDelay()
     {
@@ -400,7 +400,7 @@ public class PostProcessingTests
             Assert.Equal(tau * 1e9, output[i].Real * 1e9, 4);
     }
 
-    // job 16: smoothing keeps a linear phase and shrinks alternating magnitude noise
+    // smoothing keeps a linear phase and shrinks alternating magnitude noise
     [Fact]
     public void SmoothingKeepsTheTrendAndShrinksTheNoise()
     {
@@ -423,7 +423,7 @@ public class PostProcessingTests
             Assert.Equal(0, System.Math.Atan2(rel.Imag, rel.Real), 4);
         }
     }
-    // job 16: group-delay smoothing fed one point at a time keeps producing one output per point, for even windows too
+    // group-delay smoothing fed one point at a time keeps producing one output per point, for even windows too
     [Theory]
     [InlineData(4)]
     [InlineData(5)]
@@ -449,7 +449,7 @@ public class PostProcessingTests
         }
     }
 
-    // job 18: three unknown 2-ports measured in pairs (s12 = A*B, s13 = A*C, s23 = B*C): NxN solves each one's transmission
+    // three unknown 2-ports measured in pairs (s12 = A*B, s13 = A*C, s23 = B*C): NxN solves each one's transmission
     [Theory]
     [InlineData(AppDevice.APP_DEV_S, 0)]
     [InlineData(AppDevice.APP_DEV_THRU, 1)]
@@ -487,7 +487,7 @@ public class PostProcessingTests
         }
     }
 
-    // job 19: error terms of a calibration interpolated to a new frequency list follow the smooth terms
+    // error terms of a calibration interpolated to a new frequency list follow the smooth terms
     [Fact]
     public void InterpolatedCalibrationTermsFollowTheSmoothTerms()
     {
@@ -512,7 +512,7 @@ public class PostProcessingTests
                 Close(Term(t, interpolated.FrequencyList[k]), interpolated[terms[t]].DataValue[k], 1e-3);
     }
 
-    // job 18: the length given for the sign check and the device's own phase at the first point lie either side of -pi
+    // the length given for the sign check and the device's own phase at the first point lie either side of -pi
     [Fact]
     public void NxNKeepsTheSignWhenThePhaseSitsOnTheBranchCut()
     {
@@ -544,7 +544,7 @@ public class PostProcessingTests
             Close(T(0, k), result.S21[k]);
     }
 
-    // job 18: IF data of another point count that is not CW cannot be used: the solver says so instead of storing NaN
+    // IF data of another point count that is not CW cannot be used: the solver says so instead of storing NaN
     [Fact]
     public void NxNRefusesIfDataItCannotMatchToTheSweep()
     {
