@@ -449,7 +449,25 @@ public class PostProcessingTests
         }
     }
 
-    // three unknown 2-ports measured in pairs (s12 = A*B, s13 = A*C, s23 = B*C): NxN solves each one's transmission
+    // the NxN application on three unknown 2-ports measured in pairs (s12 = A*B, s13 = A*C, s23 = B*C), t(device, point) their transmissions
+    static RFApplication NxN(double[] freq, System.Func<int, int, FloatComplex> t)
+    {
+        MTS2PData Pair(int a, int b)
+        {
+            var s2p = new MTS2PData(freq);
+            for (int k = 0; k < freq.Length; k++)
+                s2p.S21[k] = s2p.S12[k] = t(a, k) * t(b, k);
+            return s2p;
+        }
+
+        RFApplication app = new RFApplicationFactory().orderApplication(AppType.NXN, freq.Length);
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_12B, Pair(0, 1));
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_13B, Pair(0, 2));
+        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_23B, Pair(1, 2));
+        return app;
+    }
+
+    // NxN solves each one's transmission
     [Theory]
     [InlineData(AppDevice.APP_DEV_S, 0)]
     [InlineData(AppDevice.APP_DEV_THRU, 1)]
@@ -462,18 +480,7 @@ public class PostProcessingTests
         for (int k = 0; k < n; k++)
             freq[k] = 1e9 + k * 1e8;
         FloatComplex T(int dev, int k) => Polar(mag[dev], -2 * System.Math.PI * freq[k] * length[dev] / C0);
-        MTS2PData Pair(int a, int b)
-        {
-            var s2p = new MTS2PData(freq);
-            for (int k = 0; k < n; k++)
-                s2p.S21[k] = s2p.S12[k] = T(a, k) * T(b, k);
-            return s2p;
-        }
-
-        RFApplication app = new RFApplicationFactory().orderApplication(AppType.NXN, n);
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_12B, Pair(0, 1));
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_13B, Pair(0, 2));
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_23B, Pair(1, 2));
+        RFApplication app = NxN(freq, T);
         app.SetParameter(ApplicationParam.APP_PARAM_SET_LENGTH, device, length[which]);
         var result = new MTS2PData(freq);
         app.SetParameter(ApplicationParam.APP_PARAM_GET_S2P, device, result);
@@ -523,18 +530,7 @@ public class PostProcessingTests
         for (int k = 0; k < n; k++)
             freq[k] = f0 + k * 1e8;
         FloatComplex T(int dev, int k) => Polar(mag[dev], -2 * System.Math.PI * freq[k] * length[dev] / C0);
-        MTS2PData Pair(int a, int b)
-        {
-            var s2p = new MTS2PData(freq);
-            for (int k = 0; k < n; k++)
-                s2p.S21[k] = s2p.S12[k] = T(a, k) * T(b, k);
-            return s2p;
-        }
-
-        RFApplication app = new RFApplicationFactory().orderApplication(AppType.NXN, n);
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_12B, Pair(0, 1));
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_13B, Pair(0, 2));
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_23B, Pair(1, 2));
+        RFApplication app = NxN(freq, T);
         app.SetParameter(ApplicationParam.APP_PARAM_SET_LENGTH, AppDevice.APP_DEV_S, (System.Math.PI - 0.05) * toLength);
         var result = new MTS2PData(freq);
         app.SetParameter(ApplicationParam.APP_PARAM_GET_S2P, AppDevice.APP_DEV_S, result);
@@ -552,21 +548,11 @@ public class PostProcessingTests
         var freq = new double[n];
         for (int k = 0; k < n; k++)
             freq[k] = 1e9 + k * 1e8;
-        MTS2PData Pair()
-        {
-            var s2p = new MTS2PData(freq);
-            for (int k = 0; k < n; k++)
-                s2p.S21[k] = s2p.S12[k] = Polar(0.8, -0.3 * k);
-            return s2p;
-        }
         var ifData = new MTS2PData(new[] { 1e9, 1.5e9, 2e9 });
         for (int k = 0; k < 3; k++)
             ifData.S21[k] = ifData.S12[k] = Polar(0.9, -0.2 * k);
 
-        RFApplication app = new RFApplicationFactory().orderApplication(AppType.NXN, n);
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_12B, Pair());
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_13B, Pair());
-        app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P, AppDevice.APP_DEV_23B, Pair());
+        RFApplication app = NxN(freq, (dev, k) => Polar(0.9, -0.15 * k));
         app.SetParameter(ApplicationParam.APP_PARAM_SET_S2P_DEEMB, AppDevice.APP_DEV_BLANK, ifData);
         var result = new MTS2PData(freq);
         app.SetParameter(ApplicationParam.APP_PARAM_GET_S2P, AppDevice.APP_DEV_S, result);
