@@ -76,10 +76,10 @@ namespace Rendalor.Calibration
 
                 double ph_1;
 
-                double pbvb = NMathFunctions.DoubleMeanFunction((DoubleVector)diff);
+                double meanPhaseStep = NMathFunctions.DoubleMeanFunction((DoubleVector)diff);
 
                 // m/s -> deg/Hz * mm
-                double RES1 = Light_Speed * (pbvb * 180.0 / Math.PI);
+                double RES1 = Light_Speed * (meanPhaseStep * 180.0 / Math.PI);
 
                 //Need to account for 360 deg phase rev
                 RES1 = RES1 / (360.0 * (freql[1] - freql[0]));
@@ -102,11 +102,11 @@ namespace Rendalor.Calibration
 
                     s21in2.Add(NMathFunctions.Sqrt(s21in[nPt]));
 
-                    double tstfS11inPh = NMathFunctions.Arg(s21in2[nPt]);
-                    double tesdfd = (tstfS11inPh - temp2) % TWO_PI;
-                    tesdfd -= Math.PI;
+                    double s21Phase = NMathFunctions.Arg(s21in2[nPt]);
+                    double phaseOffset = (s21Phase - temp2) % TWO_PI;
+                    phaseOffset -= Math.PI;
 
-                    if ((tesdfd > Math.PI / 2.0) || (tesdfd < -Math.PI / 2.0))
+                    if ((phaseOffset > Math.PI / 2.0) || (phaseOffset < -Math.PI / 2.0))
                     {
                         s21in2[nPt] = -s21in2[nPt];
                     }
@@ -116,11 +116,11 @@ namespace Rendalor.Calibration
                     myS2P2.S21[nPt] = s21in2[nPt];
 
                     s12ext2.Add(NMathFunctions.Sqrt(s12ext[nPt]));
-                    double tstfS11inPh2 = NMathFunctions.Arg(s12ext2[nPt]);
-                    double tesdfd2 = (tstfS11inPh2 - temp2) % TWO_PI;
-                    tesdfd2 -= Math.PI;
+                    double s12Phase = NMathFunctions.Arg(s12ext2[nPt]);
+                    double phaseOffset2 = (s12Phase - temp2) % TWO_PI;
+                    phaseOffset2 -= Math.PI;
 
-                    if ((tesdfd2 > Math.PI / 2.0) || (tesdfd2 < -Math.PI / 2.0))
+                    if ((phaseOffset2 > Math.PI / 2.0) || (phaseOffset2 < -Math.PI / 2.0))
                     {
                         s12ext2[nPt] = -s12ext2[nPt];
                     }
@@ -601,10 +601,10 @@ namespace Rendalor.Calibration
 
                 double ph_1;
 
-                double pbvb = NMathFunctions.DoubleMeanFunction((DoubleVector)diff);
+                double meanPhaseStep = NMathFunctions.DoubleMeanFunction((DoubleVector)diff);
 
                 // m/s -> deg/Hz * mm
-                double RES1 = Light_Speed * (pbvb * 180.0 / Math.PI);
+                double RES1 = Light_Speed * (meanPhaseStep * 180.0 / Math.PI);
 
                 //Need to account for 360 deg phase rev
                 RES1 = RES1 / (360.0 * (freql[1] - freql[0]));
@@ -627,11 +627,11 @@ namespace Rendalor.Calibration
 
                     s21ext2.Add(NMathFunctions.Sqrt(s21ext[nPt]));
 
-                    double tstfS11inPh = NMathFunctions.Arg(s21ext2[nPt]);
-                    double tesdfd = (tstfS11inPh - temp2) % TWO_PI;
-                    tesdfd -= Math.PI;
+                    double s21Phase = NMathFunctions.Arg(s21ext2[nPt]);
+                    double phaseOffset = (s21Phase - temp2) % TWO_PI;
+                    phaseOffset -= Math.PI;
 
-                    if ((tesdfd > Math.PI / 2.0) || (tesdfd < -Math.PI / 2.0))
+                    if ((phaseOffset > Math.PI / 2.0) || (phaseOffset < -Math.PI / 2.0))
                     {
                         s21ext2[nPt] = -s21ext2[nPt];
                     }

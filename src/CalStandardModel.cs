@@ -329,7 +329,7 @@ namespace Rendalor.Calibration
             linelen = (double)m_HashTable["LINEL"];
             linelen = linelen_temp[0];
 
-            FloatVector votze = new FloatVector(this.NPoints, 0.0f);
+            FloatVector zeros = new FloatVector(this.NPoints, 0.0f);
             refimp = (double)m_HashTable["REFIMP"];
             double dUserWantsXLCorrection = (double)m_HashTable["CoaxTwoPointFourV"];
 
@@ -337,7 +337,7 @@ namespace Rendalor.Calibration
 
             if ((LoadInd == 0) && (refimp == 50.0) && (sl == 50.0) && (linelen == 0))
             {
-                retVal = new FloatComplexVector(votze, votze);
+                retVal = new FloatComplexVector(zeros, zeros);
 
                 if (dUserWantsXLCorrection == 1.0)
                 {
