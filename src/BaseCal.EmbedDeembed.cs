@@ -594,7 +594,7 @@ namespace Rendalor.Calibration
         protected void initListLoad(List<int> ixbin, int npts)
         {
             for (int i = 0; i < npts; i++)
-                ixbin.Add((int)0);
+                ixbin.Add(0);
         }
 
         /// <summary>

@@ -58,21 +58,21 @@ namespace Rendalor.Calibration
             MTEnum.LineType lineType = referencePlane.LineType;
             MTEnum.TDWindowShapeEnum shape = mtTD.RangeSetup.Shape;
 
-            myGate = new List<FloatComplex>((int)numPoints);
+            myGate = new List<FloatComplex>(numPoints);
 
             MTEnum.TDResponseEnum response = mtTD.RangeSetup.Response;
             MTEnum.TDDCTerm DCTerm = mtTD.RangeSetup.DCTerm;
             double otherDCValue = mtTD.RangeSetup.OtherValue;
             if (DCTerm == AC_MiddleTierPublic.MTEnum.TDDCTerm.TD_OTHER)
             {
-                DoubleComplex other = (DoubleComplex)((double)(((double)otherDCValue - RefImpedance) / ((double)otherDCValue + RefImpedance)));
+                DoubleComplex other = (DoubleComplex)((otherDCValue - RefImpedance) / (otherDCValue + RefImpedance));
                 myTD.DCValue(other.Real, other.Imag);
             }
 
             bool isPhaseImpulse = mtTD.RangeSetup.IsPhaseImpulse;
             int numTimePoints;
             DoubleComplexVector rawResponse;
-            int nPts = (int)numPoints;
+            int nPts = numPoints;
             DoubleComplexVector timeResponse = new DoubleComplexVector(nPts);
             DoubleComplexVector stepResponse;
             bool isConventional = false;
@@ -302,27 +302,27 @@ namespace Rendalor.Calibration
             MTEnum.LineType lineType = referencePlane.LineType;
             MTEnum.TDWindowShapeEnum shape = mtTD.RangeSetup.Shape;
 
-            myGate = new List<FloatComplex>((int)numPoints);
+            myGate = new List<FloatComplex>(numPoints);
             double gateOffset = 1E-07;
             switch (domainType)
             {
                 case TDModeEnum.TDM_BANDPASS:
                     {
-                        double[] timeDomainGate2 = new double[(int)numPoints];
+                        double[] timeDomainGate2 = new double[numPoints];
                         timeDomainGate2 = DataOutDBL("TDGATEBP" + myTrace);
-                        for (int n = 0; n < (int)numPoints - 1; n++)
+                        for (int n = 0; n < numPoints - 1; n++)
                         {
                             myGate.Add(new FloatComplex(timeDomainGate2[n] + gateOffset, 0.0));
                         }
-                        myGate.Add(new FloatComplex(timeDomainGate2[(int)numPoints - 2] + gateOffset, 0.0));
+                        myGate.Add(new FloatComplex(timeDomainGate2[numPoints - 2] + gateOffset, 0.0));
                         break;
                     }
                 case TDModeEnum.TDM_LOWPASS:
                     {
-                        double[] timeDomainGate2 = new double[2 * (int)numPoints + 1];
+                        double[] timeDomainGate2 = new double[2 * numPoints + 1];
                         timeDomainGate2 = DataOutDBL("TDGATELP" + myTrace);
                         int gateIndex = 0;
-                        for (int i = 0; i < (int)numPoints; i++)
+                        for (int i = 0; i < numPoints; i++)
                         {
                             myGate.Add(new FloatComplex(timeDomainGate2[gateIndex + 0] + gateOffset, 0.0));
                             gateIndex += 2;

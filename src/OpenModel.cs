@@ -112,7 +112,7 @@ namespace Rendalor.Calibration
 			DoubleComplex Zstandin;
 			DoubleComplex Ytotal;
 			DoubleComplex refl2;
-			double C = (double) 7.0E-15;
+			double C = 7.0E-15;
 
 			for (int i = 0; i < m_Freq.Length; i++) 
 			{

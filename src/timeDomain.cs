@@ -1480,7 +1480,7 @@ namespace Rendalor.Calibration
             dt = vt + dv1 * nnn / 2;
 
             // Unit S-Parameter
-            DoubleComplexVector sp_cal = calSignal((freqPoints + 200), (double[])fvec_h, (double)dt);
+            DoubleComplexVector sp_cal = calSignal((freqPoints + 200), fvec_h, dt);
             DoubleComplex myDcVal = dcValue;
             dcValue = new DoubleComplex((float)1.0, (float)0.0);
             DoubleComplexVector sp_calds = doubleSidedData((freqPoints + 200), sp_cal, AC_MiddleTierPublic.MTEnum.TDDCTerm.USER_DC_TERM);
@@ -1574,8 +1574,8 @@ namespace Rendalor.Calibration
                     left = vs + ilp * (ve - vs) / (nnn - 1);
                     if (left < tt1 || left > tt2)
                     {
-                        gate1[ilp] = (double)1.0;
-                        gatee_tmp[ilp] = (double)0.0;
+                        gate1[ilp] = 1.0;
+                        gatee_tmp[ilp] = 0.0;
                     }
                     else
                     {
@@ -1713,7 +1713,7 @@ namespace Rendalor.Calibration
             dt = vt + dv1 * nnn / 2;
 
             // Unit S-Parameter
-            DoubleComplexVector sp_cal = calSignal((freqPoints + 200), (double[])fvec_h, (double)dt);
+            DoubleComplexVector sp_cal = calSignal((freqPoints + 200), fvec_h, dt);
 
             DoubleComplex myDcVal = dcValue;
             dcValue = new DoubleComplex((float)1.0, (float)0.0);
@@ -1869,8 +1869,8 @@ namespace Rendalor.Calibration
                     left = vt1 + ilp * (vt2 - vt1) / (nnn - 1);
                     if (left < t1 || left > t2)
                     {
-                        gate1[ilp] = (double)1.0;
-                        gatee_tmp[ilp] = (double)0.0;
+                        gate1[ilp] = 1.0;
+                        gatee_tmp[ilp] = 0.0;
                     }
                     else
                     {
@@ -1994,7 +1994,7 @@ namespace Rendalor.Calibration
             dt = vt + dv1 * nnn / 2;
 
             // Unit S-Parameter
-            DoubleComplexVector sp_cal = calSignal((freqPoints + 200), (double[])fvec_h, (double)dt);
+            DoubleComplexVector sp_cal = calSignal((freqPoints + 200), fvec_h, dt);
             DoubleComplex myDcVal = dcValue;
             dcValue = new DoubleComplex((float)1.0, (float)0.0);
             DoubleComplexVector sp_calds = doubleSidedData((freqPoints + 200), sp_cal, AC_MiddleTierPublic.MTEnum.TDDCTerm.USER_DC_TERM);
@@ -2102,7 +2102,7 @@ namespace Rendalor.Calibration
             }
 
             //debugging
-            writeStandard("outFGTCal", (DoubleComplexVector)revans);
+            writeStandard("outFGTCal", revans);
 
             double left;
             int imin;
@@ -2115,8 +2115,8 @@ namespace Rendalor.Calibration
                     left = vs + ilp * (ve - vs) / (nnn - 1);
                     if (left < t1 || left > t2)
                     {
-                        gate1[ilp] = (double)1.0;
-                        gatee_tmp[ilp] = (double)0.0;
+                        gate1[ilp] = 1.0;
+                        gatee_tmp[ilp] = 0.0;
                     }
                     else
                     {
@@ -2131,7 +2131,7 @@ namespace Rendalor.Calibration
                 mvs = t1;
                 dv1 = (t2 - t1) / (nnn - 1);
             }
-            writeStandard("outFGTGate", (double[])gatee_tmp);
+            writeStandard("outFGTGate", gatee_tmp);
 
             for (int ilp = 0; ilp < nnn; ilp++)
             {
@@ -2252,7 +2252,7 @@ namespace Rendalor.Calibration
 
             dt = vt + dv1 * nnn / 2;
 
-            DoubleComplexVector sp_cal = calSignal((freqPoints + 199), (double[])fvec_h, (double)dt);
+            DoubleComplexVector sp_cal = calSignal((freqPoints + 199), fvec_h, dt);
 
             //We substituted the original data into spdata2
             DoubleComplexVector spdata2 = extrapolateBPData(freqPoints, (freqPoints + 199), spData);
@@ -2330,8 +2330,8 @@ namespace Rendalor.Calibration
                     left = vs + ilp * (ve - vs) / (mgt - 1);
                     if (left < tt1 || left > tt2)
                     {
-                        gate1[ilp] = (double)1.0;
-                        gate1_tmp[ilp] = (double)0.0;
+                        gate1[ilp] = 1.0;
+                        gate1_tmp[ilp] = 0.0;
                     }
                     else
                     {
@@ -2440,7 +2440,7 @@ namespace Rendalor.Calibration
             dt = vt + dv1 * nnn / 2;  // This relies on the ansatz stop = start + n * step.
 
             // Unit S-Parameter
-            DoubleComplexVector sp_cal = calSignal((freqPoints + 199), (double[])fvec_h, (double)dt);
+            DoubleComplexVector sp_cal = calSignal((freqPoints + 199), fvec_h, dt);
 
             // The data are replaced with the original ones.
             DoubleComplexVector spdata2 = extrapolateBPData(freqPoints, (freqPoints + 199), spData);
@@ -2554,8 +2554,8 @@ namespace Rendalor.Calibration
                     left = vs + ilp * (ve - vs) / (mgt - 1);
                     if (left < t1 || left > t2)
                     {
-                        gate1[ilp] = (double)1.0;
-                        gatee_tmp[ilp] = (double)0.0;
+                        gate1[ilp] = 1.0;
+                        gatee_tmp[ilp] = 0.0;
                     }
                     else
                     {
@@ -2661,7 +2661,7 @@ namespace Rendalor.Calibration
             dt = vt + dv1 * nnn / 2;
 
             // Unit S-Parameter
-            DoubleComplexVector sp_cal = calSignal((freqPoints), (double[])f, (double)dt);
+            DoubleComplexVector sp_cal = calSignal((freqPoints), f, dt);
 
             // window calibrated data
             DoubleComplexVector spdata2_win = new DoubleComplexVector(nnn);
@@ -2766,8 +2766,8 @@ namespace Rendalor.Calibration
                     left = vs + ilp * (ve - vs) / (mgt - 1);
                     if (left < t1 || left > t2)
                     {
-                        gate1[ilp] = (double)1.0;
-                        gatee_tmp[ilp] = (double)0.0;
+                        gate1[ilp] = 1.0;
+                        gatee_tmp[ilp] = 0.0;
                     }
                     else
                     {
@@ -2882,7 +2882,7 @@ namespace Rendalor.Calibration
             dt = vt + dv1 * nnn / 2;
 
             // Unit S-Parameter
-            DoubleComplexVector sp_cal = calSignal((freqPoints), (double[])f, (double)dt);
+            DoubleComplexVector sp_cal = calSignal((freqPoints), f, dt);
             // window calibrated data
             DoubleComplexVector sp_calds_win = new DoubleComplexVector(nnn);
             for (int ilp = 0; ilp < nnn; ilp++)
@@ -2977,7 +2977,7 @@ namespace Rendalor.Calibration
             fgtdata = new DoubleComplexVector(mgt);
 
             cztDispFwd(fvec_h, nnn, sp_cal, window, vt, dv1, fgtdata);
-            writeStandard("outFGTCal", (DoubleComplexVector)fgtdata);
+            writeStandard("outFGTCal", fgtdata);
 
 
             double left;
@@ -2991,8 +2991,8 @@ namespace Rendalor.Calibration
                     left = vs + ilp * (ve - vs) / (mgt - 1);
                     if (left < t1 || left > t2)
                     {
-                        gate1[ilp] = (double)1.0;
-                        gatee_tmp[ilp] = (double)0.0;
+                        gate1[ilp] = 1.0;
+                        gatee_tmp[ilp] = 0.0;
                     }
                     else
                     {
@@ -3113,7 +3113,7 @@ namespace Rendalor.Calibration
             }
             dt = vt + dv1 * nnn / 2;
 
-            DoubleComplexVector sp_cal = calSignal((freqPoints + 199), (double[])fvec_h, (double)dt);
+            DoubleComplexVector sp_cal = calSignal((freqPoints + 199), fvec_h, dt);
 
             // window calibrated data
             DoubleComplexVector sp_calds_win = new DoubleComplexVector(nnn);
@@ -3213,7 +3213,7 @@ namespace Rendalor.Calibration
                 revans[ilp] = revans[ilp] * rotAng;
             }
 
-            writeStandard("outFGTCal", (DoubleComplexVector)revans);
+            writeStandard("outFGTCal", revans);
             double left;
             int imin;
             if (antigate)
@@ -3225,8 +3225,8 @@ namespace Rendalor.Calibration
                     left = vs + ilp * (ve - vs) / (mgt - 1);
                     if (left < t1 || left > t2)
                     {
-                        gate1[ilp] = (double)1.0;
-                        gatee_tmp[ilp] = (double)1e-6;
+                        gate1[ilp] = 1.0;
+                        gatee_tmp[ilp] = 1e-6;
                     }
                     else
                     {
