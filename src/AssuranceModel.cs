@@ -32,8 +32,7 @@ namespace Rendalor.Calibration
 			// Characterized Data must be loaded from file.
 			if (CharacterizedData) return m_ModelData;
 
-			FloatComplexVector y = new FloatComplexVector(NPoints);
-			return y;
+			return new FloatComplexVector(NPoints);
 		}
 
 		public override FloatComplexVector ModelOutOR()
@@ -42,8 +41,7 @@ namespace Rendalor.Calibration
 			// Characterized Data must be loaded from file.
 			if (CharacterizedData) return m_ModelData;
 
-			FloatComplexVector y = new FloatComplexVector(NPoints);
-			return y;
+			return new FloatComplexVector(NPoints);
 		}
 
 		public override FloatComplexVector PhaseOut()

@@ -418,9 +418,7 @@ namespace Rendalor.Calibration
 
         FloatComplex errT2 = A[MTEnum.ErrorTerms.ETji].DataValue[i];
         FloatComplex errT3 = A[MTEnum.ErrorTerms.EPjL].DataValue[i];
-        FloatComplex et21 = (s21 * errT2) / (1.0F - s22 * errT3);
-
-        return et21;
+        return (s21 * errT2) / (1.0F - s22 * errT3);
       }
       catch(Exception exp)
       {
@@ -436,8 +434,7 @@ namespace Rendalor.Calibration
       {
         FloatComplex errT2 = A[MTEnum.ErrorTerms.ETij].DataValue[i];
         FloatComplex errT3 = A[MTEnum.ErrorTerms.EPiL].DataValue[i];
-        FloatComplex et12 = (s21 * errT2) / (1 - s22 * errT3);
-        return et12;
+        return (s21 * errT2) / (1 - s22 * errT3);
       }
       catch(Exception exp)
       {

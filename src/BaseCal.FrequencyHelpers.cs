@@ -461,8 +461,7 @@ namespace Rendalor.Calibration
             {
                 double e = MStripEffDielectric + (MStripSubDielectric * x);
                 double ab = 1.0 + x;
-                double z = e / ab;
-                return z;
+                return e / ab;
             }
             catch
             {

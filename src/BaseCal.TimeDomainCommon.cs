@@ -336,8 +336,7 @@ namespace Rendalor.Calibration
         {
             double step = (stopRange - startRange) / ((double)(this.NAppPoints - 1));
             int nTimePoints = (2 * this.NAppPoints) + 1;
-            double tdStop = ((nTimePoints - 1) * (step / 2.0)) + startRange;
-            return tdStop;
+            return ((nTimePoints - 1) * (step / 2.0)) + startRange;
         }
 
         public void CalDataIn(MTEnum.ErrorTerms myTerm)

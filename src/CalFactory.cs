@@ -258,38 +258,26 @@ namespace Rendalor.Calibration
         public BaseCal orderCal(CalMethod myCalMethod, NIVNAModel renroTixModel)
         {
 
-            BaseCal retVal = this.createCal(myCalMethod, renroTixModel);
-
-            return retVal;
+            return this.createCal(myCalMethod, renroTixModel);
         }
 
         // order based on my cal method
         public BaseCal orderCal(CalMethod myCalMethod, CalType myCalType, NIVNAModel renroTixModel)
         {
 
-            BaseCal retVal = this.createCal(myCalMethod, myCalType, renroTixModel);
-
-            return retVal;
+            return this.createCal(myCalMethod, myCalType, renroTixModel);
         }
 
         // create a default SOLT cal
         public BaseCal orderCal(NIVNAModel renroTixModel)
         {
-            CalMethod m = CalMethod.SOLT1;
-
-            BaseCal retVal = this.createCal(m, renroTixModel);
-
-            return retVal;
+            return this.createCal(CalMethod.SOLT1, renroTixModel);
         }
 
 
         public BaseCal orderCal(CalType myCalType, NIVNAModel renroTixModel)
         {
-            CalMethod m = CalMethod.SOLT1;
-
-            BaseCal retVal = this.createCal(m, myCalType, renroTixModel);
-
-            return retVal;
+            return this.createCal(CalMethod.SOLT1, myCalType, renroTixModel);
         }
 
 
@@ -592,9 +580,7 @@ namespace Rendalor.Calibration
         public CalStandardModel orderCalDevice(CalStandard myCalStandard, int nPoints)
         {
 
-            CalStandardModel retVal = this.createCalDevice(myCalStandard, nPoints);
-     
-            return retVal;
+            return this.createCalDevice(myCalStandard, nPoints);
         }
 
         #endregion OrderDevice
@@ -694,9 +680,7 @@ namespace Rendalor.Calibration
         public CalCircuitModel orderCircuit(CircuitType myCalCircuit, int nPoints)
         {
 
-            CalCircuitModel cm = this.createCalCircuit(myCalCircuit, nPoints);
-
-            return cm;
+            return this.createCalCircuit(myCalCircuit, nPoints);
         }
 
         public CalCircuitModel orderCircuit(CircuitType myCalCircuit, IMTS2PData mys2p)
@@ -737,9 +721,7 @@ namespace Rendalor.Calibration
         {
             if (myAppType == AppType.NXN)
             {
-                RFApplication myApp = new NxN(nPoints);
-
-                return myApp;
+                return new NxN(nPoints);
             }
             else
             {
@@ -751,9 +733,7 @@ namespace Rendalor.Calibration
         public RFApplication orderApplication(AppType myAppType, int nPoints)
         {
 
-            RFApplication retVal = this.createCalApplication(myAppType, nPoints);
-            
-            return retVal;
+            return this.createCalApplication(myAppType, nPoints);
         }
 
     }

@@ -4163,8 +4163,7 @@ namespace Rendalor.Calibration
 
         private static double acosh_dj(double alpha)
         {
-            double a = Math.Log(alpha + Math.Pow(alpha * alpha - 1.0, 0.5));
-            return a;
+            return Math.Log(alpha + Math.Pow(alpha * alpha - 1.0, 0.5));
         }
 
         // gate creation codes
