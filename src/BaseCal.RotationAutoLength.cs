@@ -148,7 +148,7 @@ namespace Rendalor.Calibration
         unwrap_dj(doubleVector1, out doubleVector2, Math.PI);
         double x = new DoubleLeastSquares(doubleMatrix, doubleVector2, true).X[1];
         this.RpDiel1 = 1.0;
-        return -x * 299792458.0 / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI);
+        return -x * Light_Speed / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI);
       }
       catch
       {
@@ -190,7 +190,7 @@ namespace Rendalor.Calibration
         }
         double num4 = new DoubleLeastSquares(doubleMatrix, phaseVector, true).X[1];
         this.RpDiel1 = 1.0;
-        return -num4 * 299792458.0 / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI);
+        return -num4 * Light_Speed / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI);
       }
       catch
       {
@@ -214,9 +214,9 @@ namespace Rendalor.Calibration
       {
         num1 = NMathFunctions.Arg(phasein[index]) - NMathFunctions.Arg(phasein[index - 1]);
         num2 = myPhaseU[index - 1] + num1;
-        if (num1 > 3.141592653589793)
+        if (num1 > Math.PI)
           num2 = myPhaseU[index - 1] - 2.0 * Math.PI + num1;
-        else if (num1 < -3.141592653589793)
+        else if (num1 < -Math.PI)
           num2 = myPhaseU[index - 1] + 2.0 * Math.PI + num1;
         myPhaseU.Add(num2);
       }
@@ -282,7 +282,7 @@ namespace Rendalor.Calibration
         double x = new DoubleLeastSquares(doubleMatrix, doubleVector2, true).X[1];
         if (lineType == LineType.MicroStrip50 || lineType == LineType.WG)
           this.RpDiel1 = 1.0;
-        double num4 = -x * 299792458.0 / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI);
+        double num4 = -x * Light_Speed / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI);
         switch (traceResponseName)
         {
           case ResponseEnum.r_S11:
@@ -364,7 +364,7 @@ namespace Rendalor.Calibration
       double num1 = NMathFunctions.Mean(phaseVector);
       if (lineType == LineType.MicroStrip50 || lineType == LineType.WG)
         this.RpDiel1 = 1.0;
-      double d = -num1 * 299792458.0 / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI * list[0]);
+      double d = -num1 * Light_Speed / Math.Sqrt(this.RpDiel1) / (2.0 * Math.PI * list[0]);
       switch (traceResponseName)
       {
         case ResponseEnum.r_S11:

@@ -19,7 +19,7 @@ namespace Rendalor.Calibration
                     return;
                 }
                 if (myStart == 0) smoothStartFlag[myTrace] = false;
-                double PI = 3.141592653589793; // used for phase unwrapping
+                double PI = Math.PI; // used for phase unwrapping
                 DoubleVector myWindow = getSmoothingWindow(nWindow);
                 int halfWindow = nWindow / 2; // myBuffer.Capacity does not have the necessary info.
                 int nDataPts = 0; // number of data points processed by smoothing
@@ -175,7 +175,7 @@ namespace Rendalor.Calibration
             try
             {
                 if (myStart == 0) smoothStartFlag[myTrace] = false;
-                double PI = 3.141592653589793; // used for phase unwrapping
+                double PI = Math.PI; // used for phase unwrapping
                 DoubleVector myWindow = getSmoothingWindow(nWindow);
                 int halfWindow = nWindow / 2; // myBuffer.Capacity does not have the necessary info.
                 int nDataPts = 0; // number of data points processed by smoothing
@@ -674,7 +674,7 @@ namespace Rendalor.Calibration
         {
             try
             {
-                double PI = 3.141592653589793; // used for phase unwrapping
+                double PI = Math.PI; // used for phase unwrapping
                 DoubleVector myWindow = getSmoothingWindow(nWindow);
                 int halfWindow = nWindow / 2; // myBuffer does not have the necessary info.
                 int nDataPts = 0; // number of data points processed by smoothing

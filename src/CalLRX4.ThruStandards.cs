@@ -81,7 +81,7 @@ namespace Rendalor.Calibration
                 npz1 = MLn[n] / npm2[1, 1];
 
                 Arcsinx = -(FreqAdj[n] / 1e9) * length * 0.36;
-                del_ph = Arcsinx - DoubleComplex.Arg(npz1) * 180 / 3.1415926535897932;
+                del_ph = Arcsinx - DoubleComplex.Arg(npz1) * 180 / Math.PI;
 
                 if (!(checkPosQuad(del_ph)))
                 {

@@ -90,7 +90,7 @@ namespace Rendalor.Calibration
 				
 				// determine the phase shift from one port to the other.
 				PhiStim = -(FreqAdj[i]/1e9)*TLengthSec*.36;
-				ComplexAngle = PhiStim - DoubleComplex.Arg(Transmission)*180/3.141592653589793;
+				ComplexAngle = PhiStim - DoubleComplex.Arg(Transmission)*180/Math.PI;
 				//Adjust the data if it is not in the correct phase quadrant;
 				if(!checkPosQuad(ComplexAngle)) 
 				{
