@@ -21,8 +21,6 @@ namespace Rendalor.Calibration   {
                 if (myStart == 0)
                     GDStartFlag[myTrace] = false;
 
-                double windowLength = nWindow;
-
                 double pi = Math.PI;
                 int halfNWindow = nWindow / 2;
                 double myVal;
