@@ -114,16 +114,16 @@ namespace Rendalor.Calibration
                 sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S13[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.Write(formfloat(tempval.Imag));
+                sw.WriteLine(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S21[i]);
                 sw.Write(formfloat(tempval.Real));
                 sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S22[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.WriteLine(formfloat(tempval.Imag));
+                sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S23[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.Write(formfloat(tempval.Imag));
+                sw.WriteLine(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S31[i]);
                 sw.Write(formfloat(tempval.Real));
                 sw.Write(formfloat(tempval.Imag));
@@ -132,7 +132,7 @@ namespace Rendalor.Calibration
                 sw.Write(formfloat(tempval.Imag));
                 tempval = ConvertSParamOut(cnvmode, S33[i]);
                 sw.Write(formfloat(tempval.Real));
-                sw.Write(formfloat(tempval.Imag));
+                sw.WriteLine(formfloat(tempval.Imag));
             }
         }
         private string ReadLine(StreamReader reader)

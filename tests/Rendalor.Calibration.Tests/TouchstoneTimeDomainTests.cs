@@ -98,6 +98,20 @@ public class TouchstoneTimeDomainTests
     }
 
     [Fact]
+    public void ThreePortDataReadsBackWhatItWrote()
+    {
+        var three = new MTS3PData(new double[] { 1e9, 2e9 });
+        three.S13[0] = new FloatComplex(0.25f, -0.5f);
+        three.S32[1] = new FloatComplex(-0.125f, 0.75f);
+        string out3 = TempFile(".s3p");
+        three.writesFile((int)ConvMode.RealImag, out3);
+        var again = new MTS3PData(out3);
+        Assert.Equal(2, again.FreqList.Count);
+        AssertClose(three.S13[0], again.S13[0]);
+        AssertClose(three.S32[1], again.S32[1]);
+    }
+
+    [Fact]
     public void DotDecimalS1PReadsOnACommaDecimalMachine()
     {
         var culture = System.Globalization.CultureInfo.CurrentCulture;
