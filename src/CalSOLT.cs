@@ -288,7 +288,7 @@ namespace Rendalor.Calibration
                     // we index down each column to form the NPts vector of measured values
                     int indexStd = i + j * nPts;
                     int indexSens = i + (j - offset) * nPts;
-                    m_RawS[indexSens] = allData[indexStd];
+                    m_CorrS[indexSens] = allData[indexStd];
                 }
             }
 

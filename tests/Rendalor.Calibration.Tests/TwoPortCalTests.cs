@@ -136,6 +136,25 @@ namespace Rendalor.Calibration.Tests
             AssertTerms(ch, 12);
         }
 
+        // a stored data vector (the 18 standards, then raw and corrected S11, S12, S21, S22, each N points) handed back to a new cal
+        [Fact]
+        public void InitFromAStoredDataVectorKeepsRawAndCorrectedApart()
+        {
+            double[] freqs = { 1e9, 2e9, 3e9, 4e9, 5e9 };
+            var all = new FloatComplexVector(26 * N);
+            for (int k = 0; k < all.Length; k++)
+                all[k] = new FloatComplex(k, -k);
+            BaseCal cal = new CalSOLT(default(NIVNAModel));
+            cal.init(freqs, N, 50, 0, all);
+            string[] names = { "S11", "S12", "S21", "S22" };
+            for (int k = 0; k < 4; k++)
+                for (int i = 0; i < N; i++)
+                {
+                    Assert.Equal(all[(18 + k) * N + i], cal.DataOut(names[k] + "R")[i]);
+                    Assert.Equal(all[(22 + k) * N + i], cal.DataOut(names[k] + "C")[i]);
+                }
+        }
+
         // SSLT has no open standard: handing one in is the host's error, reported as a CalException
         [Fact]
         public void CalDataIn_StandardTheMethodDoesNotUse_IsACalException()
