@@ -728,7 +728,11 @@ namespace Rendalor.Calibration
                 case MTEnum.CalType.Refl_2P2:
                     {
                         enumAssureStatus = Perform1PAssurance(1);
-                        enumAssureStatus = Perform1PAssurance(2);
+                        MTEnum.CalStatus port2Status = Perform1PAssurance(2);
+                        if (enumAssureStatus == MTEnum.CalStatus.OK)
+                        {
+                            enumAssureStatus = port2Status;
+                        }
                         break;
                     }
                 case MTEnum.CalType.Isolation:

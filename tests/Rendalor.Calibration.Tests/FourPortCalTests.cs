@@ -363,6 +363,22 @@ namespace Rendalor.Calibration.Tests
             Assert.Equal(expected, cal.PerformAssurance());
         }
 
+        // the reflection assurance on ports 1 and 2 together (Refl_2P2), against the assurance models (SOLR): loads on both ports,
+        // port 1's model a mismatch, port 2's a load; port 1's failure is reported though port 2 passes
+        [Fact]
+        public void Solt4ReflectionAssuranceOnBothPortsReportsAPortOneFailure()
+        {
+            InMemoryChannel ch = Channel();
+            BaseCal cal = Calibrated(ch, CalMethod.SOLT1);
+            cal.ErrorModel = CalType.Refl_2P2;
+            cal.calMethod = CalMethod.SOLR;
+            Measure(ch, i => Reflect(p => C.Zero));
+            cal.CalDataIn(CalMeasurementType.ASSURREFLECT, CalPort.Port12);
+            cal.SetCalStandardModelData("ASSUR11", new DoubleComplexVector(new DoubleVector(N, 0.5), new DoubleVector(N, 0)));
+            cal.SetCalStandardModelData("ASSUR22", new DoubleComplexVector(N));
+            Assert.Equal(CalStatus.Err_InvalidDevice1PortAssuranceS11, cal.PerformAssurance());
+        }
+
         // the factory cal of ports 1-2 (translated frequency): each tracking is the flush thru's transmission as measured
         [Fact]
         public void Solt4FactoryCalTakesTheForwardAndReverseTrackingFromTheThru()
