@@ -1766,36 +1766,6 @@ namespace Rendalor.Calibration
                 }
             }
 
-            if (antigate)
-            {
-                if (myRT_Type == RT_Type.Reflection1)
-                {
-                    vt1 /= 2;
-                    vt2 /= 2;
-                }
-                if (myRT_Type == RT_Type.Transmission2)
-                {
-                    vt1 *= 2;
-                    vt2 *= 2;
-                }
-                vs = vt1 + nnn * (vt2 - vt1) / (nnn - 1);
-                if (vs < t1)
-                {
-                    vt1 = t1 - Alpha_max / 4;
-                    vt2 = vt1 + Alpha_max - 0.1;
-                }
-                else if (t1 < tGateWidth)
-                {
-                    vt1 = t1 - Alpha_max / 4;
-                    vt2 = vt1 + Alpha_max - 0.1;
-                }
-                else
-                {
-                    vt1 = tGateWidth;
-                    vt2 = vt1 + Alpha_max - 0.1;
-                }
-            }
-
             if (myRT_Type == RT_Type.Reflection1)
             {
                 vt1 /= 2;

@@ -174,17 +174,21 @@ public class TouchstoneTimeDomainTests
         Assert.Equal(tau, start + peak * dt, 11);
     }
 
-    [Fact]
-    public void LowPassGateAroundTheFirstReflectionRemovesTheSecond()
+    // a gate around the first reflection of a transmission, or an antigate (notch) around the second of a reflection, whose gate
+    // times are one-way (half the delays)
+    [Theory]
+    [InlineData(TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, 6e-9, 1e-9, 3e-9, false)]
+    [InlineData(TDSparamType.S11, TDTripDefinitionEnum.ONE_PORT_REFLECTION, 16e-9, 7e-9, 9e-9, true)]
+    public void LowPassGateAroundTheFirstReflectionRemovesTheSecond(TDSparamType type, TDTripDefinitionEnum trip, double second, double start, double stop, bool antigate)
     {
         double[] freq = Grid(200, 50e6);
-        var data = Reflection(freq, (0.5, 2e-9), (0.3, 6e-9));
+        var data = Reflection(freq, (0.5, 2e-9), (0.3, second));
         var td = new timeDomain();
         td.calcLowPassFGTWindow(freq.Length, TDWindowShapeEnum.RECTANGULAR, out int n, out DoubleVector window);
-        td.calcLPFGT_Gate(freq.Length, freq, 1e-9, 3e-9, false, TDGateShapeEnum.NORMAL, out double[] gate);
-        td.calcLowPassFGT_Fast_Pre(freq.Length, TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, freq, 0, 10e-9, 1e-9, 3e-9, false,
+        td.calcLPFGT_Gate(freq.Length, freq, start, stop, antigate, TDGateShapeEnum.NORMAL, out double[] gate);
+        td.calcLowPassFGT_Fast_Pre(freq.Length, type, trip, freq, 0, 10e-9, start, stop, antigate,
             window, gate, TDDCTerm.ZERO_DC_TERM, out int tdPoints, out DoubleComplexVector calData);
-        td.calcLowPassFGT_Fast(freq.Length, TDSparamType.S21, TDTripDefinitionEnum.TWO_PORT, ref freq, data, 0, 10e-9, 1e-9, 3e-9, false,
+        td.calcLowPassFGT_Fast(freq.Length, type, trip, ref freq, data, 0, 10e-9, start, stop, antigate,
             ref window, ref gate, TDDCTerm.ZERO_DC_TERM, calData, out tdPoints, out DoubleComplexVector gated);
         var first = Reflection(freq, (0.5, 2e-9));
         for (int k = 60; k < 140; k++)
